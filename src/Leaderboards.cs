@@ -1,0 +1,46 @@
+using UnityEngine;
+using System;
+using UnityEngine.SocialPlatforms;
+
+public class LeaderboardScore
+{
+    public Player player;
+    public long rank;
+    public long context;
+    public long value;
+    public string formattedValue;
+
+    public struct Player
+    {
+        public string id;
+        public string alias;
+        public string displayName;
+    }
+}
+
+public static class Leaderboards
+{
+    public static void ReportScore(string leaderboardId, long score, bool setAsDefault, Action<bool> onComplete = null)
+    {
+        GameCenter_GPGSConfig.Leaderboard leaderboard;
+        GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out leaderboard);
+    }
+
+    public static void ReportTime(string leaderboardId, float levelTime, bool setAsDefault, Action<bool> onComplete = null)
+    {
+        GameCenter_GPGSConfig.Leaderboard leaderboard;
+        GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out leaderboard);
+    }
+    public static void Show(string leaderboardId)
+    {
+        GameCenter_GPGSConfig.Leaderboard leaderboard;
+        if (GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out leaderboard))
+        {
+            Social.ShowLeaderboardUI();
+        }
+    }
+    public static void GetScores(string leaderboardId, bool friendsOnly, GKLeaderboardTimeScope timeScope,
+        int skip, int limit, Action<LeaderboardScore[]> onResult)
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Reactivates sign every time this object is enabled.
+/// </summary>
+public class ReenableSign : MonoBehaviour {
+    public GameObject sign;
+
+    void OnEnable()
+    {
+        sign.gameObject.SetActive(true);
+    }
+}
