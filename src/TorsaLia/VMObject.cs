@@ -287,10 +287,11 @@ namespace TorsaLia {
 
 		/// <summary>
 		/// Turns a node whose value sits on the fold stack into a constant NOP node; a node that
-		/// already is a constant just drops its pushed copy.
+		/// already is a constant, or whose var, object or array value has no constant form, just
+		/// drops its pushed copy.
 		/// </summary>
 		void PopFold(VM vm) {
-			if (this.op == Op.NOP) {
+			if (this.op == Op.NOP || this.resultType >= ValueType.Object) {
 				vm.StackPop(this.resultType);
 			} else {
 				sub = null;
@@ -520,7 +521,9 @@ namespace TorsaLia {
 
 					// The jump back distance counts from the condition start to just past this
 					// CONTINUE and its argument.
-					AddOpArg(Op.CONTINUE, this.op.Count - conditionStart - 5);
+					AddOpArg(Op.CONTINUE, this.op.Count + 2 - conditionStart);
+					if (this.op.Count - conditionStart > 255)
+						throw new Exception("'for' loop size out of range.");
 
 					int afterBlock = this.op.Count;
 					int blockSize = (afterBlock - beforeBlock - 1);
@@ -562,7 +565,7 @@ namespace TorsaLia {
 
 			case Op.AST_ELEMENT: {
 					EmitElement(scope, node);
-					AddOp(node.lhs.resultType == ValueType.Object ? Op.O_GET : Op.A_GET);
+					AddOp(node.rhs.resultType == ValueType.String ? Op.O_GET : Op.A_GET);
 					return;
 				}
 			}
@@ -574,7 +577,7 @@ namespace TorsaLia {
 					EmitElement(scope, node.lhs);
 					EmitCode(scope, node.rhs);
 					EmitTypeConversion(node.rhs, ValueType.Var);
-					AddOp(node.lhs.lhs.resultType == ValueType.Object ? Op.O_SET : Op.A_SET);
+					AddOp(node.lhs.rhs.resultType == ValueType.String ? Op.O_SET : Op.A_SET);
 				} else {
 					EmitCode(scope, node.rhs);
 					Symbol symbol;
