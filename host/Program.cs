@@ -1,9 +1,16 @@
-// The host: does the engine's part of starting the game (see README).
-// `--script FILE` compiles and runs a TorsaLia script and prints what it leaves.
+// The host: does the engine's part of starting the game on the engine stand-in. It sets the data
+// root, loads the start scene (Splash) as its scene file would hold it, runs the player loop, ends
+// the splash animation as the animation would, and runs until the Main scene is active.
+// `--script FILE` instead compiles and runs a TorsaLia script and prints what it leaves.
 using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 static class Program
 {
+	const int SplashAnimationFrames = 120;
+	const int FrameLimit = 3000;
+
 	static int Main(string[] args)
 	{
 		if (args.Length == 2 && args[0] == "--script")
@@ -11,7 +18,31 @@ static class Program
 			TorsaLia.ScriptRunner.RunFile(args[1], Console.Out);
 			return 0;
 		}
-		Console.WriteLine("host: the start scene waits for the engine stand-in");
-		return 0;
+		if (args.Length == 2 && args[0] == "--data")
+			Application.dataRoot = args[1];
+		Console.WriteLine("host: data root " + Application.dataRoot);
+
+		SceneManager.activeSceneChanged += delegate(Scene from, Scene to) {
+			Console.WriteLine("host: scene " + to.name + " (" + to.buildIndex + ")");
+		};
+		SceneManager.LoadScene((int)SceneEnum.Splash);
+
+		// The start scene: the splash object with its child audio source.
+		GameObject splashObject = new GameObject("Splash");
+		GameObject audioObject = new GameObject("SplashAudio", typeof(AudioSource));
+		audioObject.transform.SetParent(splashObject.transform, false);
+		Splash splash = splashObject.AddComponent<Splash>();
+		splash.nextScene = (int)SceneEnum.Main;
+
+		int frames = EngineLoop.Run(SplashAnimationFrames, null);
+		Console.WriteLine("host: splash animation ended");
+		splash.LoadNextScene();
+		frames += EngineLoop.Run(FrameLimit, delegate { return SceneManager.GetActiveScene().buildIndex == (int)SceneEnum.Main; });
+
+		bool reached = SceneManager.GetActiveScene().buildIndex == (int)SceneEnum.Main;
+		Console.WriteLine(reached ? "host: Main scene active after " + frames + " frames" : "host: Main scene not reached in " + frames + " frames");
+		Application.Quit();
+		EngineLoop.Step();
+		return reached ? 0 : 1;
 	}
 }

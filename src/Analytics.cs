@@ -13,6 +13,10 @@ public static class Analytics
     {
     }
 
+    public static void CustomEvent(string eventName)
+    {
+    }
+
     public static void AdvertisingEvent(string zone, string result)
     {
     }

@@ -156,12 +156,12 @@ public class CameraManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only reacts when the player's driver crashed with the CLIFF type; it then returns to the
+    /// Only reacts once the player's driver has been marked cliffed; it then returns to the
     /// driving camera, which LateUpdate aims at the target.
     /// </summary>
     private void CliffedState()
     {
-        if(GameManager.instance.playerVehicle.myDriver.crashEffect != Driver.TYPE_CRASH.CLIFF)
+        if(!GameManager.instance.playerVehicle.myDriver.cliffed)
             return;
         
         currentState = CameraManager.CameraState.CliffZone;

@@ -65,7 +65,7 @@ public class CarSelection : MonoBehaviour {
 		GameObject newCar = Resources.Load<GameObject>(VehicleInfoSet.instance.data[carIndex].GetPrefabPath());
 		currentCar = Instantiate(newCar,transform.position,transform.rotation);
 		currentCar.transform.parent = this.transform;
-		if (VehicleInfoSet.instance.data [carIndex].specialAbility == Vehicle.Ability.Rocket) {
+		if (VehicleInfoSet.instance.data [carIndex].specialAbility == Vehicle.Ability.Missiles) {
 			// The prefab must contain this child path, or setting parent to null leaves the
 			// launcher at the scene root.
 			launcher.transform.parent = currentCar.transform.Find ("Body/Weapons/Launcher_Ref");

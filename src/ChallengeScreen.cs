@@ -95,8 +95,8 @@ public class ChallengeScreen : MonoBehaviour
         vehicleName.text = vehicle.getVehicleName();
 
         CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(replay.costumeID);
-        // Zero driverID selects the costume preview, any other value selects the driver preview.
-        ItemPreviewSystem.ItemType costumeType = (replay.driverID == 0) ? ItemPreviewSystem.ItemType.Costume : ItemPreviewSystem.ItemType.Driver;
+        // Driver 0 (Faily) takes the male costume preview, any other driver the female one.
+        ItemPreviewSystem.ItemType costumeType = (replay.driverID == 0) ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
         costumeRender.sprite = ItemPreviewSystem.instance.RenderSprite(costumeType, costume.index);
         costumeName.text = costume.label;
 

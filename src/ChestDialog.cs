@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using DynamicCar;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

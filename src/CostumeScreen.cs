@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;
-using SimpleJSON;
 using TMPro;
 
 /// <summary>

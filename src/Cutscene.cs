@@ -73,7 +73,7 @@ public class Cutscene : MonoBehaviour
     /// </summary>
     void StartCustScene()
     {
-        Fader.instance.FadeIn(0.25f);
+        Fader.instance.FadeIn(0.25f, true);
 
         if (onCutSceneStarted != null)
         {

@@ -1,4 +1,3 @@
-using RVP;
 using UnityEngine;
 
 /// <summary>
@@ -189,7 +188,7 @@ public class DestructibleProp : MonoBehaviour
 			{
 				particle.GetComponent<ParticleSystemRenderer>().material = effect.material;
 			}
-			if (effect.sound != AudioManager.SoundType.Invalid)
+			if (effect.sound != AudioManager.SoundType.None)
 			{
 				AudioManager.instance.PlaySoundEffect(effect.sound, true, false, effect.location);
 			}
@@ -226,7 +225,7 @@ public class DestructibleProp : MonoBehaviour
 			velZ.constantMax = fromDirection.z * force;
 			velTemp.z = velZ;
 
-			if (effect.sound != AudioManager.SoundType.Invalid)
+			if (effect.sound != AudioManager.SoundType.None)
 			{
 				AudioManager.instance.PlaySoundEffect(effect.sound, true, false, effect.location);
 			}

@@ -1,4 +1,3 @@
-using RVP;
 using System;
 using UnityEngine;
 

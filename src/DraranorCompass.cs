@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using SampleGame;
 using System.Threading;
 
 public class DraranorCompass : MonoBehaviour {

@@ -419,7 +419,7 @@ public class GameData {
 		List<CostumeItemInfo> eligible = new System.Collections.Generic.List<CostumeItemInfo>(costumes.Length);
 		for(int i = 0; i < costumes.Length; i++)
 			if(i != DEFAULT_COSTUME_PHIL && i != DEFAULT_COSTUME_ANITA && !GetCostumePurchased(i) && GetCostume(GetDriver()) != i
-				&& CostumeInfoSet.instance.GetCostume(i).specialAbility == CostumeAbility.None && CostumeInfoSet.instance.GetCostume(i).available_prizepool && !GetCostumeUnlocked(i))
+				&& CostumeInfoSet.instance.GetCostume(i).specialAbility == CrashEffect.Effect.None && CostumeInfoSet.instance.GetCostume(i).available_prizepool && !GetCostumeUnlocked(i))
 				eligible.Add(costumes[i]);
 		return eligible.ToArray();
 	}

@@ -34,6 +34,7 @@ using Random = UnityEngine.Random;
 		private static int timesSinceLastRevive;
 		[NonSerialized]
 		public static float cachedDistance;
+		public static string replayServerInfoURL = "http://203.0.113.10:8081/faily/brakesServer/info.html";
 		private const int REVIVE_REPEAT_RATE = 3;
 
 		private GameObject fader;
@@ -1169,7 +1170,7 @@ using Random = UnityEngine.Random;
 			};
 
 			done = false;
-			DraranorHttp.Request("GET", "http://203.0.113.10:8081/faily/brakesServer/info.html", (byte[])null, (string)null).onResponse = onInit;
+			DraranorHttp.Request("GET", replayServerInfoURL, (byte[])null, (string)null).onResponse = onInit;
 			while (!done) { yield return null; }
 		}
 

@@ -467,9 +467,9 @@ public class GenerationRules
 
         foreach (var production in currentRule.productions)
         {
-            foreach (var symbol in production)
+            foreach (var item in production)
             {
-                if (!RuleIsDeterministic(symbol.symbol))
+                if (!RuleIsDeterministic(item.symbol))
                 {
                     return false;
                 }

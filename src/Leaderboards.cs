@@ -20,7 +20,7 @@ public class LeaderboardScore
 
 public static class Leaderboards
 {
-    public static void ReportScore(string leaderboardId, long score, bool setAsDefault, Action<bool> onComplete = null)
+    public static void ReportScore(string leaderboardId, long score, bool setAsDefault = false, Action<bool> onComplete = null)
     {
         GameCenter_GPGSConfig.Leaderboard leaderboard;
         GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out leaderboard);

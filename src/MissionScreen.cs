@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UI;
 /// <summary>
 /// Screen listing the player's missions and rank progress, with a popup listing every rank. Stubs
 /// are built on enable and destroyed on disable, so each visit rebuilds the lists.

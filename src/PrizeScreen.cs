@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-using RedBlueGames;
 
 /// <summary>
 /// Prize screen: picks car or costume, lets the controller reveal one, unlocks it, charges coins
@@ -206,7 +205,7 @@ public class PrizeScreen : MonoBehaviour
     {
         // Read before GoToScreen changes the last screen; returns to GameOver if coming from
         // there, otherwise to the menu.
-        HUDManager.Screen ret_to = HUDManager.instance.GetLastScreen() == HUDManager.Screen.GameOver ? HUDManager.Screen.GameOver : HUDManager.Screen.Menu;
+        HUDManager.Screen ret_to = HUDManager.instance.GetLastScreen() == HUDManager.Screen.GameOver ? HUDManager.Screen.GameOver : HUDManager.Screen.Start;
 
         Destroy(this.prizeScreenSystem);
 

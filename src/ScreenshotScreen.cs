@@ -273,7 +273,7 @@ public class ScreenshotScreen : MonoBehaviour
 		}
 		catch (Exception e)
 		{
-			Analytics.LogException(e);
+			Analytics.LogException(e, false);
 			Toast.showText("Error: " + e.Message, 1);
 		}
 		RenderTexture.active = oldRT;

@@ -116,7 +116,7 @@ public class SkyboxRenderer : MonoBehaviour {
 	}
 	
 	public static void LoadFromResources(int theme = -1, bool loadAsync = true, Action onLoaded = null) {
-		if(cache == null) cache = new FileCache("skybake");
+		if(cache == null) cache = new FileCache("skybake", CACHE_VERSION);
 		if(theme < 0) {
 			ThemeInfo.EnsureInit();
 			theme = ThemeInfo.currentIndex;

@@ -430,7 +430,7 @@ public class StartScreen : MonoBehaviour
     void OnEnable()
     {
         XPromo.instance.onUpdatedInfo += OnUpdatedXPromo;
-        DraranorCompass.SetNotificationsAllowed(DraranorCompass.NotificationType.LocalNotification | DraranorCompass.NotificationType.PushNotification);
+        DraranorCompass.SetNotificationsAllowed(DraranorCompass.NotificationType.Toast | DraranorCompass.NotificationType.Modal);
         GameServices.RefreshStats();
 
         SetFirstButtonForNavigation();

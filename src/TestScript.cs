@@ -10,11 +10,11 @@ public class TestScript : MonoBehaviour
 	{
 		for (int i = 0; i < VehicleInfoSet.instance.data.Length; i++)
 		{
-			int count = VehicleInfoSet.instance.data[i].id;
+			string count = VehicleInfoSet.instance.data[i].id;
 		}
 		for (int i = 0; i < CostumeInfoSet.instance.data.Length; i++)
 		{
-			int count = CostumeInfoSet.instance.data[i].id;
+			string count = CostumeInfoSet.instance.data[i].id;
 		}
 	}
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PG;
 
 [CreateAssetMenu(fileName = "NewVehicleInfo")]
 public class VehicleInfo : ScriptableObject

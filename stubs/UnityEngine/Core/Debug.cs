@@ -1,0 +1,192 @@
+// Stand-in for the Unity engine: Debug (log lines to standard output, raised to Application.logMessageReceived) and LogType.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
+	}
+
+	public static class Debug
+	{
+		static readonly object s_Lock = new object();
+
+		public static bool isDebugBuild
+		{
+			get { return false; }
+		}
+
+		public static void Log(object message)
+		{
+			Write(LogType.Log, Text(message), null);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Write(LogType.Log, Text(message), null);
+		}
+
+		public static void LogFormat(string format, params object[] args)
+		{
+			Write(LogType.Log, string.Format(format, args), null);
+		}
+
+		public static void LogFormat(Object context, string format, params object[] args)
+		{
+			Write(LogType.Log, string.Format(format, args), null);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, Text(message), null);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(LogType.Warning, Text(message), null);
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(LogType.Warning, string.Format(format, args), null);
+		}
+
+		public static void LogWarningFormat(Object context, string format, params object[] args)
+		{
+			Write(LogType.Warning, string.Format(format, args), null);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, Text(message), null);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(LogType.Error, Text(message), null);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args)
+		{
+			Write(LogType.Error, string.Format(format, args), null);
+		}
+
+		public static void LogErrorFormat(Object context, string format, params object[] args)
+		{
+			Write(LogType.Error, string.Format(format, args), null);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			LogException(exception, null);
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			if (exception == null)
+				return;
+			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
+		}
+
+		public static void LogAssertion(object message)
+		{
+			Write(LogType.Assert, Text(message), null);
+		}
+
+		public static void Assert(bool condition)
+		{
+			if (!condition)
+				Write(LogType.Assert, "Assertion failed", null);
+		}
+
+		public static void Assert(bool condition, object message)
+		{
+			if (!condition)
+				Write(LogType.Assert, Text(message), null);
+		}
+
+		public static void Assert(bool condition, string message)
+		{
+			if (!condition)
+				Write(LogType.Assert, message, null);
+		}
+
+		public static void Assert(bool condition, object message, Object context)
+		{
+			if (!condition)
+				Write(LogType.Assert, Text(message), null);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
+		{
+		}
+
+		public static void Break()
+		{
+		}
+
+		static string Text(object message)
+		{
+			return message == null ? "Null" : message.ToString();
+		}
+
+		static void Write(LogType type, string text, string stackTrace)
+		{
+			string line;
+			switch (type)
+			{
+				case LogType.Warning:
+					line = "Warning: " + text;
+					break;
+				case LogType.Error:
+					line = "Error: " + text;
+					break;
+				case LogType.Assert:
+					line = "Assert: " + text;
+					break;
+				case LogType.Exception:
+					line = "Exception: " + text + (stackTrace != null ? Environment.NewLine + stackTrace : "");
+					break;
+				default:
+					line = text;
+					break;
+			}
+			lock (s_Lock)
+				Console.Out.WriteLine(line);
+			Application.RaiseLogMessage(text, stackTrace ?? "", type);
+		}
+	}
+}

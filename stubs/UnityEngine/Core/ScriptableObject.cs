@@ -1,0 +1,132 @@
+// Stand-in for the Unity engine: ScriptableObject (data assets; Awake and OnEnable on creation) and TextAsset.
+using System;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+		public ScriptableObject()
+		{
+			EngineLoop.RegisterAsset(this);
+		}
+
+		public static ScriptableObject CreateInstance(string className)
+		{
+			Type type = FindType(className);
+			if (type == null)
+			{
+				Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
+				return null;
+			}
+			return CreateInstance(type);
+		}
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject so = CreateUnawakened(type);
+			if (so != null)
+				SendCreated(so);
+			return so;
+		}
+
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)CreateInstance(typeof(T));
+		}
+
+		// A new instance without its Awake/OnEnable yet (Resources fills its fields first).
+		internal static ScriptableObject CreateUnawakened(Type type)
+		{
+			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
+			{
+				Debug.LogError("Instance of " + (type != null ? type.Name : "null") + " couldn't be created because it is not a ScriptableObject type.");
+				return null;
+			}
+			return (ScriptableObject)Activator.CreateInstance(type, true);
+		}
+
+		internal static void SendCreated(ScriptableObject so)
+		{
+			ScriptMessages m = ScriptMessages.For(so.GetType());
+			if (m.Awake != null)
+				ScriptMessages.Call(so, m.Awake, null);
+			if (m.OnEnable != null && !so.m_Destroyed)
+				ScriptMessages.Call(so, m.OnEnable, null);
+		}
+
+		static Type FindType(string className)
+		{
+			foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type[] types;
+				try
+				{
+					types = asm.GetTypes();
+				}
+				catch (System.Reflection.ReflectionTypeLoadException e)
+				{
+					types = e.Types;
+				}
+				foreach (Type t in types)
+				{
+					if (t != null && (t.Name == className || t.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(t))
+						return t;
+				}
+			}
+			return null;
+		}
+
+		public void SetDirty()
+		{
+		}
+	}
+
+	public class TextAsset : Object
+	{
+		byte[] m_Bytes;
+
+		public TextAsset() : this("")
+		{
+		}
+
+		public TextAsset(string text)
+		{
+			m_Bytes = Encoding.UTF8.GetBytes(text ?? "");
+		}
+
+		internal TextAsset(byte[] bytes, string name)
+		{
+			m_Bytes = bytes ?? new byte[0];
+			this.name = name;
+		}
+
+		/// <summary>
+		/// The contents as UTF-8 text (a byte order mark is left out).
+		/// </summary>
+		public string text
+		{
+			get
+			{
+				string s = Encoding.UTF8.GetString(m_Bytes);
+				return s.Length > 0 && s[0] == '\uFEFF' ? s.Substring(1) : s;
+			}
+		}
+
+		public byte[] bytes
+		{
+			get { return (byte[])m_Bytes.Clone(); }
+		}
+
+		public long dataSize
+		{
+			get { return m_Bytes.Length; }
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+}
