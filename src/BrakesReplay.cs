@@ -213,9 +213,7 @@ public class BrakesReplay : BaseReplay
 	{
 		bBigHead = bin.ReadBoolean ();
 		crashTimestamp = bin.ReadSingle ();
-		// Read signed, so a count above 32767 comes back negative and the steering reader then
-		// reads no frames.
-		frameCount = bin.ReadInt16 ();
+		frameCount = bin.ReadUInt16 ();
 		torsoRestedTimestamp = bin.ReadSingle ();
 		CrashEffectPickupStartIter = bin.ReadInt16 ();
 

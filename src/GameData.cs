@@ -700,11 +700,14 @@ public class GameData {
 	}
 
 	/// <summary>
-	/// Stream.Read may return fewer bytes than asked for. A short bitset is treated as a corrupt
-	/// file rather than left partly filled.
+	/// One Stream.Read may return fewer bytes than asked for (the save's CryptoStream stops at a
+	/// block), so ReadBytes reads on. A bitset cut short by the end of the file is treated as a
+	/// corrupt file rather than left partly filled.
 	/// </summary>
 	void BufferRead(BinaryReader bin, byte[] buffer, int count) {
-		if(bin.Read(buffer, 0, count) < count) throw new System.IO.IOException();
+		byte[] bytes = bin.ReadBytes(count);
+		if(bytes.Length < count) throw new System.IO.IOException();
+		bytes.CopyTo(buffer, 0);
 	}
 
 	bool Load_v_0_X(BinaryReader bin, ushort versionMajor, ushort versionMinor) {

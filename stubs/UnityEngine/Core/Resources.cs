@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Resources, read from a Resources folder on disk (Resources.root; default the folder
 // "Resources" beside the program). A path "a/b" names the file a/b.<any extension> (or a/b itself).
-//   TextAsset (and Load without a type): a file there, as text/bytes.
+//   TextAsset (and Load without a type): a file there, as text/bytes; without a type, a blank a/b.wav is an AudioClip.
 //   a ScriptableObject type: a JSON file a/b.json of its fields (public and [SerializeField]; nested serializable classes,
 //     arrays, lists, enums by name or number, strings, numbers, bools; a UnityEngine.Object field from a string is loaded
 //     as a resource path, otherwise left null), then ISerializationCallbackReceiver.OnAfterDeserialize, Awake, OnEnable.
@@ -255,6 +255,9 @@ namespace UnityEngine
 			if (type == typeof(Object) || type == typeof(TextAsset))
 			{
 				string file = FindFile(path, typeof(TextAsset));
+				// A sound shipped as a blank .wav answers a blank clip.
+				if (file == null && type == typeof(Object) && File.Exists(Path.Combine(root, path + ".wav")))
+					return Placeholder(typeof(AudioClip), leaf);
 				return file != null ? new TextAsset(File.ReadAllBytes(file), leaf) : null;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))

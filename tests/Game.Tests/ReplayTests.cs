@@ -1,0 +1,102 @@
+// Job 5, record and play back a replay: BrakesReplayManager records a run of moving rigidbodies into a BrakesReplay, which is saved to memory, loaded into a new replay and played back.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ReplayTests
+	{
+		static Vehicle MakeVehicle()
+		{
+			// Inactive, so the prefab lookups in Awake do not run; the replay only needs the bodies.
+			GameObject car = new GameObject("Car");
+			car.SetActive(false);
+			Vehicle vehicle = car.AddComponent<Vehicle>();
+			vehicle.rBody = new GameObject("Body").AddComponent<Rigidbody>();
+			GameObject driverObject = new GameObject("Driver");
+			driverObject.SetActive(false);
+			vehicle.myDriver = driverObject.AddComponent<Driver>();
+			vehicle.myDriver.pelvis = new GameObject("Pelvis").AddComponent<Rigidbody>();
+			vehicle.myDriver.limbs = new Rigidbody[] { vehicle.myDriver.pelvis, new GameObject("Arm").AddComponent<Rigidbody>() };
+			GameManager.instance.playerVehicle = vehicle;
+			return vehicle;
+		}
+
+		static Vector3 Path(int frame)
+		{
+			return new Vector3(frame * 0.5f, 100f - frame * frame * 0.02f, frame * 0.1f);
+		}
+
+		// Records a run of the given number of frames and answers the replay.
+		static BrakesReplay Record(int frames)
+		{
+			EngineLoop.Reset();
+			Application.dataRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-replay-" + Guid.NewGuid().ToString("N"));
+			GameData.Load();
+			new GameObject("Global").AddComponent<Global>();
+			GameObject managerObject = new GameObject("GameManager");
+			managerObject.SetActive(false);
+			GameManager.instance = managerObject.AddComponent<GameManager>();
+			Vehicle vehicle = MakeVehicle();
+			BrakesReplayManager.Create();
+
+			BrakesReplayManager.StartRun();
+			BrakesReplayManager.NotifyOnGameStart();
+			for (int i = 0; i < frames; i++)
+			{
+				vehicle.rBody.position = Path(i);
+				vehicle.inputvalue = (i % 10) * 0.05f;
+				EngineLoop.Step();
+			}
+			BrakesReplayManager.NotifyOnGameEnd();
+			return BrakesReplayManager.currentReplay;
+		}
+
+		[Fact]
+		public void RecordedRunSavesLoadsAndPlaysBackTheSamePositions()
+		{
+			byte[] data = Record(30).SaveDataToMemory();
+
+			BrakesReplay replay = new BrakesReplay();
+			Assert.True(replay.LoadDataFromMemory(data, false));
+			Vehicle vehicle = MakeVehicle();
+			replay.SetupPlayerVehicle(false);
+			replay.Start(0f);
+			// The last frames finish the playback, which hands the car back to the crash effects.
+			for (int i = 0; i < 25; i++)
+			{
+				EngineLoop.Step();
+				replay.Update();
+				Assert.True(Vector3.Distance(Path(i), vehicle.rBody.position) < 0.01f, i + ": " + vehicle.rBody.position);
+				Assert.Equal((i % 10) * 0.05f, vehicle.inputvalue, 3);
+			}
+		}
+
+		[Fact]
+		public void ReplaySavedWithOtherRulesReportsTheRulesHashError()
+		{
+			BrakesReplay recorded = Record(10);
+			recorded.worldBuilderInfo.rulesHash = "0123456789abcdef0123456789abcdef";
+			byte[] data = recorded.SaveDataToMemory();
+
+			BrakesReplay replay = new BrakesReplay();
+			Assert.False(replay.LoadDataFromMemory(data, true));
+			Assert.Equal(BaseReplay.Error.RulesHashError, replay.GetError());
+		}
+
+		[Fact]
+		public void RunOfMoreThan32767FramesLoadsBack()
+		{
+			// About 9 minutes at 60 frames a second; the count is saved as an unsigned 16 bit value and
+			// the steering frames are read back by it.
+			byte[] data = Record(32800).SaveDataToMemory();
+
+			BrakesReplay replay = new BrakesReplay();
+			Assert.True(replay.LoadDataFromMemory(data, false), replay.GetError().ToString());
+			Assert.Equal(32800, replay.frameCount);
+		}
+	}
+}
