@@ -95,7 +95,7 @@ public class ChallengeScreen : MonoBehaviour
         vehicleName.text = vehicle.getVehicleName();
 
         CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(replay.costumeID);
-        // Driver 0 (Faily) takes the male costume preview, any other driver the female one.
+        // Driver 0 (Phil) takes the male costume preview, any other driver the female one.
         ItemPreviewSystem.ItemType costumeType = (replay.driverID == 0) ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
         costumeRender.sprite = ItemPreviewSystem.instance.RenderSprite(costumeType, costume.index);
         costumeName.text = costume.label;

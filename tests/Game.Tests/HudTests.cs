@@ -1,13 +1,11 @@
 // The HUD overlay (CommonScreen): its coin counter starts at GameData's total and, coin by coin as CoinBlinger's reward coins land, catches up with the coins GameData was given.
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-	public class HudTests
+	public class HudTests : EngineTest
 	{
 		static T Child<T>(Transform parent, string name) where T : Component
 		{
@@ -52,8 +50,6 @@ namespace Game.Tests
 		[Fact]
 		public void CoinCounterFollowsGameDataAsRewardCoinsLand()
 		{
-			EngineLoop.Reset();
-			Application.dataRoot = Path.Combine(Path.GetTempPath(), "game-hud-" + Guid.NewGuid().ToString("N"));
 			GameData.Load();
 			GameData.ResetSessionStats();
 			GameData.AddPresentCoins(15);

@@ -1,20 +1,17 @@
 // Job 13, missions and stats: BrakesGlobal.Create runs DraranorCompassWrapper.Setup, a round's stats complete missions of missions.json, and their coins reach GameData's saved total.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
 {
-	public class MissionsTests
+	public class MissionsTests : EngineTest
 	{
 		[Fact]
 		public void RoundStatsCompleteMissionsAndPayCoinsIntoTheSave()
 		{
-			EngineLoop.Reset();
-			Application.dataRoot = Path.Combine(Path.GetTempPath(), "game-missions-" + Guid.NewGuid().ToString("N"));
 			// The scene's event system, which Gamepad looks for.
 			new GameObject("EventSystem").AddComponent<EventSystem>();
 			GameData.Load();
