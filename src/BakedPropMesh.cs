@@ -171,9 +171,13 @@ public class BakedPropMesh : MonoBehaviour
         // any future instances can use the already baked meshes.
         if (!meshBaked)
         {
-            // If every group came out empty, bakedMeshes is still null here and the loop below
-            // would dereference it.
             bakeConfig.AddMeshes(ThemeInfo.current.name, propName, bakedMeshes);
+        }
+
+        // Nothing was baked for this prop: its renderers and LODs stay as they are.
+        if (bakedMeshes == null)
+        {
+            return;
         }
 
         // Populate LODGroup structure with list of renderers.

@@ -57,9 +57,7 @@ public class ChestDialog : MonoBehaviour
 
     public void EnableRewardImages()
     {
-        // This random pick does not use vehicleIndex.
-        int index = UnityEngine.Random.Range(0, rewardImages.Length);
-        rewardImages[index].sprite = vehicleSprite;
+        rewardImages[vehicleIndex].sprite = vehicleSprite;
         foreach (var rewardImage in rewardImages)
             rewardImage.gameObject.SetActive(true);
     }
@@ -137,7 +135,7 @@ public class ChestDialog : MonoBehaviour
             }
             else
             {
-                btnContinue.GetComponentInChildren<Text>().text = "继续游戏";
+                btnContinue.GetComponentInChildren<Text>(true).text = "继续游戏";
             }
 
             btnContinue.gameObject.SetActive(true);

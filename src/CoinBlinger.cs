@@ -230,12 +230,8 @@ public class CoinBlinger : MonoBehaviour
 
             if (amount > 50)
             {
-                coin.coinValue = amount / 50;
-
-                // activeCoins counts every coin in flight, so this reset to 1 depends on coins
-                // left over from earlier spawns.
-                if (activeCoins == 75)
-                    coin.coinValue = 1;
+                // The first amount % 50 coins carry one more, so the 50 add up to the amount.
+                coin.coinValue = amount / 50 + (i < amount % 50 ? 1 : 0);
             }
         }
 

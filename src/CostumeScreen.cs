@@ -631,7 +631,7 @@ public class CostumeScreen : MonoBehaviour
 				GameData.Save();
 				Analytics.CoinsForProductEvent("Purchased", info.GetId());
 			}
-			UpdateState();
+			Refresh();
 			ToggleTransactionStatusText(true);
 		}
 		);

@@ -137,7 +137,7 @@ public class CrashCam : MonoBehaviour
         if (BrakesReplayManager.PlayingReplay() == true)
             rate = ghostLookAtRate;
         else if (GameManager.instance.playerVehicle.myDriver.starsCreated == true)
-            rate = restedTrackRate;
+            rate = restedLookAtRate;
         
         // The aim point is smoothed, so the camera's rotation lags behind the target.
         targetVector = Vector3.Lerp(targetVector, (target.position + targetOffset), Time.deltaTime * rate);

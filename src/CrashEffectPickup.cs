@@ -100,10 +100,10 @@ public class CrashEffectPickup : Pickup
 		if (num == -1)
 		{
 			num = selectionIndex;
-		}
-		if (onHandleSetReplayCrashEffect != null)
-		{
-			onHandleSetReplayCrashEffect(selectionIndex);
+			if (onHandleSetReplayCrashEffect != null)
+			{
+				onHandleSetReplayCrashEffect(selectionIndex);
+			}
 		}
 		GameManager.instance.playerVehicle.myDriver.AddCrashEffect(effects[num].name, GameManager.instance.playerVehicle.crashed && other.gameObject.layer == driverLayer);
 		base.OnCollected(other);

@@ -233,10 +233,10 @@ public class Cutscene : MonoBehaviour
                 if (shots[s].moveVehicle && !shots[s].vehicleMoved && currentShotTime >= shots[s].startMoveTime)
                 {
                     // Moves the car only once per shot because of vehicleMoved. It also turns off
-                    // attract mode and launches the car forward at its start velocity.
+                    // attract mode and launches the car forward at the shot's start velocity.
                     playerVehicle.MoveVehicle(shots[s].moveVehicleXForm.position, shots[s].moveVehicleXForm.rotation);
                     playerVehicle.attractMode = false;
-                    playerVehicle.rBody.velocity = playerVehicle.transform.forward * playerVehicle.startVelocity;
+                    playerVehicle.rBody.velocity = playerVehicle.transform.forward * shots[s].movedStartVelocity;
 
                     shots[s].vehicleMoved = true;
                 }

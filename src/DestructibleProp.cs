@@ -178,9 +178,7 @@ public class DestructibleProp : MonoBehaviour
 				forceVector = rigidbody.velocity;
 				forceVector.y += 3;
 			}
-			// The rotation test is inverted: with useTransformRotation on, the particles get no
-			// rotation.
-			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? Quaternion.identity : effect.location.rotation, forceVector);
+			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? effect.location.rotation : Quaternion.identity, forceVector);
 			var main = particle.main;
 			// Sets one colour: the minimum start colour times the tint.
 			main.startColor = main.startColor.colorMin * effect.particleTint;
@@ -204,7 +202,7 @@ public class DestructibleProp : MonoBehaviour
 	{
 		foreach(var effect in effects) 
         {
-			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? Quaternion.identity : effect.location.rotation);
+			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? effect.location.rotation : Quaternion.identity);
 			var main = particle.main;
 			main.startColor = main.startColor.colorMin * effect.particleTint;
 			if (effect.material != null)

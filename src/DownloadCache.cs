@@ -486,7 +486,7 @@ public class DownloadCache
         bool expiresExplicit = true;
         DateTime expiryDate = DateTime.MinValue;
 
-        string cacheHdr = http.response.GetResponseHeader("Cache-Control");
+        string cacheHdr = http.response.Headers["Cache-Control"];
         if (cacheHdr != null)
         {
             // Process cache-control directives
@@ -524,7 +524,7 @@ public class DownloadCache
         {
             // Consider Expires header when no cache-control was found or it gave no max-age
             // Expiry time in GMT
-            if (http.response.GetResponseHeader("Expires") is string expiry)
+            if (http.response.Headers["Expires"] is string expiry)
             {
                 cached = true;
                 if (DraranorHttp.TryParseDate(expiry, out expiryDate))

@@ -295,6 +295,7 @@ public class DraranorMessages
 
 		void xPromo(Action sender)
 		{
+			XPromo.instance.ClearCache();
 			XPromo.instance.Set(sender.data);
 			XPromo.instance.SaveToCache(sender.data);
 		}

@@ -649,11 +649,9 @@ public class Driver : MonoBehaviour
 				{
 					if (myVehicle.lastInputvalue < 0)
 					{
-						// Because the next check is an if/else rather than else-if, negative input
-						// also runs the decay toward 0 in the same frame.
 						currentRiderBlendValue = Mathf.Lerp(currentRiderBlendValue, -1, Time.deltaTime * 10);
 					}
-					if (myVehicle.lastInputvalue > 0)
+					else if (myVehicle.lastInputvalue > 0)
 					{
 						currentRiderBlendValue = Mathf.Lerp(currentRiderBlendValue, 1, Time.deltaTime * 10);
 					}

@@ -38,11 +38,10 @@ public class DriverHeadLook : MonoBehaviour {
 	void LateUpdate () {
 		if (GameManager.gameStarted)
 			DisableHeadTracking();
-
-		if (target == null)
+		else if (target == null)
 			enabled = false;
-
-		xForm.LookAt(target);
+		else
+			xForm.LookAt(target);
 	}
 
 	void DisableHeadTracking()

@@ -115,6 +115,7 @@ public class DynamicDialog
     	string header = popup.GetHead();
     	string message = popup.GetBody();
    	
+		Sprite icon = null;
 		if (!string.IsNullOrEmpty(popup.icon.url)) {
     	    // start downloading the image for it
     	    DraranorMessages.imageCache.FetchSprite(popup.icon.url, sprite => {
@@ -123,6 +124,7 @@ public class DynamicDialog
     	        if (this == null) {
     	            return;
     	        }
+		        icon = sprite;
 		        messageImg.Set(sprite, popup.icon.sdf);
 	        });
 	    }
@@ -148,9 +150,9 @@ public class DynamicDialog
 	    };
         
         string[] buttonLabels = Array.ConvertAll(popup.buttonLabels, label => Translation.Str(label));
-		// A null image is passed here on purpose, so the field stays hidden until the fetched
-		// sprite arrives.
-		Show(header, message, null, popup.icon.sdf, onClick, buttonLabels);
+		// The icon is there if the fetch answered at once from the texture cache; otherwise the
+		// field stays hidden until the fetched sprite arrives.
+		Show(header, message, icon, popup.icon.sdf, onClick, buttonLabels);
 	}
 	
 	public void Dismiss()

@@ -641,7 +641,7 @@ public class GameManager : MonoBehaviour {
 			forceUpdate = true;
 
 		orientation = (screenResolution.x > screenResolution.y) ?
-			ScreenOrientation.LandscapeRight : ScreenOrientation.Portrait;
+			ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
 		if (!forceUpdate && orientation == lastOrientation)
 			return;
 

@@ -695,6 +695,10 @@ using Random = UnityEngine.Random;
 			shareMenuRoot.Find("ReplayKit").gameObject.SetActive(false);
 			shareMenuRoot.Find("ToLeaderboards").gameObject.SetActive(false);
 			GameObject replayShareBtn = shareMenuRoot.Find("ShareReplay").gameObject;
+			if(allowReplaysAndChallenges)
+				replayShareBtn.GetComponent<Button>().onClick.AddListener(ShareReplayViaLink);
+			replayShareBtn.SetActive(allowReplaysAndChallenges);
+			EvaluateShareMenu();
 
 		}
 

@@ -378,7 +378,7 @@ public static class GameServices
             // ToDictionary does not write the multiplier back out.
             if (dict.TryGetValue("multiplier", out val))
             {
-                this.multiplier = (double)val;
+                this.multiplier = Convert.ToDouble(val);
                 usingRankingMultiplier = true;
             }
         }
@@ -721,6 +721,8 @@ public static class GameServices
     private static StatsCollection statsCollection_;
     private static User user_;
     private static Queue<StatMod> statMods_;
+    // The clock that the day, week and month keys and the set windows are read from.
+    internal static Func<DateTime> utcNow = () => DateTime.UtcNow;
 
     public static float GetRankMultiplier(int rank)
     {
@@ -827,9 +829,9 @@ public static class GameServices
         var stats = DraranorCompass.GetStats();
         if (stats != null)
         {
-            var now = DateTime.UtcNow;
+            var now = utcNow();
             // Same day key as in ApplyStatMods, so imported stats count as already touched today.
-            long day = now.DayOfYear + now.Year * 365;
+            long day = now.Ticks / TimeSpan.TicksPerDay;
             foreach (var stat in stats)
             {
                 UserStat us = new UserStat();
@@ -889,8 +891,8 @@ public static class GameServices
     /// </summary>
     private static void ApplyStatMods()
     {
-        var now = DateTime.UtcNow;
-        long day = now.DayOfYear + now.Year * 365;
+        var now = utcNow();
+        long day = now.Ticks / TimeSpan.TicksPerDay;
         while (statMods_.Count > 0)
         {
             var mod = statMods_.Dequeue();
@@ -955,12 +957,12 @@ public static class GameServices
                     usd.value_ += 1;
                 }
                 // The streak grows only when the last update was exactly one day key earlier.
-                // Same-day updates reach the branch below and keep it at 1.
+                // Same-day updates keep it; after a missed day it starts again at 1.
                 if (usds.roundDay_ == day - 1)
                 {
                     usds.value_++;
                 }
-                else if (usds.roundDay_ > day - 1)
+                else if (usds.roundDay_ < day - 1)
                 {
                     usds.value_ = 1;
                 }
@@ -1092,7 +1094,7 @@ public static class GameServices
         {
             L = Translation.Get;
         }
-        var now = DateTime.UtcNow;
+        var now = utcNow();
         int setCount = config_.achSets_.Count;
         int achCount = 0;
         for (int i = 0; i < setCount; ++i)
@@ -1114,12 +1116,12 @@ public static class GameServices
                 for (int i = 0; i < achievementCount; ++i)
                 {
                     var ach = set.achievements_[i];
-                    // restructure rewards
+                    // restructure rewards: those of the player's rank, the ones ProcessAchievements grants
                     string[] rewardIds = new string[ach.rewards_.Count];
-                    rewardIds = Array.ConvertAll(ach.rewards_.ToArray(), a => a.rewardId_);
+                    rewardIds = Array.ConvertAll(ach.rewards_.FindAll(a => a.rankId_ == user_.rankId_).ToArray(), a => a.rewardId_);
                     int[] rewardQtys = new int[ach.rewards_.Count];
                     // Quantities are narrowed to int for display.
-                    rewardQtys = Array.ConvertAll(ach.rewards_.ToArray(), a => (int) a.qty_);
+                    rewardQtys = Array.ConvertAll(ach.rewards_.FindAll(a => a.rankId_ == user_.rankId_).ToArray(), a => (int) a.qty_);
 
                     // accumulate ratios
                     if (uac != null && uac.achs_.ContainsKey(ach.id_))
@@ -1151,8 +1153,10 @@ public static class GameServices
                                             ratio.Add((float)stat.value_ / (float)cond.value_);
                                             break;
                                         case Comparison.Less:
-                                        case Comparison.LessEqual:
                                             ratio.Add(stat.value_ < cond.value_ ? 1 : 0);
+                                            break;
+                                        case Comparison.LessEqual:
+                                            ratio.Add(stat.value_ <= cond.value_ ? 1 : 0);
                                             break;
                                         case Comparison.NotEqual:
                                             ratio.Add(stat.value_ != cond.value_ ? 1 : 0);
@@ -1183,12 +1187,11 @@ public static class GameServices
 
     private static void ProcessAchievements()
     {
-        var now = DateTime.UtcNow;
+        var now = utcNow();
         int year = now.Year;
-        // Day key is DayOfYear + Year * 365, not a calendar date. For 1 February 2024 it is 32 +
-        // 2024 * 365 = 738792. Within one year, consecutive days differ by exactly 1, which the
-        // streak logic relies on.
-        long day = now.DayOfYear + year * 365;
+        // Day key is the count of whole days since 1 January of year 1, so consecutive days differ
+        // by exactly 1, across years too, which the streak logic relies on.
+        long day = now.Ticks / TimeSpan.TicksPerDay;
         // This week number counts from the start of the year only (1 to 54). It holds no year, so
         // it is compared only for equality with the stored value.
         long week = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(now, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);

@@ -388,7 +388,7 @@ public static class IAP
     }
     #endregion
 
-    static AppReceipt ParseReceipt(byte[] data, uint cursor, uint maxlength)
+    internal static AppReceipt ParseReceipt(byte[] data, uint cursor, uint maxlength)
     {
         BerNode raw = new BerNode();
         raw.Parse(data, cursor, maxlength);

@@ -82,13 +82,12 @@ public class InputManager : MonoBehaviour {
 		//DPAD
 		if (!steering){
 
-            steeringInputValue = Gamepad.GetAxis(Gamepad.Axis.D_PAD_X);
+            float dpadInput = Gamepad.GetAxis(Gamepad.Axis.D_PAD_X);
 
-			// The D-pad value is read then ramped from as the start point; the 0.2 dead zone
-			// ignores small drift.
-			if (Mathf.Abs(steeringInputValue) > .2f){
+			// The 0.2 dead zone ignores small drift.
+			if (Mathf.Abs(dpadInput) > .2f){
                 
-				if (steeringInputValue < 0){
+				if (dpadInput < 0){
 					TurnLeft();
 				}
 				else{

@@ -86,7 +86,7 @@ public class NotificationArea : MonoBehaviour
                 playSoundNotifications.Add(note);
         }
 
-        if (playSoundNotifications.Count > 0)
+        if (playSoundNotifications.Count > 0 && !playSoundNotifications.Exists(n => FindStubForNotification(n) != null))
         {
             var addSound = playSoundNotifications[UnityEngine.Random.Range(0, playSoundNotifications.Count)];
             AddStub(addSound);

@@ -72,6 +72,7 @@ public class PauseScreen : MonoBehaviour {
   void OnEnable () {
     //first button for navigation
     Gamepad.SetFirstButtonForNavigation(resumeButton);
+    soundImage.sprite = AudioManager.instance.IsSoundEnabled() ? soundOn : soundOff;
     //auto resume if muted
     if (GameManager.muted) {
       // When muted, the screen resumes as soon as it is shown, so the pause screen never stays

@@ -206,21 +206,10 @@ public static class Persist
 		byte[] fileData = null;
 		LoadDataFromPath(filePath, delegate(Stream input)
 		{
-			// Sizes the buffer from the remaining length, which assumes the stream reports Length;
-			// a loop is used because one Read may return fewer bytes than asked.
-			byte[] bytes = new byte[input.Length - input.Position];
-			int offset = 0;
-			do
-			{
-				int numBytesRead = input.Read(bytes, offset, bytes.Length - offset);
-				if (numBytesRead <= 0)
-				{
-					break;
-				}
-				offset += numBytesRead;
-			}
-			while (offset < bytes.Length);
-			fileData = bytes;
+			// Read to the end: a CryptoStream reports no Length.
+			var bytes = new MemoryStream();
+			input.CopyTo(bytes);
+			fileData = bytes.ToArray();
 			return true;
 		}, encrypted);
 

@@ -66,7 +66,7 @@ public class RandomPropField : MonoBehaviour {
 			top.x++;
 			top.z++;
 			minTile = 0;
-			// Tiles are 2 units apart; a box 10 wide with gridSize 2 gives (10 - 2) / 2 = 4, so
+			// Tiles are gridSize units apart; a box 10 wide with gridSize 2 gives (10 - 2) / 2 = 4, so
 			// tiles 0 to 4.
 			maxTile = Mathf.RoundToInt(areaBox.bounds.size.x - gridSize) / gridSize;
 			maxLength = areaBox.bounds.size.y;
@@ -98,7 +98,7 @@ public class RandomPropField : MonoBehaviour {
 						// block tiles here.
 						if (offset.z >= -2)
 						{
-							var miniTile = Mathf.RoundToInt(offset.x / 2f);
+							var miniTile = Mathf.RoundToInt(offset.x / gridSize);
 							tileRangeSet.Remove(miniTile - 1, miniTile + 1);
 						}
 					}
@@ -141,8 +141,7 @@ public class RandomPropField : MonoBehaviour {
 				var go = WorldBuilder.instance.GetProp(propName);
 				go.transform.SetParent(transform);
 
-				// Tile and row indices are always spaced 2 units, whatever gridSize is.
-				Vector3 position = top + new Vector3(tile * 2f, 0f, step * 2f);
+				Vector3 position = top + new Vector3(tile * gridSize, 0f, step * gridSize);
 				RaycastHit rayHit;
 				if (snapToGround && Physics.Raycast(position + Vector3.up * maxLength, -Vector3.up, out rayHit, maxLength))
 				{
@@ -188,7 +187,7 @@ public class RandomPropField : MonoBehaviour {
 				foreach (var go in newProps)
 				{
 					// Calculate the tile these props fell on by using grid snapping math.
-					int slot = Mathf.RoundToInt(((go.transform.position - top).x) / 2f);
+					int slot = Mathf.RoundToInt(((go.transform.position - top).x) / gridSize);
 					// Exclude surrounding tiles.
 					tileRangeSet.Remove(slot - 1, slot + 1);
 				}

@@ -19,9 +19,9 @@ public class ReviveStartScreen : MonoBehaviour
         TimeScaleController.instance.Pause();
 
         timeRemaining = 3f;
-        // Starting at 2 makes the first frame differ from (int)3, so "3" is shown and a tick plays
-        // right away.
-        lastTimeSet = 2;
+        // Starting at 3, the first value to differ is (int)2.9x, so "3" is shown first, with one
+        // tick.
+        lastTimeSet = 3;
 
 	}
 

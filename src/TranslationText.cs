@@ -213,6 +213,7 @@ public class Translation
                 }
             case SystemLanguage.Czech: { return "cs"; }
             case SystemLanguage.Chinese: { return "zh-CN"; }
+            case SystemLanguage.ChineseSimplified: { return "zh-CN"; }
             case SystemLanguage.Japanese: { return "ja"; }
             case SystemLanguage.French: { return "fr"; }
             case SystemLanguage.German: { return "de"; }

@@ -40,6 +40,7 @@ public class VehicleAbilityManager : MonoBehaviour
         public float defaultDuration;
         public float duration;
         private float currentDuration;
+        private bool doubled;
 
         public VehicleAbility(Vehicle.Ability t, float d)
         {
@@ -67,7 +68,11 @@ public class VehicleAbilityManager : MonoBehaviour
         /// </summary>
         public float NormalizedTimeRemaining() => currentDuration / duration;
 
-        public virtual void DoublePower() => duration = defaultDuration * 2;
+        public virtual void DoublePower()
+        {
+            doubled = true;
+            duration = defaultDuration * 2;
+        }
         /// <summary>
         /// Also true after an ad or replay activation changes duration, not only after DoublePower.
         /// </summary>
@@ -119,7 +124,7 @@ public class VehicleAbilityManager : MonoBehaviour
 
         public virtual void Reset()
         {
-            duration = defaultDuration;
+            duration = doubled ? defaultDuration * 2 : defaultDuration;
             currentDuration = duration;
             active = false;
         }

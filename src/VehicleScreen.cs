@@ -644,9 +644,7 @@ public class VehicleScreen : MonoBehaviour
 
 
 		bool bShowUseButton = GameData.GetVehicleAvailable(info.index);
-		// Always false, so the buy button and price text stay hidden and unowned vehicles may show
-		// the availability note instead.
-		bool canPurchase = false;
+		bool canPurchase = info.GetCanPurchaseWithCoins();
 
 		buyButtonObj.SetActive(!bShowUseButton && canPurchase);
 		availabilityNote.SetActive(!bShowUseButton && !canPurchase && bShouldShowAvailabilityNote);
@@ -695,7 +693,7 @@ public class VehicleScreen : MonoBehaviour
 			}
 			// Runs before the status text is shown again, because UpdateState hides it and can
 			// jump to the owned category.
-			UpdateState();
+			Refresh();
 			ToggleTransactionStatusText(true);
 		});
 	}

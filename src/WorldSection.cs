@@ -16,7 +16,7 @@ public class WorldSection : MonoBehaviour
 	public static event Action<WorldSection> AddScoreMarker;
 
 	/// <summary>
-	/// Rows, 2 units apart, that a prop field without its own area fills along this section.
+	/// Rows, gridSize apart (2 by default), that a prop field without its own area fills along this section.
 	/// </summary>
 	public int sectionSteps;
 

@@ -138,8 +138,7 @@ public class XPromo
     public void DownloadImage(string url)
     {
         string filePathImage = GetPath() + "image";
-        // A cached image is always reused, even if the URL has changed, until ClearCache removes
-        // it.
+        // A cached image is reused until ClearCache removes it, as a new promotion does.
         if (File.Exists(filePathImage)) {
             LoadImage(File.ReadAllBytes(filePathImage));
         } else {

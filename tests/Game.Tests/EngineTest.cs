@@ -18,10 +18,10 @@ namespace Game.Tests
 			Translation.androidSavePath = null;
 		}
 
+		// The data root is left in the temp folder: the game's saves finish on worker threads.
 		public virtual void Dispose()
 		{
 			EngineLoop.Reset();
-			try { Directory.Delete(dataRoot, true); } catch (IOException) { }
 		}
 	}
 }

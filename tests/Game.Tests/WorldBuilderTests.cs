@@ -1,5 +1,6 @@
 // Job 4, generate the world from rules: WorldBuilder produces the section sequence from the seed and the Rules text assets.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,48 @@ namespace Game.Tests
 			Assert.True(world.Count > 1);
 			Assert.Equal(world, Build(7));
 			Assert.NotEqual(world, Build(8));
+		}
+
+		[Fact]
+		public void PropFieldSpreadsItsPropsOverItsWholeBoxAtItsGridSize()
+		{
+			EngineLoop.Reset();
+			ThemeInfo.SetTheme(0);
+			WorldBuilder.propRulesHash = null;
+			// The rock props as the Props folder would hold them.
+			var prefabs = (Dictionary<string, GameObject>)typeof(WorldBuilder).GetField("propPrefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			foreach (string name in new string[] { "Boulder", "Stone" })
+			{
+				prefabs[name] = new GameObject(name);
+				prefabs[name].SetActive(false);
+			}
+			new GameObject("WorldBuilder").AddComponent<WorldBuilder>();
+			WorldSection section = new GameObject("Section").AddComponent<WorldSection>();
+			GameObject fieldObject = new GameObject("Field");
+			fieldObject.SetActive(false);
+			fieldObject.transform.SetParent(section.transform, false);
+			fieldObject.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 20f);
+			RandomPropField field = fieldObject.AddComponent<RandomPropField>();
+			field.axiom = "Rock";
+			field.min = 1;
+			field.max = 1;
+			field.gridSize = 4;
+			fieldObject.SetActive(true);
+			section.Generate(3);
+			WorldBuilder.ThemeTearDown();
+
+			// Five rows 4 apart from the box's near edge, each prop inside the box (-10 to 10).
+			var rows = new HashSet<float>();
+			float maxX = -10f;
+			foreach (Transform prop in fieldObject.transform)
+			{
+				Vector3 p = prop.position;
+				Assert.True(p.x > -10f && p.x < 10f && p.z > -10f && p.z < 10f, p.ToString());
+				rows.Add(p.z);
+				maxX = Mathf.Max(maxX, p.x);
+			}
+			Assert.Equal(new HashSet<float> { -9f, -5f, -1f, 3f, 7f }, rows);
+			Assert.True(maxX > 0f, "props only in the near half across: " + maxX);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJavaRunnable): a device with an activity, its folders and an SDK level; every other Java class or call answers its type's default and does nothing.
+// Stand-in for the Unity engine's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJavaRunnable): a device with an activity, its folders and an SDK level, and intents whose setters answer the intent; every other Java class or call answers its type's default and does nothing.
 using System;
 using System.IO;
 
@@ -38,6 +38,8 @@ namespace UnityEngine
 			}
 			else if (filePath != null && (methodName == "getAbsolutePath" || methodName == "getPath"))
 				answer = filePath;
+			else if (className == "android.content.Intent" && (methodName == "addFlags" || methodName == "setType" || methodName == "putExtra"))
+				answer = this;
 			if (answer is ReturnType)
 				return (ReturnType)answer;
 			return default(ReturnType);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Input, Touch, TouchPhase and KeyCode. Nothing is pressed or touched unless the host or a
-// test sets it: Input.SetKey, SetButton, SetMouseButton, SetAxis, SetMousePosition, SetTouches, SetAcceleration.
+// test sets it: Input.SetKey, SetButton, SetMouseButton, SetAxis, SetMousePosition, SetTouches, SetAcceleration,
+// SetJoystickNames.
 // A key, button or mouse button set down (or up) reads as "Down" (or "Up") until the end of the next frame EngineLoop.Step runs.
 using System;
 using System.Collections.Generic;
@@ -151,6 +152,7 @@ namespace UnityEngine
 		static Touch[] s_Touches = new Touch[0];
 		static Vector3 s_MousePosition;
 		static Vector3 s_Acceleration;
+		static string[] s_JoystickNames = new string[0];
 
 		public static bool multiTouchEnabled { get; set; } = true;
 
@@ -228,6 +230,14 @@ namespace UnityEngine
 		public static void SetAcceleration(Vector3 acceleration)
 		{
 			s_Acceleration = acceleration;
+		}
+
+		/// <summary>
+		/// Sets the names of the connected joysticks (an empty name is a free slot).
+		/// </summary>
+		public static void SetJoystickNames(params string[] names)
+		{
+			s_JoystickNames = names != null ? (string[])names.Clone() : new string[0];
 		}
 
 		// ---- what the game reads ----
@@ -363,7 +373,7 @@ namespace UnityEngine
 
 		public static string[] GetJoystickNames()
 		{
-			return new string[0];
+			return (string[])s_JoystickNames.Clone();
 		}
 
 		public static void ResetInputAxes()
@@ -391,6 +401,7 @@ namespace UnityEngine
 			s_Touches = new Touch[0];
 			s_MousePosition = new Vector3(0f, 0f, 0f);
 			s_Acceleration = new Vector3(0f, 0f, 0f);
+			s_JoystickNames = new string[0];
 		}
 	}
 }

@@ -1,0 +1,214 @@
+// Job 6, challenge a shared replay: ChallengeScreen takes a replay from the "replays" DownloadCache, loads it and hands it on as the ghost to race, or reports why it cannot.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ChallengeTests : EngineTest
+	{
+		string exceptions = "";
+
+		public ChallengeTests()
+		{
+			typeof(ChallengeScreen).GetField("replayFilesCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Application.logMessageReceived += OnLog;
+		}
+
+		public override void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			base.Dispose();
+			typeof(ChallengeScreen).GetField("replayFilesCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			ChallengeScreen.instance = null;
+			AudioManager.instance = null;
+			Fader.instance = null;
+		}
+
+		void OnLog(string condition, string stackTrace, LogType type)
+		{
+			if (type == LogType.Exception)
+				exceptions += condition + "\n";
+		}
+
+		/// <summary>
+		/// Makes the objects along path under root, as the prefab holds them, and gives the last one a T.
+		/// </summary>
+		internal static T Make<T>(Transform root, string path) where T : Component
+		{
+			foreach (string name in path.Split('/'))
+			{
+				Transform child = root.Find(name);
+				if (child == null)
+				{
+					child = new GameObject(name).transform;
+					child.SetParent(root, false);
+				}
+				root = child;
+			}
+			T component = root.GetComponent<T>();
+			return component != null ? component : root.gameObject.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// The shared DynamicDialog popup under parent, with two option buttons; it finds its texts while shown.
+		/// </summary>
+		internal static Text MakeDynamicDialog(Transform parent)
+		{
+			PopupDialog popup = Make<PopupDialog>(parent, "DynamicDialog");
+			Make<Text>(popup.transform, "Dialog/Header/Text");
+			Make<Image>(popup.transform, "Dialog/Content/ImageField/Image");
+			Make<Image>(popup.transform, "Dialog/Content/ImageField/SDF");
+			Make<Text>(popup.transform, "Dialog/Options/First/Text");
+			Make<Text>(popup.transform, "Dialog/Options/Second/Text");
+			return Make<Text>(popup.transform, "Dialog/Content/Text");
+		}
+
+		/// <summary>
+		/// The player's car as GameManager holds it, and a replay set up to record it.
+		/// </summary>
+		internal static BrakesReplay MakeReplay()
+		{
+			GameData.Load();
+			new GameObject("Global").AddComponent<Global>();
+			GameObject managerObject = new GameObject("GameManager");
+			managerObject.SetActive(false);
+			GameManager.instance = managerObject.AddComponent<GameManager>();
+			GameObject car = new GameObject("Car");
+			car.SetActive(false);
+			Vehicle vehicle = car.AddComponent<Vehicle>();
+			vehicle.rBody = new GameObject("Body").AddComponent<Rigidbody>();
+			GameObject driver = new GameObject("Driver");
+			driver.SetActive(false);
+			vehicle.myDriver = driver.AddComponent<Driver>();
+			vehicle.myDriver.pelvis = new GameObject("Pelvis").AddComponent<Rigidbody>();
+			vehicle.myDriver.limbs = new Rigidbody[] { vehicle.myDriver.pelvis };
+			GameManager.instance.playerVehicle = vehicle;
+			BrakesReplayManager.Create();
+
+			BrakesReplay replay = new BrakesReplay();
+			replay.SetupPlayerVehicle(true);
+			replay.distance = 250f;
+			return replay;
+		}
+
+		static void PutInReplaysCache(string id, byte[] data)
+		{
+			string folder = DownloadCache.GetPersistantDataDirectory() + "/replays/";
+			Directory.CreateDirectory(folder);
+			File.WriteAllBytes(folder + id + DownloadCache.DATA_FILE_EXT, data);
+		}
+
+		Text dialogText;
+
+		/// <summary>
+		/// The challenge screen with its info popup, loading feedback and the dialog beside it.
+		/// </summary>
+		ChallengeScreen MakeScreen()
+		{
+			Transform canvas = new GameObject("Canvas").transform;
+			dialogText = MakeDynamicDialog(canvas);
+			GameObject screenObject = new GameObject("ChallengeScreen");
+			screenObject.SetActive(false);
+			screenObject.transform.SetParent(canvas, false);
+			Transform t = screenObject.transform;
+			screenObject.AddComponent<CanvasGroup>();
+			Make<Text>(t, "Feedback/Dialog/Text");
+			foreach (string item in new string[] { "Equipped/Vehicle", "Equipped/Costume", "Info/Distance", "Info/Theme" })
+			{
+				Make<Image>(t, "Root/Dialog/" + item + "/Image");
+				Make<Text>(t, "Root/Dialog/" + item + "/Text");
+			}
+			Make<PopupDialog>(t, "Root").gameObject.SetActive(false);
+			Make<PopupDialog>(t, "Feedback").gameObject.SetActive(false);
+			ChallengeScreen screen = screenObject.AddComponent<ChallengeScreen>();
+			screenObject.SetActive(true);
+			canvas.Find("DynamicDialog").gameObject.SetActive(false);
+
+			// The scene's sound system (no effects set) and fader.
+			GameObject audioObject = new GameObject("AudioManager");
+			audioObject.SetActive(false);
+			AudioManager.instance = audioObject.AddComponent<AudioManager>();
+			Make<Image>(canvas, "Fader").gameObject.AddComponent<Fader>();
+			return screen;
+		}
+
+		/// <summary>
+		/// Runs frames until done, for at most five seconds: the cache reads its file on a worker thread.
+		/// </summary>
+		internal static void StepUntil(Func<bool> done)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(5);
+			while (!done() && DateTime.UtcNow < end)
+			{
+				EngineLoop.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		static void Call(ChallengeScreen screen, string method, object argument)
+		{
+			typeof(ChallengeScreen).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { argument });
+		}
+
+		[Fact]
+		public void CachedReplayIsDownloadedAndRacedAsTheGhost()
+		{
+			PutInReplaysCache("r42", MakeReplay().SaveDataToMemory());
+			ChallengeScreen screen = MakeScreen();
+
+			// The shared link names the replay; the player chooses to race it (popup result 2).
+			Call(screen, "FetchReplayMetaThenShowInfo", "r42");
+			Call(screen, "ResolveChallenge", 2);
+			StepUntil(() => BrakesReplayManager.bChallengeNext);
+
+			Assert.True(BrakesReplayManager.bChallengeNext);
+			Assert.True(BrakesReplayManager.ghostReplay.WasDownloaded);
+			Assert.Equal(250f, BrakesReplayManager.ghostReplay.distance);
+			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
+			Assert.Equal("", exceptions);
+		}
+
+		[Fact]
+		public void ReplayThatCannotLoadReportsWhy()
+		{
+			BrakesReplay replay = MakeReplay();
+			byte[] data = replay.SaveDataToMemory();
+			replay.worldBuilderInfo.rulesHash = "0123456789abcdef0123456789abcdef";
+			PutInReplaysCache("other-rules", replay.SaveDataToMemory());
+			ChallengeScreen screen = MakeScreen();
+
+			// The replay info: a failed fetch, a bad nonce, another major version, a newer minor one.
+			byte[] badNonce = (byte[])data.Clone();
+			badNonce[0] ^= 1;
+			byte[] otherMajor = (byte[])data.Clone();
+			otherMajor[4]++;
+			byte[] newerMinor = (byte[])data.Clone();
+			newerMinor[6]++;
+			object[][] cases = {
+				new object[] { null, "onlinereplays.Unknown" },
+				new object[] { badNonce, "onlinereplays.Unknown" },
+				new object[] { otherMajor, "onlinereplays.versionmajorwrong" },
+				new object[] { newerMinor, "onlinereplays.NewerVersion" },
+			};
+			foreach (object[] c in cases)
+			{
+				Call(screen, "OnReplayDataFetch", c[0]);
+				Assert.Equal(Translation.Get((string)c[1]), dialogText.text);
+				Assert.False(screen.active);
+			}
+
+			// The full replay, made with other world rules, is reported and not handed on.
+			Call(screen, "FetchReplayMetaThenShowInfo", "other-rules");
+			Call(screen, "ResolveChallenge", 1);
+			StepUntil(() => dialogText.text == Translation.Get("onlinereplays.RulesHashError"));
+			Assert.Equal(Translation.Get("onlinereplays.RulesHashError"), dialogText.text);
+			Assert.False(BrakesReplayManager.bReplayNext);
+			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
+			Assert.Equal("", exceptions);
+		}
+	}
+}

@@ -1,0 +1,197 @@
+// Job 7, game over and revive: with no rewarded video the game over screen offers no revive and folds the run into the saved best distance; a revive counts down 3, 2, 1 and resumes from the furthest respawn point.
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class GameOverTests : EngineTest
+	{
+		readonly ExceptionLog log = new ExceptionLog();
+
+		public override void Dispose()
+		{
+			log.Dispose();
+			GameManager.instance = null;
+			GameManager.reviving = false;
+			GameOverScreen.cachedDistance = 0;
+			RespawnPoint.ResetRespawn();
+			base.Dispose();
+		}
+
+		static GameManager MakeGame()
+		{
+			GameManager.instance = Parts.Inactive("GameManager").AddComponent<GameManager>();
+			Vehicle car = Parts.Inactive("Car").AddComponent<Vehicle>();
+			car.rBody = Parts.Add<Rigidbody>(car.transform, "Body");
+			GameManager.instance.playerVehicle = car;
+			return GameManager.instance;
+		}
+
+		// A popup as DynamicDialog reads it.
+		static void MakeDialog(Transform parent, string name)
+		{
+			Transform dialog = Parts.Add<PopupDialog>(parent, name).transform;
+			dialog.gameObject.SetActive(false);
+			Parts.Add<Text>(dialog, "Dialog/Header/Text");
+			Parts.Add<Text>(dialog, "Dialog/Content/Text");
+			Parts.Add<Image>(dialog, "Dialog/Content/ImageField/Image");
+			Parts.Add<Image>(dialog, "Dialog/Content/ImageField/SDF");
+			Parts.Add<Text>(dialog, "Dialog/Options/Ok/Text");
+		}
+
+		static T Ui<T>(Transform root, string path) where T : Component
+		{
+			Parts.Add<RectTransform>(root, path);
+			return Parts.Add<T>(root, path);
+		}
+
+		/// <summary>
+		/// The HUD with the game over screen as the Main scene holds it: its labels and buttons at
+		/// the paths it looks up, the revive dialog and the end-of-round panel.
+		/// </summary>
+		static GameOverScreen MakeGameOverScreen(Transform hud)
+		{
+			MakeDialog(hud, "DynamicDialog");
+			GameObject screenObject = Parts.Node(hud, "GameOverScreen");
+			screenObject.SetActive(false);
+			Transform t = screenObject.transform;
+			screenObject.AddComponent<Animator>();
+			screenObject.AddComponent<CanvasGroup>();
+			foreach (string path in new[] { "Distances/Last", "Distances/Best", "Present/Text" })
+				Ui<Text>(t, path);
+			Parts.Node(t, "Distances/BestDistanceReward");
+			Parts.Node(t, "Fader");
+			foreach (string path in new[] { "Settings", "Compass", "Home", "Replay", "Leaderboard", "BottomRowButtons/Vehicle", "BottomRowButtons/Costume",
+				"BottomRowButtons/Share", "BottomRowButtons/GhostChallenge", "BottomRowButtons/Restart", "ShareMenu/Dialog/Options/ReplayKit",
+				"ShareMenu/Dialog/Options/ToLeaderboards", "ShareMenu/Dialog/Options/ShareReplay" })
+				Ui<Button>(t, path);
+			MakeDialog(t, "MissionCompletePopup");
+
+			NewReviveDialog revive = Parts.Add<NewReviveDialog>(t, "NewReviveDialog");
+			revive.gameObject.SetActive(false);
+			RectTransform canvas = Parts.Add<RectTransform>(hud, "Canvas");
+			NativeContainer native = Ui<Image>(t, "Native").gameObject.AddComponent<NativeContainer>();
+			native.canvas = canvas;
+			native.rectTransform = native.GetComponent<RectTransform>();
+			NewGameOverMain main = Parts.Add<NewGameOverMain>(t, "NewGameOverMain");
+			main.gameObject.SetActive(false);
+			main.gameObject.AddComponent<Animator>();
+			Parts.Set(main, "btnDouble", Ui<Button>(main.transform, "Double"));
+			Parts.Set(main, "btnContinue", Ui<Button>(main.transform, "Continue"));
+			Parts.Set(main, "textCurrentDistance", Ui<Text>(main.transform, "Distance"));
+			Parts.Set(main, "textHighScore", Ui<Text>(main.transform, "Best"));
+			Parts.Set(main, "textCoinNum", Ui<Text>(main.transform, "Coins/Text"));
+			Parts.Set(main, "native", native);
+			Parts.Set(main, "buttonAnimator", Parts.Add<Animator>(main.transform, "Buttons"));
+
+			GameOverScreen screen = screenObject.AddComponent<GameOverScreen>();
+			screen.newReviveDialog = revive;
+			screen.newMainDialog = main;
+			screen.gBtn = Ui<Button>(t, "Ghost");
+			screen.prizeBtn = Ui<Button>(t, "Prize");
+			return screen;
+		}
+
+		[Fact]
+		public void WithNoRewardVideoGameOverOffersNoReviveAndSavesTheBestDistance()
+		{
+			GameData.Load();
+			GameData.ResetSessionStats();
+			MakeGame();
+			Parts.Managers();
+			// The game services of the start (BrakesGlobal.Create).
+			DraranorCompassWrapper.Setup();
+			Parts.Hud();
+			GameObject hudObject = Parts.Inactive("HUD");
+			foreach (string name in new[] { "StartScreen", "GameScreen", "CrashScreen" })
+				Parts.Node(hudObject.transform, name).SetActive(false);
+			GameOverScreen screen = MakeGameOverScreen(hudObject.transform);
+			HUDManager hud = hudObject.AddComponent<HUDManager>();
+			hudObject.SetActive(true);
+			EngineLoop.Step();
+
+			// A 250 m run ends in a crash: long enough for a revive, were a video ready.
+			hud.GoToScreen(HUDManager.Screen.Game);
+			GameData.travelledDistance = 250f;
+			hud.GoToScreen(HUDManager.Screen.Crashed);
+			hud.GoToScreen(HUDManager.Screen.GameOver);
+			EngineLoop.Run(10, null);
+
+			Assert.False(screen.newReviveDialog.gameObject.activeSelf);
+			Assert.True(screen.newMainDialog.gameObject.activeSelf);
+			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
+			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
+			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
+				Thread.Sleep(10);
+			GameData.Load();
+			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
+		public void ReviveCountsDownThreeTwoOneThenResumes()
+		{
+			Parts.Managers();
+			TimeScaleController time = new GameObject("TimeScaleController").AddComponent<TimeScaleController>();
+			GameObject hudObject = Parts.Inactive("HUD");
+			foreach (string name in new[] { "StartScreen", "GameScreen" })
+				Parts.Node(hudObject.transform, name).SetActive(false);
+			ReviveStartScreen countdown = Parts.Add<ReviveStartScreen>(hudObject.transform, "ReviveStartScreen");
+			countdown.gameObject.SetActive(false);
+			countdown.text = Parts.Add<Text>(countdown.transform, "Text");
+			HUDManager hud = hudObject.AddComponent<HUDManager>();
+			hudObject.SetActive(true);
+			EngineLoop.Step();
+
+			int completed = 0;
+			System.Action onCompleted = () => completed++;
+			ReviveStartScreen.onCompleted += onCompleted;
+			List<string> shown = new List<string>();
+			try
+			{
+				// GameManager.StartGame on a revive.
+				hud.GoToScreen(HUDManager.Screen.ReviveStart);
+				EngineLoop.Run(300, () =>
+				{
+					if (shown.Count == 0 || shown[shown.Count - 1] != countdown.text.text)
+						shown.Add(countdown.text.text);
+					return completed > 0;
+				});
+			}
+			finally
+			{
+				ReviveStartScreen.onCompleted -= onCompleted;
+			}
+
+			Assert.Equal(new[] { "", "3", "2", "1" }, shown.ToArray());
+			Assert.Equal(1, completed);
+			Assert.Equal(HUDManager.Screen.Game, hud.GetCurrentScreen());
+			Assert.False(time.isPaused());
+			Assert.Equal(1f, Time.timeScale);
+		}
+
+		[Fact]
+		public void RespawnPointIsTheFurthestOnePassed()
+		{
+			GameManager game = MakeGame();
+			Transform car = game.playerVehicle.rBody.transform;
+			new GameObject("Respawn100").AddComponent<RespawnPoint>().transform.position = new Vector3(0f, 0f, 100f);
+			new GameObject("Respawn200").AddComponent<RespawnPoint>().transform.position = new Vector3(0f, 0f, 200f);
+
+			car.position = new Vector3(0f, 0f, 150f);
+			EngineLoop.Step();
+			Assert.Equal(100f, RespawnPoint.GetLastPosition().z);
+			car.position = new Vector3(0f, 0f, 250f);
+			EngineLoop.Step();
+			Assert.Equal(200f, RespawnPoint.GetLastPosition().z);
+			// Thrown back behind it, the car keeps the furthest point.
+			car.position = new Vector3(0f, 0f, 150f);
+			EngineLoop.Step();
+			Assert.Equal(200f, RespawnPoint.GetLastPosition().z);
+		}
+	}
+}

@@ -1,0 +1,132 @@
+// Job 12, daily sign-in rewards: the HUD opens the sign board a day after the last sign-in, and SignBoardManager pays the reward of the streak day and carries the streak on.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class SignInTests : EngineTest
+	{
+		Button signButton;
+		GameObject[] items;
+		readonly ExceptionLog log = new ExceptionLog();
+
+		public override void Dispose()
+		{
+			log.Dispose();
+			base.Dispose();
+		}
+
+		static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+		}
+
+		static GameObject Child(Transform parent, string name, bool active)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent, false);
+			go.SetActive(active);
+			return go;
+		}
+
+		// The HUD as the Main scene holds it: the start screen and the sign board (seven day slots, the
+		// sign button), and the coin blinger the reward coins fly from.
+		HUDManager MakeHud()
+		{
+			GameData.Load();
+			GameObject blinger = new GameObject("CoinBlinger");
+			blinger.AddComponent<RectTransform>();
+			blinger.AddComponent<Canvas>();
+			// A prefab is no scene object: the coin template waits under an inactive holder.
+			GameObject coin = Child(Child(null, "Prefabs", false).transform, "BlingCoin", true);
+			coin.AddComponent<BlingCoin>();
+			CoinBlinger coinBlinger = blinger.AddComponent<CoinBlinger>();
+			coinBlinger.blingCoin = coin;
+			coinBlinger.textAddedCoin = Child(blinger.transform, "AddedCoins", true).AddComponent<Text>();
+			CommonScreen common = new GameObject("CommonScreen").AddComponent<CommonScreen>();
+			common.coinsObject = Child(common.transform, "Coins", true);
+			common.coinsLabel = common.coinsObject.AddComponent<Text>();
+			common.distanceLabel = Child(common.transform, "Distance", true).AddComponent<Text>();
+			common.feedbackText = Child(common.transform, "Feedback", true).AddComponent<Text>();
+			common.crashEffectIcon = Child(common.transform, "CrashEffect", true).AddComponent<Image>();
+			common.crashEffectTimer = Child(common.transform, "CrashEffectTimer", true).AddComponent<Image>();
+
+			GameObject hud = new GameObject("HUD");
+			hud.SetActive(false);
+			Child(hud.transform, "StartScreen", false);
+			GameObject screen = Child(hud.transform, "SignBoardScreen", false);
+			SignBoardManager board = screen.AddComponent<SignBoardManager>();
+			SignBoardConfig config = ScriptableObject.CreateInstance<SignBoardConfig>();
+			config.signBoardItems = new SignBoardItem[7];
+			for (int i = 0; i < 7; i++)
+				config.signBoardItems[i] = new SignBoardItem { index = i, type = SignBoardRewardType.Gold, quantity = 10 * (i + 1) };
+			items = new GameObject[7];
+			for (int i = 0; i < 7; i++)
+			{
+				items[i] = Child(screen.transform, "Day" + i, true);
+				Child(items[i].transform, "Check", false);
+				Child(Child(items[i].transform, "Bg", true).transform, "Mask", false);
+				Child(items[i].transform, "Light", false);
+			}
+			signButton = Child(screen.transform, "Sign", true).AddComponent<Button>();
+			Set(board, "configs", config);
+			Set(board, "allItems", items);
+			Set(board, "btnSign", signButton);
+			Set(board, "animator", screen.AddComponent<Animator>());
+			HUDManager manager = hud.AddComponent<HUDManager>();
+			hud.SetActive(true);
+			return manager;
+		}
+
+		static bool Shown(GameObject item, string part)
+		{
+			return item.transform.Find(part).gameObject.activeSelf;
+		}
+
+		[Fact]
+		public void SigningInTheDayAfterPaysTheStreakDayAndCarriesTheStreakOn()
+		{
+			AppsflyerManager.GamePlayed = 4;
+			SignBoardManager.LastSignDay = DateTime.Today.AddDays(-1);
+			SignBoardManager.ConsecutiveSignDay = 2;
+			HUDManager hud = MakeHud();
+			EngineLoop.Step();
+
+			Assert.Equal(HUDManager.Screen.SignBoard, hud.GetCurrentScreen());
+			Assert.True(Shown(items[0], "Check") && Shown(items[1], "Check") && !Shown(items[2], "Check"));
+			Assert.True(Shown(items[2], "Light"));
+
+			int coins = GameData.GetTotalCoinCount();
+			signButton.onClick.Invoke();
+			Assert.Equal(coins + 30, GameData.GetTotalCoinCount());
+			Assert.Equal(3, SignBoardManager.ConsecutiveSignDay);
+			Assert.Equal(DateTime.Today, SignBoardManager.LastSignDay);
+			Assert.False(signButton.interactable);
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
+		public void AMissedDayRestartsTheStreakAndTheSeventhDayWraps()
+		{
+			AppsflyerManager.GamePlayed = 4;
+			SignBoardManager.LastSignDay = DateTime.Today.AddDays(-2);
+			SignBoardManager.ConsecutiveSignDay = 5;
+			MakeHud();
+			EngineLoop.Step();
+			Assert.Equal(0, SignBoardManager.ConsecutiveSignDay);
+			Assert.True(Shown(items[0], "Light"));
+
+			// Signed in today already: the HUD opens the start screen instead.
+			SignBoardManager.ConsecutiveSignDay = 6;
+			signButton.onClick.Invoke();
+			Assert.Equal(0, SignBoardManager.ConsecutiveSignDay);
+			EngineLoop.Reset();
+			HUDManager hud = MakeHud();
+			EngineLoop.Step();
+			Assert.Equal(HUDManager.Screen.Start, hud.GetCurrentScreen());
+		}
+	}
+}
