@@ -32,6 +32,8 @@ public static class Persist
 		return key;
 	}
 
+	static readonly object saveLock = new object();
+
 	public static bool SaveDataWithBackup(string filePath, string tempPath, string backupPath, SaveDataHandler saveData, bool encrypted = false)
 	{
 		try
@@ -55,6 +57,8 @@ public static class Persist
 			ThreadPool.QueueUserWorkItem(delegate(object fileBytes)
 			{
 				byte[] bytes = (byte[])fileBytes;
+				// Queued saves write one at a time: two at once would race on the same three files.
+				lock (saveLock)
 				// The temp file is written fully first so a crash mid-write leaves the previous
 				// file intact; it only takes the real name once the write succeeded.
 				if (Persist.SaveDataToPath(tempPath_, delegate(Stream stream) { stream.Write(bytes, 0, bytes.Length); }, encrypted_))

@@ -237,6 +237,7 @@ public class TrafficSpawner : MonoBehaviour
                     if(!prePopulate)
                     {
                         vehicle.pathController.pathNodes = GetNextPath();
+                        vehicle.pathController.startNodePreset = false;
                     }
 
                     PathNode spawnNode = vehicle.pathController.pathNodes[0];

@@ -12,7 +12,6 @@ namespace Game.Tests
 	public class AdsTests : EngineTest
 	{
 		readonly List<string> logs = new List<string>();
-		EvreToManager ads;
 
 		public AdsTests()
 		{
@@ -22,9 +21,6 @@ namespace Game.Tests
 		public override void Dispose()
 		{
 			Application.logMessageReceived -= OnLog;
-			// The manager lives for the whole game, so it never leaves the ad service's events itself.
-			if (ads != null)
-				typeof(EvreToManager).GetMethod("RemoveListeners", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ads, null);
 			EvreToManager.isPauseByAds = false;
 			base.Dispose();
 		}
@@ -38,7 +34,7 @@ namespace Game.Tests
 		public void AdRequestsFindNoAdAndNoRewardIsPaid()
 		{
 			new GameObject("EventSystem").AddComponent<EventSystem>();
-			ads = new GameObject("EvreToManager").AddComponent<EvreToManager>();
+			EvreToManager ads = new GameObject("EvreToManager").AddComponent<EvreToManager>();
 			RectTransform canvas = new GameObject("Canvas").AddComponent<RectTransform>();
 			canvas.sizeDelta = new Vector2(1080f, 1920f);
 			GameObject slot = new GameObject("Native");

@@ -160,7 +160,7 @@ namespace Game.Tests
 			PutInReplaysCache("r42", MakeReplay().SaveDataToMemory());
 			ChallengeScreen screen = MakeScreen();
 
-			// The shared link names the replay; the player chooses to race it (popup result 2).
+			// The shared replay's id (its deep-link caller is not in the code); the player races it (popup result 2).
 			Call(screen, "FetchReplayMetaThenShowInfo", "r42");
 			Call(screen, "ResolveChallenge", 2);
 			StepUntil(() => BrakesReplayManager.bChallengeNext);

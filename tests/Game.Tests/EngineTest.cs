@@ -1,6 +1,7 @@
 // Shared set-up for the tests: each test starts on a fresh engine stand-in with its own data root.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Game.Tests
@@ -16,6 +17,16 @@ namespace Game.Tests
 			Application.dataRoot = dataRoot;
 			GameData.androidSavePath = null;
 			Translation.androidSavePath = null;
+			// The game subscribes these once a process (DraranorCompassWrapper.Setup, the ad manager);
+			// each test starts the game anew.
+			foreach (Type type in new Type[] { typeof(DraranorCompass), typeof(GameServices), typeof(AppicPlay.APSDK) })
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.FieldType.Name.StartsWith("Func") && !field.IsInitOnly)
+						field.SetValue(null, null);
+				}
+			}
 		}
 
 		// The data root is left in the temp folder: the game's saves finish on worker threads.

@@ -16,6 +16,7 @@ namespace Game.Tests
 			GameManager.instance = null;
 			GameManager.gameStarted = false;
 			CameraManager.instance = null;
+			TrafficSpawner.onGetSeed = null;
 			base.Dispose();
 		}
 
@@ -185,6 +186,59 @@ namespace Game.Tests
 					lateUpdate.Invoke(rider, null);
 				Assert.InRange((float)lean.GetValue(rider) * input, 0.99f, 1f);
 			}
+		}
+
+		// A traffic car prefab: body, mesh, collision, engine sound and look-ahead point.
+		static GameObject MakeTrafficCar(Transform prefabs, string name)
+		{
+			GameObject car = Parts.Node(prefabs, name);
+			car.AddComponent<VehicleTraffic>();
+			car.AddComponent<VehicleTrafficPathController>().pathNodes = new PathNode[0];
+			Parts.Add<Rigidbody>(car.transform, "Body");
+			Parts.Add<AudioSource>(car.transform, "Body");
+			foreach (string part in new[] { "Body/COM", "Body/Collision", "Body/Mesh", "Body/LookAhead" })
+				Parts.Node(car.transform, part);
+			return car;
+		}
+
+		[Fact]
+		public void TrafficAfterTheFirstCarsStartsAtItsPathsStart()
+		{
+			ThemeInfo.SetTheme(0);
+			// A replay's traffic seed; with it the second car to spawn is the other pooled car.
+			TrafficSpawner.onGetSeed = () => 1;
+			TrafficSpawner spawner = Parts.Inactive("Traffic").AddComponent<TrafficSpawner>();
+			Transform t = spawner.transform;
+			Parts.Node(t, "LeftSideStartPosition/EndPoint");
+			Parts.Node(t, "RightSideStartPosition/EndPoint");
+			Parts.Node(t, "Vehicles");
+			foreach (string path in new[] { "PathA", "PathB" })
+			{
+				Parts.Add<TrafficNodePath>(t, "Paths/" + path);
+				for (int i = 0; i < 5; i++)
+				{
+					PathNode node = Parts.Add<PathNode>(t, "Paths/" + path + "/Node" + i);
+					node.transform.position = new Vector3(path == "PathA" ? -10f : 10f, 0f, i * 20f);
+					// A node's target speed names it here.
+					node.targetVelocity = i;
+					node.disableSpawn = i == 0;
+				}
+			}
+			Transform prefabs = Parts.Inactive("Prefabs").transform;
+			spawner.themeVehiclePrefabPools = new ThemeSelectObject.ThemeSelectGameObjectArray();
+			spawner.themeVehiclePrefabPools.failyFields = new[] { MakeTrafficCar(prefabs, "CarA"), MakeTrafficCar(prefabs, "CarB") };
+			spawner.minSpawnDelay = spawner.maxSpawnDelay = 0.1f;
+			spawner.gameObject.SetActive(true);
+			EngineLoop.Run(3, null);
+			VehicleTraffic first = spawner.GetComponentInChildren<VehicleTraffic>();
+
+			// The first car leaves the road; the next one starts where its path starts.
+			spawner.EndTriggerReached(first.rBody.gameObject);
+			EngineLoop.Run(20, null);
+			VehicleTraffic next = spawner.GetComponentInChildren<VehicleTraffic>();
+			Assert.NotSame(first, next);
+			Assert.Equal(0f, next.startVelocity);
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
