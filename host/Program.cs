@@ -4,6 +4,7 @@
 // `--script FILE` instead compiles and runs a TorsaLia script and prints what it leaves.
 using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 static class Program
@@ -25,6 +26,8 @@ static class Program
 		SceneManager.activeSceneChanged += delegate(Scene from, Scene to) {
 			Console.WriteLine("host: scene " + to.name + " (" + to.buildIndex + ")");
 		};
+		// Every scene holds an event system for its UI, which the game's Gamepad looks up.
+		SceneManager.sceneLoaded += delegate { new GameObject("EventSystem", typeof(EventSystem)); };
 		SceneManager.LoadScene((int)SceneEnum.Splash);
 
 		// The start scene: the splash object with its child audio source.
