@@ -29,10 +29,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int length { get { return m_Keys.Count; } }
-
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
 		// Adds a key keeping time order; returns its index, or -1 when a key already sits at that time.
 		public int AddKey(Keyframe key)
 		{
@@ -47,11 +43,6 @@ namespace UnityEngine
 			}
 			m_Keys.Insert(index, key);
 			return index;
-		}
-
-		public int AddKey(float time, float value)
-		{
-			return AddKey(new Keyframe(time, value));
 		}
 
 		// Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).

@@ -117,15 +117,6 @@ namespace UnityEngine
 			return new Vector3(x * w, y * w, z * w);
 		}
 
-		// Affine point transform (bottom row taken as 0 0 0 1).
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			return new Vector3(
-				m00 * point.x + m01 * point.y + m02 * point.z + m03,
-				m10 * point.x + m11 * point.y + m12 * point.z + m13,
-				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
 		// Direction transform: no translation.
 		public Vector3 MultiplyVector(Vector3 vector)
 		{

@@ -60,13 +60,6 @@ namespace UnityEngine
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Set(float newX, float newY, float newZ)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-		}
-
 		public void Normalize()
 		{
 			this = Normalize(this);
@@ -216,33 +209,6 @@ namespace UnityEngine
 			return dirA * (float)Math.Cos(radians) + perp * (float)Math.Sin(radians);
 		}
 
-		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-		{
-			float sqr = Dot(onNormal, onNormal);
-			if (sqr < Mathf.Epsilon)
-			{
-				return zero;
-			}
-			return onNormal * (Dot(vector, onNormal) / sqr);
-		}
-
-		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-		{
-			return vector - Project(vector, planeNormal);
-		}
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
-		{
-			return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
-		}
-
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float angle = Angle(from, to);
-			float sign = Dot(axis, Cross(from, to)) < 0f ? -1f : 1f;
-			return angle * sign;
-		}
-
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
@@ -282,11 +248,6 @@ namespace UnityEngine
 		public override string ToString()
 		{
 			return "(" + Fmt(x) + ", " + Fmt(y) + ", " + Fmt(z) + ")";
-		}
-
-		public string ToString(string format)
-		{
-			return "(" + x.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ", " + y.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ", " + z.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + ")";
 		}
 
 		internal static string Fmt(float f)
