@@ -111,13 +111,14 @@ namespace Game.Tests
 			return hud;
 		}
 
-		// Loads the save until it holds what check asks (Persist writes on a worker thread).
-		public static bool Reload(Func<bool> check)
+		// Loads the game's first save once Persist's worker thread has put savegame.dat in place.
+		public static bool LoadFirstSave()
 		{
+			string path = System.IO.Path.Combine(GameData.androidSavePath, "savegame");
 			DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-			while (!(GameData.Load() && check()) && DateTime.UtcNow < deadline)
+			while (!(System.IO.File.Exists(path + ".dat") && !System.IO.File.Exists(path + ".tmp")) && DateTime.UtcNow < deadline)
 				System.Threading.Thread.Sleep(10);
-			return check();
+			return GameData.Load();
 		}
 
 		// Runs frames until the reward coins have landed on the counter.
@@ -129,48 +130,21 @@ namespace Game.Tests
 		}
 	}
 
-	/// <summary>
-	/// A test of scene objects: collects what the engine logs as an error or exception.
-	/// </summary>
-	public abstract class SceneTest : EngineTest
+	public class PickupTests : EngineTest
 	{
-		readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
-
-		protected SceneTest()
-		{
-			Application.logMessageReceived += OnLog;
-		}
-
-		void OnLog(string message, string stackTrace, LogType type)
-		{
-			if (type == LogType.Exception || type == LogType.Error)
-				errors.Add(message + "\n" + stackTrace);
-		}
-
-		protected void NoErrors()
-		{
-			Assert.True(errors.Count == 0, string.Join("\n", errors));
-		}
-
-		public override void Dispose()
-		{
-			Application.logMessageReceived -= OnLog;
-			base.Dispose();
-		}
-	}
-
-	public class PickupTests : SceneTest
-	{
+		readonly ExceptionLog log = new ExceptionLog();
 		readonly int themeIndex = ThemeInfo.currentIndex;
 		Collider driverCollider;
 
 		public override void Dispose()
 		{
+			log.Dispose();
 			GameManager.instance = null;
 			CameraManager.instance = null;
 			GameScreen.instance = null;
 			PickupManager.isKeyGenerated = false;
 			ChestDialog.onClose = null;
+			GameData.ResetSessionStats();
 			typeof(CrashEffect).GetField("crashEffectInstances", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			CrashEffectPickup.onHandleGetReplayCrashEffect = null;
 			CrashEffectPickup.onHandleSetReplayCrashEffect = null;
@@ -265,7 +239,6 @@ namespace Game.Tests
 			{
 				CoinPickup.onCoinCollected -= onCoin;
 			}
-			NoErrors();
 			Assert.True(coinEvent);
 			Assert.Null(OnRoad<CoinPickup>());
 			Assert.Equal(1, PickupManager.CoinNum);
@@ -285,20 +258,23 @@ namespace Game.Tests
 			Assert.Equal(3, PickupManager.KeyNumber);
 			Parts.LandCoins();
 			Assert.Equal(coinsBefore + 1, GameData.GetTotalCoinCount());
-			NoErrors();
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
 		public void RewardOfMoreThanFiftyCoinsReachesTheCounterWhole()
 		{
-			MakeRoad();
-			Parts.LandCoins();
-			// 50 coins fly at most, so each carries more than one.
+			GameData.Load();
+			Parts.Managers();
+			Parts.Hud();
+			EngineLoop.Step();
+			// A run's 75 coins doubled after a video, say: 50 coins fly at most, so each carries
+			// more than one.
 			GameData.AddCoinsByAd(75);
 			CoinBlinger.instance.SpawnBling(Vector3.zero, 75, false);
 			Parts.LandCoins();
 			Assert.Equal(GameData.GetTotalCoinCount().ToString(), CommonScreen.instance.coinsLabel.text);
-			NoErrors();
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
@@ -312,6 +288,7 @@ namespace Game.Tests
 			Parts.Hud();
 			EngineLoop.Step();
 			int coins = GameData.GetTotalCoinCount();
+			// The dialog's first draw picks the car's chest: the same seed tells it here.
 			UnityEngine.Random.InitState(7);
 			int carChest = UnityEngine.Random.Range(0, 9);
 			UnityEngine.Random.InitState(7);
@@ -363,7 +340,7 @@ namespace Game.Tests
 			next.onClick.Invoke();
 			Assert.True(closed);
 			Assert.Null(ChestDialog.Instance);
-			NoErrors();
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
@@ -392,7 +369,7 @@ namespace Game.Tests
 
 			Assert.Equal(CrashEffect.Effect.RocketPack, GameManager.instance.playerVehicle.myDriver.crashEffect);
 			Assert.Equal(new[] { 2 }, BrakesReplayManager.currentReplay.crashEffectReplayPickups.ToArray());
-			NoErrors();
+			Assert.Empty(log.exceptions);
 		}
 	}
 }

@@ -6,10 +6,12 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class PrizeTests : SceneTest
+	public class PrizeTests : EngineTest
 	{
+		readonly ExceptionLog log = new ExceptionLog();
 		public override void Dispose()
 		{
+			log.Dispose();
 			GameManager.instance = null;
 			base.Dispose();
 		}
@@ -18,6 +20,7 @@ namespace Game.Tests
 		public void FirstPresentPaysHundredCoinsAndStartsTheTimer()
 		{
 			GameData.Load();
+			GameData.ResetSessionStats();
 			Assert.Equal(TimeSpan.Zero, GameData.TimeToNextPresent());
 			Parts.Managers();
 			Parts.Hud();
@@ -57,8 +60,9 @@ namespace Game.Tests
 			Parts.LandCoins();
 			Assert.True(screen.fullScreenSizeButton.gameObject.activeSelf);
 			Assert.Equal("100", CommonScreen.instance.coinsLabel.text);
-			Assert.True(Parts.Reload(() => GameData.GetPresentsCollected() == 1 && GameData.GetTotalCoinCount() == 100));
-			NoErrors();
+			Assert.True(Parts.LoadFirstSave());
+			Assert.True(GameData.GetPresentsCollected() == 1 && GameData.GetTotalCoinCount() == 100);
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
