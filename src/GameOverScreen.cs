@@ -689,7 +689,7 @@ using Random = UnityEngine.Random;
 				Analytics.GameOver (travelledDistanceLastRound, wasChallengingReplay);
 
 			TimeSpan presentTimeRemaining = GameData.TimeToNextPresent();
-			presentNextRewardText.text = presentTimeRemaining.Minutes > 0 ? Translation.Format("gameoverscreen.tillnextpresent", presentTimeRemaining.Hours, presentTimeRemaining.Minutes) : "READY!";
+			presentNextRewardText.text = presentTimeRemaining.TotalMinutes > 0 ? Translation.Format("gameoverscreen.tillnextpresent", presentTimeRemaining.Hours, presentTimeRemaining.Minutes) : "READY!";
 
 			shareMenuRoot = transform.Find("ShareMenu/Dialog/Options");
 			shareMenuRoot.Find("ReplayKit").gameObject.SetActive(false);

@@ -226,7 +226,7 @@ public class StartScreen : MonoBehaviour
         });
 
         System.TimeSpan ts = GameData.TimeToNextPresent();
-        splashUI.transform.Find("Present/Text").GetComponent<Text>().text = ts.Minutes > 0 ? Translation.Format("gameoverscreen.tillnextpresent", ts.Hours, ts.Minutes) : Translation.Get("common.ready");
+        splashUI.transform.Find("Present/Text").GetComponent<Text>().text = ts.TotalMinutes > 0 ? Translation.Format("gameoverscreen.tillnextpresent", ts.Hours, ts.Minutes) : Translation.Get("common.ready");
 
         notificationPopup = new DynamicDialog(t.Find("NotificationDialog"));
         compassButton = t.Find("CompassButton").GetComponent<Button>();

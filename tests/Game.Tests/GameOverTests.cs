@@ -96,10 +96,9 @@ namespace Game.Tests
 			return screen;
 		}
 
-		[Fact]
-		public void WithNoRewardVideoGameOverOffersNoReviveAndSavesTheBestDistance()
+		// A run of the given length ends in a crash and the HUD goes on to the game over screen.
+		static GameOverScreen RunToGameOver(float distance)
 		{
-			GameData.Load();
 			GameData.ResetSessionStats();
 			MakeGame();
 			Parts.Managers();
@@ -114,21 +113,56 @@ namespace Game.Tests
 			hudObject.SetActive(true);
 			EngineLoop.Step();
 
-			// A 250 m run ends in a crash: long enough for a revive, were a video ready.
 			hud.GoToScreen(HUDManager.Screen.Game);
-			GameData.travelledDistance = 250f;
+			GameData.travelledDistance = distance;
 			hud.GoToScreen(HUDManager.Screen.Crashed);
 			hud.GoToScreen(HUDManager.Screen.GameOver);
 			EngineLoop.Run(10, null);
+			return screen;
+		}
+
+		// The save file, once the queued write has put it in place.
+		static string SavedFile()
+		{
+			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
+			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
+				Thread.Sleep(10);
+			return saveFile;
+		}
+
+		[Fact]
+		public void WithNoRewardVideoGameOverOffersNoReviveAndSavesTheBestDistance()
+		{
+			GameData.Load();
+			// A 250 m run: long enough for a revive, were a video ready.
+			GameOverScreen screen = RunToGameOver(250f);
 
 			Assert.False(screen.newReviveDialog.gameObject.activeSelf);
 			Assert.True(screen.newMainDialog.gameObject.activeSelf);
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
-			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
-			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
-				Thread.Sleep(10);
+			SavedFile();
 			GameData.Load();
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
+		public void PresentTwoHoursAwayIsNotShownReady()
+		{
+			// The last present was opened 3 h 59 m 30 s ago, as the save holds it: 2 h 00 m are left.
+			GameData.Load();
+			GameData.SetPresentCollected();
+			GameData.Save();
+			string saveFile = SavedFile();
+			byte[] save = Persist.ReadAllBytes(saveFile, true);
+			System.BitConverter.GetBytes(System.DateTime.UtcNow.AddSeconds(-(4 * 3600 - 30)).Ticks).CopyTo(save, 20);
+			Persist.WriteAllBytes(saveFile, save, true);
+			GameData.Load();
+
+			GameOverScreen screen = RunToGameOver(250f);
+
+			Text present = screen.transform.Find("Present/Text").GetComponent<Text>();
+			Assert.Equal(Translation.Format("gameoverscreen.tillnextpresent", 2, 0), present.text);
 			Assert.Empty(log.exceptions);
 		}
 
