@@ -3,6 +3,8 @@
 // the splash animation as the animation would, and runs until the Main scene is active.
 // `--script FILE` instead compiles and runs a TorsaLia script and prints what it leaves.
 using System;
+using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -22,6 +24,11 @@ static class Program
 		if (args.Length == 2 && args[0] == "--data")
 			Application.dataRoot = args[1];
 		Console.WriteLine("host: data root " + Application.dataRoot);
+		if (Directory.Exists(Application.persistentDataPath))
+		{
+			foreach (string file in Directory.GetFiles(Application.persistentDataPath))
+				Console.WriteLine("host: saved by an earlier run: " + Path.GetFileName(file));
+		}
 
 		SceneManager.activeSceneChanged += delegate(Scene from, Scene to) {
 			Console.WriteLine("host: scene " + to.name + " (" + to.buildIndex + ")");
@@ -45,7 +52,11 @@ static class Program
 		bool reached = SceneManager.GetActiveScene().buildIndex == (int)SceneEnum.Main;
 		Console.WriteLine(reached ? "host: Main scene active after " + frames + " frames" : "host: Main scene not reached in " + frames + " frames");
 		Application.Quit();
-		EngineLoop.Step();
+		EngineLoop.Run(1, null);
+		// The game writes its saves on worker threads; the process waits for them before it ends.
+		while (ThreadPool.PendingWorkItemCount > 0)
+			Thread.Sleep(10);
+		Thread.Sleep(200);
 		return reached ? 0 : 1;
 	}
 }

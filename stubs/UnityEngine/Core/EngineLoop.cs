@@ -110,6 +110,12 @@ namespace UnityEngine
 						Send(mb, mb.m_Messages.OnApplicationQuit, null);
 				}
 				Application.RaiseQuitting();
+				// Quitting unloads every object, with OnDisable and OnDestroy, as the engine does.
+				foreach (GameObject go in s_GameObjects.ToArray())
+				{
+					if (!go.m_Destroyed && go.m_Transform.m_Parent == null)
+						DestroyNow(go);
+				}
 				PlayerPrefs.Save();
 			}
 			return frames;
