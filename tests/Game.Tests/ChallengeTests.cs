@@ -10,17 +10,16 @@ namespace Game.Tests
 {
 	public class ChallengeTests : EngineTest
 	{
-		string exceptions = "";
+		readonly ExceptionLog log = new ExceptionLog();
 
 		public ChallengeTests()
 		{
 			typeof(ChallengeScreen).GetField("replayFilesCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Application.logMessageReceived += OnLog;
 		}
 
 		public override void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
+			log.Dispose();
 			base.Dispose();
 			typeof(ChallengeScreen).GetField("replayFilesCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			ChallengeScreen.instance = null;
@@ -28,43 +27,18 @@ namespace Game.Tests
 			Fader.instance = null;
 		}
 
-		void OnLog(string condition, string stackTrace, LogType type)
-		{
-			if (type == LogType.Exception)
-				exceptions += condition + "\n";
-		}
-
-		/// <summary>
-		/// Makes the objects along path under root, as the prefab holds them, and gives the last one a T.
-		/// </summary>
-		internal static T Make<T>(Transform root, string path) where T : Component
-		{
-			foreach (string name in path.Split('/'))
-			{
-				Transform child = root.Find(name);
-				if (child == null)
-				{
-					child = new GameObject(name).transform;
-					child.SetParent(root, false);
-				}
-				root = child;
-			}
-			T component = root.GetComponent<T>();
-			return component != null ? component : root.gameObject.AddComponent<T>();
-		}
-
 		/// <summary>
 		/// The shared DynamicDialog popup under parent, with two option buttons; it finds its texts while shown.
 		/// </summary>
 		internal static Text MakeDynamicDialog(Transform parent)
 		{
-			PopupDialog popup = Make<PopupDialog>(parent, "DynamicDialog");
-			Make<Text>(popup.transform, "Dialog/Header/Text");
-			Make<Image>(popup.transform, "Dialog/Content/ImageField/Image");
-			Make<Image>(popup.transform, "Dialog/Content/ImageField/SDF");
-			Make<Text>(popup.transform, "Dialog/Options/First/Text");
-			Make<Text>(popup.transform, "Dialog/Options/Second/Text");
-			return Make<Text>(popup.transform, "Dialog/Content/Text");
+			PopupDialog popup = Parts.Add<PopupDialog>(parent, "DynamicDialog");
+			Parts.Add<Text>(popup.transform, "Dialog/Header/Text");
+			Parts.Add<Image>(popup.transform, "Dialog/Content/ImageField/Image");
+			Parts.Add<Image>(popup.transform, "Dialog/Content/ImageField/SDF");
+			Parts.Add<Text>(popup.transform, "Dialog/Options/First/Text");
+			Parts.Add<Text>(popup.transform, "Dialog/Options/Second/Text");
+			return Parts.Add<Text>(popup.transform, "Dialog/Content/Text");
 		}
 
 		/// <summary>
@@ -116,14 +90,14 @@ namespace Game.Tests
 			screenObject.transform.SetParent(canvas, false);
 			Transform t = screenObject.transform;
 			screenObject.AddComponent<CanvasGroup>();
-			Make<Text>(t, "Feedback/Dialog/Text");
+			Parts.Add<Text>(t, "Feedback/Dialog/Text");
 			foreach (string item in new string[] { "Equipped/Vehicle", "Equipped/Costume", "Info/Distance", "Info/Theme" })
 			{
-				Make<Image>(t, "Root/Dialog/" + item + "/Image");
-				Make<Text>(t, "Root/Dialog/" + item + "/Text");
+				Parts.Add<Image>(t, "Root/Dialog/" + item + "/Image");
+				Parts.Add<Text>(t, "Root/Dialog/" + item + "/Text");
 			}
-			Make<PopupDialog>(t, "Root").gameObject.SetActive(false);
-			Make<PopupDialog>(t, "Feedback").gameObject.SetActive(false);
+			Parts.Add<PopupDialog>(t, "Root").gameObject.SetActive(false);
+			Parts.Add<PopupDialog>(t, "Feedback").gameObject.SetActive(false);
 			ChallengeScreen screen = screenObject.AddComponent<ChallengeScreen>();
 			screenObject.SetActive(true);
 			canvas.Find("DynamicDialog").gameObject.SetActive(false);
@@ -132,7 +106,7 @@ namespace Game.Tests
 			GameObject audioObject = new GameObject("AudioManager");
 			audioObject.SetActive(false);
 			AudioManager.instance = audioObject.AddComponent<AudioManager>();
-			Make<Image>(canvas, "Fader").gameObject.AddComponent<Fader>();
+			Parts.Add<Image>(canvas, "Fader").gameObject.AddComponent<Fader>();
 			return screen;
 		}
 
@@ -169,7 +143,7 @@ namespace Game.Tests
 			Assert.True(BrakesReplayManager.ghostReplay.WasDownloaded);
 			Assert.Equal(250f, BrakesReplayManager.ghostReplay.distance);
 			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
-			Assert.Equal("", exceptions);
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
@@ -208,7 +182,7 @@ namespace Game.Tests
 			Assert.Equal(Translation.Get("onlinereplays.RulesHashError"), dialogText.text);
 			Assert.False(BrakesReplayManager.bReplayNext);
 			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
-			Assert.Equal("", exceptions);
+			Assert.Empty(log.exceptions);
 		}
 	}
 }

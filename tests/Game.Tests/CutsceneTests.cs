@@ -26,62 +26,49 @@ namespace Game.Tests
 			ended++;
 		}
 
-		static void SetPrivate(object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-		}
-
-		static GameObject Child(Transform parent, string name, bool active = true)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			return go;
-		}
-
 		// The Main scene as the intro needs it: the fader, the audio manager, the game manager with the
 		// player's car and driver (their prefabs do not ship: they are left as their Awake leaves
 		// them), and the intro's cutscene of two shots, the second of which launches the car.
 		void MakeScene()
 		{
-			Child(null, "Fader").AddComponent<Image>().gameObject.AddComponent<Fader>();
-			GameObject audio = Child(null, "AudioManager", false);
-			Child(audio.transform, "Music").AddComponent<AudioSource>();
-			Child(audio.transform, "Ambience").AddComponent<AudioSource>();
+			Parts.Child(null, "Fader").AddComponent<Image>().gameObject.AddComponent<Fader>();
+			GameObject audio = Parts.Child(null, "AudioManager", false);
+			Parts.Child(audio.transform, "Music").AddComponent<AudioSource>();
+			Parts.Child(audio.transform, "Ambience").AddComponent<AudioSource>();
 			AudioManager audioManager = audio.AddComponent<AudioManager>();
 			audioManager.mainScene = false;
 			audioManager.loadAmbient = false;
 			audioManager.soundEffects = new[] { new SoundEffect { type = AudioManager.SoundType.Crash, clips = new AudioClip[0] } };
 			audio.SetActive(true);
 
-			car = Child(null, "Car", false).AddComponent<Vehicle>();
-			Transform body = Child(car.transform, "Body").transform;
-			Child(body, "DriverPosition");
+			car = Parts.Child(null, "Car", false).AddComponent<Vehicle>();
+			Transform body = Parts.Child(car.transform, "Body").transform;
+			Parts.Child(body, "DriverPosition");
 			car.rBody = body.gameObject.AddComponent<Rigidbody>();
-			car.engineSoundSource = Child(body, "EngineSoundSource").AddComponent<AudioSource>();
-			SetPrivate(car, "rBodyXform", body);
-			Driver driver = Child(null, "Driver", false).AddComponent<Driver>();
+			car.engineSoundSource = Parts.Child(body, "EngineSoundSource").AddComponent<AudioSource>();
+			Parts.Set(car, "rBodyXform", body);
+			Driver driver = Parts.Child(null, "Driver", false).AddComponent<Driver>();
 			driver.gameObject.AddComponent<Animator>();
 			foreach (string face in new[] { "happyFace", "shockFace", "winceFace", "reliefFace" })
-				SetPrivate(driver, face, Child(driver.transform, face, false));
-			SetPrivate(driver, "lastFace", driver.transform.Find("happyFace").gameObject);
+				Parts.Set(driver, face, Parts.Child(driver.transform, face, false));
+			Parts.Set(driver, "lastFace", driver.transform.Find("happyFace").gameObject);
 			car.myDriver = driver;
-			GameManager.instance = Child(null, "GameManager", false).AddComponent<GameManager>();
+			GameManager.instance = Parts.Child(null, "GameManager", false).AddComponent<GameManager>();
 			GameManager.instance.playerVehicle = car;
 
-			GameObject intro = Child(null, "Intro");
+			GameObject intro = Parts.Child(null, "Intro");
 			cutscene = intro.AddComponent<Cutscene>();
-			cutscene.frontendCamera = Child(intro.transform, "FrontendCamera");
+			cutscene.frontendCamera = Parts.Child(intro.transform, "FrontendCamera");
 			cutscene.shots = new CutsceneShot[2];
 			for (int i = 0; i < 2; i++)
 			{
-				cutscene.shots[i] = new CutsceneShot { duration = 0.5f, set = Child(intro.transform, "Set" + i, false),
+				cutscene.shots[i] = new CutsceneShot { duration = 0.5f, set = Parts.Child(intro.transform, "Set" + i, false),
 					sounds = new CutsceneShotSoundFX[0], effects = new CutsceneShotParticleFX[0] };
-				cutscene.shots[i].cameraXForm = Child(cutscene.shots[i].set.transform, "Camera").transform;
+				cutscene.shots[i].cameraXForm = Parts.Child(cutscene.shots[i].set.transform, "Camera").transform;
 			}
 			cutscene.shots[1].moveVehicle = true;
 			cutscene.shots[1].startMoveTime = 0.2f;
-			cutscene.shots[1].moveVehicleXForm = Child(intro.transform, "LaunchPoint").transform;
+			cutscene.shots[1].moveVehicleXForm = Parts.Child(intro.transform, "LaunchPoint").transform;
 			cutscene.shots[1].moveVehicleXForm.position = new Vector3(0f, 5f, 40f);
 			cutscene.shots[1].movedStartVelocity = 30f;
 			Cutscene.onCutSceneEnded += OnEnded;

@@ -1,7 +1,6 @@
 // Server messages and downloads: DownloadCache fetching from a small HTTP server on 127.0.0.1, kept by its cache headers, and the messages' actions (notification, cross-promotion, popup).
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -13,48 +12,6 @@ namespace Game.Tests
 {
 	public class DownloadTests : EngineTest
 	{
-		/// <summary>
-		/// An HTTP server on 127.0.0.1 that answers each request with the handler and counts them.
-		/// </summary>
-		sealed class TestServer : IDisposable
-		{
-			readonly HttpListener listener = new HttpListener();
-			readonly Action<HttpListenerRequest, HttpListenerResponse> handler;
-			public readonly string root;
-			public int requests;
-
-			public TestServer(Action<HttpListenerRequest, HttpListenerResponse> handler)
-			{
-				this.handler = handler;
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				root = "http://127.0.0.1:" + port + "/";
-				listener.Prefixes.Add(root);
-				listener.Start();
-				new Thread(Serve) { IsBackground = true }.Start();
-			}
-
-			void Serve()
-			{
-				while (true)
-				{
-					HttpListenerContext context;
-					try { context = listener.GetContext(); }
-					catch (Exception) { return; }
-					Interlocked.Increment(ref requests);
-					handler(context.Request, context.Response);
-					context.Response.Close();
-				}
-			}
-
-			public void Dispose()
-			{
-				listener.Close();
-			}
-		}
-
 		static void Reply(HttpListenerResponse response, string contentType, byte[] body, params string[] headers)
 		{
 			for (int i = 0; i < headers.Length; i += 2)
@@ -179,27 +136,18 @@ namespace Game.Tests
 			}
 		}
 
-		static Transform Child(Transform parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			return go.transform;
-		}
-
 		[Fact]
 		public void PopupShowsItsIconAgainFromTheCache()
 		{
 			// The notification dialog as the start screen holds it.
 			Transform root = new GameObject("NotificationDialog").transform;
 			PopupDialog popupDialog = root.gameObject.AddComponent<PopupDialog>();
-			Transform dialog = Child(root, "Dialog");
-			Child(Child(dialog, "Header"), "Text").gameObject.AddComponent<Text>();
-			Transform content = Child(dialog, "Content");
-			Child(content, "Text").gameObject.AddComponent<Text>();
-			Transform imageField = Child(content, "ImageField");
-			Child(imageField, "Image").gameObject.AddComponent<Image>();
-			Child(imageField, "SDF").gameObject.AddComponent<Image>();
-			Child(Child(Child(dialog, "Options"), "OK"), "Text").gameObject.AddComponent<Text>();
+			Parts.Add<Text>(root, "Dialog/Header/Text");
+			Parts.Add<Text>(root, "Dialog/Content/Text");
+			Transform imageField = Parts.Node(root, "Dialog/Content/ImageField").transform;
+			Parts.Add<Image>(imageField, "Image");
+			Parts.Add<Image>(imageField, "SDF");
+			Parts.Add<Text>(root, "Dialog/Options/OK/Text");
 			DynamicDialog notificationPopup = new DynamicDialog(root);
 			DraranorMessages.showPopup += notificationPopup.Show;
 

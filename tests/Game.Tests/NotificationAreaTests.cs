@@ -18,32 +18,25 @@ namespace Game.Tests
 			base.Dispose();
 		}
 
-		static GameObject Child(Transform parent, string name)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			return go;
-		}
-
 		// The area as the start screen holds it, with a pool of two stubs.
 		static NotificationStub[] MakeArea()
 		{
 			GameObject area = new GameObject("NotificationArea");
 			area.SetActive(false);
 			area.AddComponent<Animator>();
-			Transform pool = Child(area.transform, "Root").transform;
+			Transform pool = Parts.Child(area.transform, "Root").transform;
 			for (int i = 0; i < 2; i++)
 			{
-				GameObject stub = Child(pool, "Stub" + i);
+				GameObject stub = Parts.Child(pool, "Stub" + i);
 				stub.AddComponent<RectTransform>();
 				stub.AddComponent<Animator>();
-				Transform root = Child(stub.transform, "Root").transform;
+				Transform root = Parts.Child(stub.transform, "Root").transform;
 				root.gameObject.AddComponent<Button>();
-				Child(root, "Image").AddComponent<Image>();
-				Child(root, "SDFImage").AddComponent<SdfImage>();
-				Child(root, "Text").AddComponent<Text>();
-				Child(root, "TapText").AddComponent<Text>();
-				Child(root, "Close").AddComponent<Button>();
+				Parts.Child(root, "Image").AddComponent<Image>();
+				Parts.Child(root, "SDFImage").AddComponent<SdfImage>();
+				Parts.Child(root, "Text").AddComponent<Text>();
+				Parts.Child(root, "TapText").AddComponent<Text>();
+				Parts.Child(root, "Close").AddComponent<Button>();
 				stub.AddComponent<NotificationStub>();
 			}
 			area.AddComponent<NotificationArea>();

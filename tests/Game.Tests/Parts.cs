@@ -26,7 +26,7 @@ namespace Game.Tests
 			Transform t = root;
 			foreach (string name in path.Split('/'))
 			{
-				Transform child = t.Find(name);
+				Transform child = t != null ? t.Find(name) : null;
 				if (child == null)
 				{
 					child = new GameObject(name).transform;
@@ -36,6 +36,17 @@ namespace Game.Tests
 			}
 			T c = t.GetComponent<T>();
 			return c != null ? c : t.gameObject.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// A new object named name under parent (a scene root when parent is null).
+		/// </summary>
+		public static GameObject Child(Transform parent, string name, bool active = true)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(parent, false);
+			go.SetActive(active);
+			return go;
 		}
 
 		public static GameObject Node(Transform root, string path)

@@ -4,10 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,65 +22,43 @@ namespace Game.Tests
 		}
 
 		readonly string defaultInfoURL = GameOverScreen.replayServerInfoURL;
-		readonly HttpListener listener = new HttpListener();
+		readonly TestServer testServer;
 		readonly string server;
 		readonly List<Received> received = new List<Received>();
 		// The answers by path: status and JSON (or text) body.
 		readonly Dictionary<string, KeyValuePair<int, string>> answers = new Dictionary<string, KeyValuePair<int, string>>();
-		string exceptions = "";
+		readonly ExceptionLog log = new ExceptionLog();
 
 		public ReplayUploadTests()
 		{
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			server = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
-			listener.Prefixes.Add(server);
-			listener.Start();
-			new Thread(Serve) { IsBackground = true }.Start();
+			testServer = new TestServer(Serve);
+			server = testServer.root;
 			GameOverScreen.replayServerInfoURL = server + "info";
-			Application.logMessageReceived += OnLog;
 		}
 
 		public override void Dispose()
 		{
-			Application.logMessageReceived -= OnLog;
+			log.Dispose();
 			GameOverScreen.replayServerInfoURL = defaultInfoURL;
-			listener.Close();
+			testServer.Dispose();
 			base.Dispose();
 		}
 
-		void OnLog(string condition, string stackTrace, LogType type)
+		void Serve(HttpListenerRequest request, HttpListenerResponse response)
 		{
-			if (type == LogType.Exception)
-				exceptions += condition + "\n";
-		}
-
-		void Serve()
-		{
-			try
+			MemoryStream body = new MemoryStream();
+			request.InputStream.CopyTo(body);
+			string path = request.Url.AbsolutePath.TrimStart('/');
+			KeyValuePair<int, string> answer;
+			lock (received)
 			{
-				while (listener.IsListening)
-				{
-					HttpListenerContext context = listener.GetContext();
-					MemoryStream body = new MemoryStream();
-					context.Request.InputStream.CopyTo(body);
-					string path = context.Request.Url.AbsolutePath.TrimStart('/');
-					KeyValuePair<int, string> answer;
-					lock (received)
-					{
-						received.Add(new Received { path = path, contentType = context.Request.ContentType, body = body.ToArray() });
-						answer = answers[path];
-					}
-					byte[] text = Encoding.UTF8.GetBytes(answer.Value);
-					context.Response.StatusCode = answer.Key;
-					context.Response.ContentType = answer.Value.StartsWith("{") ? "application/json" : "text/plain";
-					context.Response.OutputStream.Write(text, 0, text.Length);
-					context.Response.Close();
-				}
+				received.Add(new Received { path = path, contentType = request.ContentType, body = body.ToArray() });
+				answer = answers[path];
 			}
-			catch (HttpListenerException) { }
-			catch (ObjectDisposedException) { }
+			byte[] text = Encoding.UTF8.GetBytes(answer.Value);
+			response.StatusCode = answer.Key;
+			response.ContentType = answer.Value.StartsWith("{") ? "application/json" : "text/plain";
+			response.OutputStream.Write(text, 0, text.Length);
 		}
 
 		void Answer(string path, int status, string body)
@@ -95,11 +71,6 @@ namespace Game.Tests
 		{
 			lock (received)
 				return received.Find(r => r.path == path);
-		}
-
-		static void Set(GameOverScreen screen, string field, object value)
-		{
-			typeof(GameOverScreen).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(screen, value);
 		}
 
 		Text dialogText;
@@ -120,12 +91,12 @@ namespace Game.Tests
 			screenObject.SetActive(false);
 			screenObject.transform.SetParent(canvas, false);
 			GameOverScreen screen = screenObject.AddComponent<GameOverScreen>();
-			Set(screen, "dynamicDialog", new DynamicDialog(canvas.Find("DynamicDialog")));
+			Parts.Set(screen, "dynamicDialog", new DynamicDialog(canvas.Find("DynamicDialog")));
 			canvas.Find("DynamicDialog").gameObject.SetActive(false);
-			PopupDialog feedback = ChallengeTests.Make<PopupDialog>(screenObject.transform, "ShareFeedback");
-			Set(screen, "shareFeedbackPopup", feedback);
-			Set(screen, "shareFeedbackText", ChallengeTests.Make<Text>(feedback.transform, "Dialog/Text"));
-			Set(screen, "shareBtnObj", ChallengeTests.Make<Button>(screenObject.transform, "BottomRowButtons/Share").gameObject);
+			PopupDialog feedback = Parts.Add<PopupDialog>(screenObject.transform, "ShareFeedback");
+			Parts.Set(screen, "shareFeedbackPopup", feedback);
+			Parts.Set(screen, "shareFeedbackText", Parts.Add<Text>(feedback.transform, "Dialog/Text"));
+			Parts.Set(screen, "shareBtnObj", Parts.Add<Button>(screenObject.transform, "BottomRowButtons/Share").gameObject);
 			return screen;
 		}
 
@@ -167,7 +138,7 @@ namespace Game.Tests
 			// The server's answer to the upload is handed back to confirm it, and the link comes back.
 			Assert.Equal("stored 17", Encoding.UTF8.GetString(Request("confirm").body));
 			Assert.Equal(server + "r/17", typeof(GameOverScreen).GetField("replayShareURL", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen));
-			Assert.Equal("", exceptions);
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]
@@ -188,7 +159,7 @@ namespace Game.Tests
 			ChallengeTests.StepUntil(() => Request("error") != null);
 			Assert.Contains("500", Encoding.UTF8.GetString(Request("error").body));
 			Assert.Null(Request("confirm"));
-			Assert.Equal("", exceptions);
+			Assert.Empty(log.exceptions);
 		}
 	}
 }

@@ -22,35 +22,14 @@ namespace Game.Tests
 			return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
 		}
 
-		static GameObject Child(Transform parent, string path)
-		{
-			foreach (string name in path.Split('/'))
-			{
-				Transform found = parent != null ? parent.Find(name) : null;
-				if (found == null)
-				{
-					GameObject go = new GameObject(name);
-					go.transform.SetParent(parent, false);
-					found = go.transform;
-				}
-				parent = found;
-			}
-			return parent.gameObject;
-		}
-
-		static T Child<T>(Transform parent, string path) where T : Component
-		{
-			return Child(parent, path).AddComponent<T>();
-		}
-
 		// The Global object Splash makes, and the Main scene's audio manager and HUD with its start, settings and pause screens.
 		void MakeScene()
 		{
 			new GameObject("Global").AddComponent<Global>();
 			GameObject audio = new GameObject("AudioManager");
 			audio.SetActive(false);
-			Child<AudioSource>(audio.transform, "Music");
-			Child<AudioSource>(audio.transform, "Ambience");
+			Parts.Add<AudioSource>(audio.transform, "Music");
+			Parts.Add<AudioSource>(audio.transform, "Ambience");
 			AudioManager manager = audio.AddComponent<AudioManager>();
 			manager.mainScene = false;
 			manager.loadAmbient = false;
@@ -59,27 +38,27 @@ namespace Game.Tests
 
 			GameObject hud = new GameObject("HUD");
 			hud.SetActive(false);
-			Child(hud.transform, "StartScreen").SetActive(false);
-			Transform settings = Child(hud.transform, "SettingsScreen").transform;
+			Parts.Node(hud.transform, "StartScreen").SetActive(false);
+			Transform settings = Parts.Node(hud.transform, "SettingsScreen").transform;
 			settings.gameObject.SetActive(false);
-			Child<Image>(settings, "Camera/Image");
+			Parts.Add<Image>(settings, "Camera/Image");
 			foreach (string button in new[] { "Camera", "Sound", "Music", "RestorePurchases", "Credits", "Back", "DraranorButton" })
-				Child<Button>(settings, button);
+				Parts.Add<Button>(settings, button);
 			foreach (string button in new[] { "Sound", "Music" })
 			{
-				Child(settings, button + "/Off");
-				Child(settings, button + "/On");
+				Parts.Node(settings, button + "/Off");
+				Parts.Node(settings, button + "/On");
 			}
-			Child(settings, "PurchasesRestoredNote");
-			Child<Text>(settings, "Version/Text");
+			Parts.Node(settings, "PurchasesRestoredNote");
+			Parts.Add<Text>(settings, "Version/Text");
 			settings.gameObject.AddComponent<SettingsScreen>().cameraPerspectiveBrakes = new[] { cockpitIcon, chaseIcon };
 
-			Transform pause = Child(hud.transform, "PauseScreen").transform;
+			Transform pause = Parts.Node(hud.transform, "PauseScreen").transform;
 			pause.gameObject.SetActive(false);
-			Child<Image>(pause, "Sound/Image").sprite = soundOnIcon;
-			Child<Image>(pause, "Camera/Image");
+			Parts.Add<Image>(pause, "Sound/Image").sprite = soundOnIcon;
+			Parts.Add<Image>(pause, "Camera/Image");
 			foreach (string button in new[] { "Resume", "Restart", "Camera", "Sound", "Button_Coin", "Button_Debug", "Button_God" })
-				Child<Button>(pause, button);
+				Parts.Add<Button>(pause, button);
 			PauseScreen pauseScreen = pause.gameObject.AddComponent<PauseScreen>();
 			pauseScreen.soundOn = soundOnIcon;
 			pauseScreen.soundOff = soundOffIcon;

@@ -19,19 +19,6 @@ namespace Game.Tests
 			base.Dispose();
 		}
 
-		static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-		}
-
-		static GameObject Child(Transform parent, string name, bool active)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.SetActive(active);
-			return go;
-		}
-
 		// The HUD as the Main scene holds it: the start screen and the sign board (seven day slots, the
 		// sign button), and the coin blinger the reward coins fly from.
 		HUDManager MakeHud()
@@ -41,23 +28,23 @@ namespace Game.Tests
 			blinger.AddComponent<RectTransform>();
 			blinger.AddComponent<Canvas>();
 			// A prefab is no scene object: the coin template waits under an inactive holder.
-			GameObject coin = Child(Child(null, "Prefabs", false).transform, "BlingCoin", true);
+			GameObject coin = Parts.Child(Parts.Child(null, "Prefabs", false).transform, "BlingCoin", true);
 			coin.AddComponent<BlingCoin>();
 			CoinBlinger coinBlinger = blinger.AddComponent<CoinBlinger>();
 			coinBlinger.blingCoin = coin;
-			coinBlinger.textAddedCoin = Child(blinger.transform, "AddedCoins", true).AddComponent<Text>();
+			coinBlinger.textAddedCoin = Parts.Child(blinger.transform, "AddedCoins", true).AddComponent<Text>();
 			CommonScreen common = new GameObject("CommonScreen").AddComponent<CommonScreen>();
-			common.coinsObject = Child(common.transform, "Coins", true);
+			common.coinsObject = Parts.Child(common.transform, "Coins", true);
 			common.coinsLabel = common.coinsObject.AddComponent<Text>();
-			common.distanceLabel = Child(common.transform, "Distance", true).AddComponent<Text>();
-			common.feedbackText = Child(common.transform, "Feedback", true).AddComponent<Text>();
-			common.crashEffectIcon = Child(common.transform, "CrashEffect", true).AddComponent<Image>();
-			common.crashEffectTimer = Child(common.transform, "CrashEffectTimer", true).AddComponent<Image>();
+			common.distanceLabel = Parts.Child(common.transform, "Distance", true).AddComponent<Text>();
+			common.feedbackText = Parts.Child(common.transform, "Feedback", true).AddComponent<Text>();
+			common.crashEffectIcon = Parts.Child(common.transform, "CrashEffect", true).AddComponent<Image>();
+			common.crashEffectTimer = Parts.Child(common.transform, "CrashEffectTimer", true).AddComponent<Image>();
 
 			GameObject hud = new GameObject("HUD");
 			hud.SetActive(false);
-			Child(hud.transform, "StartScreen", false);
-			GameObject screen = Child(hud.transform, "SignBoardScreen", false);
+			Parts.Child(hud.transform, "StartScreen", false);
+			GameObject screen = Parts.Child(hud.transform, "SignBoardScreen", false);
 			SignBoardManager board = screen.AddComponent<SignBoardManager>();
 			SignBoardConfig config = ScriptableObject.CreateInstance<SignBoardConfig>();
 			config.signBoardItems = new SignBoardItem[7];
@@ -66,16 +53,16 @@ namespace Game.Tests
 			items = new GameObject[7];
 			for (int i = 0; i < 7; i++)
 			{
-				items[i] = Child(screen.transform, "Day" + i, true);
-				Child(items[i].transform, "Check", false);
-				Child(Child(items[i].transform, "Bg", true).transform, "Mask", false);
-				Child(items[i].transform, "Light", false);
+				items[i] = Parts.Child(screen.transform, "Day" + i, true);
+				Parts.Child(items[i].transform, "Check", false);
+				Parts.Child(Parts.Child(items[i].transform, "Bg", true).transform, "Mask", false);
+				Parts.Child(items[i].transform, "Light", false);
 			}
-			signButton = Child(screen.transform, "Sign", true).AddComponent<Button>();
-			Set(board, "configs", config);
-			Set(board, "allItems", items);
-			Set(board, "btnSign", signButton);
-			Set(board, "animator", screen.AddComponent<Animator>());
+			signButton = Parts.Child(screen.transform, "Sign", true).AddComponent<Button>();
+			Parts.Set(board, "configs", config);
+			Parts.Set(board, "allItems", items);
+			Parts.Set(board, "btnSign", signButton);
+			Parts.Set(board, "animator", screen.AddComponent<Animator>());
 			HUDManager manager = hud.AddComponent<HUDManager>();
 			hud.SetActive(true);
 			return manager;
