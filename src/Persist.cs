@@ -57,7 +57,8 @@ public static class Persist
 			ThreadPool.QueueUserWorkItem(delegate(object fileBytes)
 			{
 				byte[] bytes = (byte[])fileBytes;
-				// Queued saves write one at a time: two at once would race on the same three files.
+				// Queued saves write one at a time: two at once would race on the same three files, and a
+				// load's recovery of the temp file takes the same lock.
 				lock (saveLock)
 				// The temp file is written fully first so a crash mid-write leaves the previous
 				// file intact; it only takes the real name once the write succeeded.
@@ -125,34 +126,39 @@ public static class Persist
 
 	public static bool LoadDataOrBackup(string filePath, string tempPath, string backupPath, LoadDataHandler loadData, bool encrypted = false)
 	{
-		// Load normally
-		if (LoadDataFromPath(filePath, loadData, encrypted))
+		// A queued save may still be writing these files: its moves and the recovery below must not
+		// interleave.
+		lock (saveLock)
 		{
-			return true;
-		}
-
-		// Did we write to the output file?
-		if (LoadDataFromPath(tempPath, loadData, encrypted))
-		{
-			// If output file is gone move instead of replace
-			if (!File.Exists(filePath))
+			// Load normally
+			if (LoadDataFromPath(filePath, loadData, encrypted))
 			{
-				File.Move(tempPath, filePath);
+				return true;
 			}
-			else
+
+			// Did we write to the output file?
+			if (LoadDataFromPath(tempPath, loadData, encrypted))
 			{
-				File.Replace(tempPath, filePath, backupPath);
+				// If output file is gone move instead of replace
+				if (!File.Exists(filePath))
+				{
+					File.Move(tempPath, filePath);
+				}
+				else
+				{
+					File.Replace(tempPath, filePath, backupPath);
+				}
+				return true;
 			}
-			return true;
-		}
 
-		// Did it fail during the replace?
-		if (LoadDataFromPath(backupPath, loadData, encrypted))
-		{
-			return true;
-		}
+			// Did it fail during the replace?
+			if (LoadDataFromPath(backupPath, loadData, encrypted))
+			{
+				return true;
+			}
 
-		return false;
+			return false;
+		}
 	}
 
 	// Returns false if anything bad happens
