@@ -78,6 +78,12 @@ public static class Achievements
         foreach (var achievement in GameCenter_GPGSConfig.instance.achievements.Values)
         {
             if (!dirty[achievement.id]) continue;
+            // The service takes 0..100; a refused report leaves the entry dirty for the next one.
+            int id = achievement.id;
+            Social.ReportProgress(achievement.gpgsID, progress[id] * 100.0, success =>
+            {
+                if (success) dirty[id] = false;
+            });
         }
     }
 

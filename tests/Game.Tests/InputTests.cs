@@ -1,4 +1,4 @@
-// Job 24, gamepad and touch input: a TV remote moves and submits the menu selection through Gamepad and the input module; touch steers the car through InputManager.
+// Job 24, gamepad and touch input: a TV remote moves and submits the menu selection through Gamepad and the input module, a stick's drift inside the dead zone moves nothing; touch steers the car through InputManager.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -47,6 +47,13 @@ namespace Game.Tests
 			Assert.Same(right.gameObject, Gamepad.GetCurrentlySelected());
 			Press(KeyCode.JoystickButton0);
 			Assert.Equal(1, clicked);
+
+			// A controller takes over; its stick drifting inside the dead zone leaves the selection where it is.
+			Input.SetJoystickNames("Android TV Remote", "NVIDIA Corporation NVIDIA Controller v01");
+			Press(KeyCode.JoystickButton2);
+			Input.SetAxis("X axis", -0.15f);
+			EngineLoop.Run(3, null);
+			Assert.Same(right.gameObject, Gamepad.GetCurrentlySelected());
 
 			// A touch hands input back to the screen; Escape still answers as BACK.
 			Input.SetTouches(new Touch());

@@ -1,5 +1,6 @@
-// Job 18, remote settings: RemoteSettingManager takes its defaults from the remote config service, which holds no values, and RemoteSettingHandler passes the service's update on a frame later.
+// Job 18, remote settings: RemoteSettingManager takes the values the remote config service delivers (remote-settings.json in the data root) with its update, its defaults for the rest, and RemoteSettingHandler passes the update on a frame later.
 using System;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -30,8 +31,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheManagerHoldsTheDefaultsAndTheUpdateIsPassedOn()
+		public void TheManagerTakesTheDeliveredValuesAndTheUpdateIsPassedOn()
 		{
+			// The service delivers reviveStart, and a ghost-ad flag that is not a bool.
+			Directory.CreateDirectory(dataRoot);
+			File.WriteAllText(Path.Combine(dataRoot, "remote-settings.json"), "{ \"reviveStart\": 5, \"IS_SHOW_GHOST_RUN_VIDEO\": 1 }");
 			RemoteSettingHandler.OnRemoteSettingsUpdated += OnUpdated;
 			new GameObject("RemoteSettingHandler").AddComponent<RemoteSettingHandler>();
 			RemoteSettingManager manager = new GameObject("RemoteSettingManager").AddComponent<RemoteSettingManager>();
@@ -40,7 +44,7 @@ namespace Game.Tests
 
 			EngineLoop.Step();
 			Assert.Same(manager, RemoteSettingManager.Instance);
-			Assert.Equal(3, manager.reviveStart);
+			Assert.Equal(5, manager.reviveStart);
 			Assert.Equal(2, manager.adsFromStart);
 			Assert.Equal(0, manager.adsInterval);
 			Assert.False(manager.isShowGhostAd);

@@ -312,7 +312,7 @@ namespace UnityEngine
 
 		public static bool genuine
 		{
-			get { return true; }
+			get { return false; }
 		}
 
 		public static void OpenURL(string url)

@@ -305,8 +305,7 @@ namespace UnityEngine
 
 		public static float GetAxisRaw(string axisName)
 		{
-			float value = GetAxis(axisName);
-			return value > 0f ? 1f : value < 0f ? -1f : 0f;
+			return GetAxis(axisName);
 		}
 
 		public static bool GetMouseButton(int button)

@@ -14,6 +14,14 @@ namespace UnityEngine.SocialPlatforms
 		string id { get; set; }
 		double percentCompleted { get; set; }
 	}
+
+	public interface IScore
+	{
+		string userID { get; }
+		long value { get; }
+		string formattedValue { get; }
+		int rank { get; }
+	}
 }
 
 namespace UnityEngine
@@ -50,6 +58,35 @@ namespace UnityEngine
 		{
 			if (callback != null)
 				callback(new IAchievement[0]);
+		}
+
+		/// <summary>
+		/// Not signed in: the progress (0 to 100) is refused.
+		/// </summary>
+		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+		{
+			Debug.Log("Social: not signed in, progress " + progress + " of " + achievementID + " not reported");
+			if (callback != null)
+				callback(false);
+		}
+
+		/// <summary>
+		/// Not signed in: the score is refused.
+		/// </summary>
+		public static void ReportScore(long score, string board, Action<bool> callback)
+		{
+			Debug.Log("Social: not signed in, score " + score + " on " + board + " not reported");
+			if (callback != null)
+				callback(false);
+		}
+
+		/// <summary>
+		/// Not signed in: the callback gets no scores.
+		/// </summary>
+		public static void LoadScores(string leaderboardID, Action<IScore[]> callback)
+		{
+			if (callback != null)
+				callback(new IScore[0]);
 		}
 
 		public static void ShowAchievementsUI()
