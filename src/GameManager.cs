@@ -338,10 +338,12 @@ public class GameManager : MonoBehaviour {
     {
         Transform driver = playerVehicle.myDriver.mainBody.transform;
 
+        // The world is built first: its seed comes from the replay, challenge or revive that
+        // StartRun then clears, and a new recording takes the seed the build picked.
+		worldBuilder.GetComponent<WorldBuilder>().StartBuild(driver);
         BrakesReplayManager.StartRun();
 
         playerVehicle.abilityManager.SetupAbilities();
-		worldBuilder.GetComponent<WorldBuilder>().StartBuild(driver);
         
         // start game if no intro
         if (!StartScreen.quickRestart && onStartCutScene != null) {

@@ -88,13 +88,13 @@ public class ReplayFunctions
     private static float Epsilon = 1f / 32768f;
     
     /// <summary>
-    /// Signed fixed point with 15 fractional bits: 0.5 is written as 16384. Values at or beyond ±1
-    /// do not fit in a short.
+    /// Signed fixed point with 15 fractional bits: 0.5 is written as 16384. Values are clamped to a
+    /// short's range, so 1 (full right steering) is written as 32767 and reads back as 1 - 1/32768.
     /// </summary>
     public static void WriteFixedPoint( float v, BinaryWriter bin )
     {
         v = v * 32768;
-        bin.Write( (short)v );
+        bin.Write( (short)Mathf.Clamp( v, short.MinValue, short.MaxValue ) );
     }
 
     public static float ReadFixedPoint( BinaryReader bin )

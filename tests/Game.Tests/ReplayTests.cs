@@ -1,4 +1,4 @@
-// Job 5, record and play back a replay: BrakesReplayManager records a run of moving rigidbodies into a BrakesReplay, which is saved to memory, loaded into a new replay and played back.
+// Job 5, record and play back a replay: BrakesReplayManager records a run of moving rigidbodies into a BrakesReplay, which is saved to memory, loaded into a new replay and played back; a run started by GameManager.StartGameIntro plays back in the world it was recorded in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,8 +30,8 @@ namespace Game.Tests
 			return new Vector3(frame * 0.5f, 100f - frame * frame * 0.02f, frame * 0.1f);
 		}
 
-		// Records a run of the given number of frames and answers the replay.
-		static BrakesReplay Record(int frames)
+		// The save, the Global object with the replay manager, and GameManager with the player's car.
+		static Vehicle MakeGame()
 		{
 			EngineLoop.Reset();
 			Application.dataRoot = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-replay-" + Guid.NewGuid().ToString("N"));
@@ -42,7 +42,13 @@ namespace Game.Tests
 			GameManager.instance = managerObject.AddComponent<GameManager>();
 			Vehicle vehicle = MakeVehicle();
 			BrakesReplayManager.Create();
+			return vehicle;
+		}
 
+		// Records a run of the given number of frames and answers the replay.
+		static BrakesReplay Record(int frames)
+		{
+			Vehicle vehicle = MakeGame();
 			BrakesReplayManager.StartRun();
 			BrakesReplayManager.NotifyOnGameStart();
 			for (int i = 0; i < frames; i++)
@@ -73,6 +79,50 @@ namespace Game.Tests
 				Assert.True(Vector3.Distance(Path(i), vehicle.rBody.position) < 0.01f, i + ": " + vehicle.rBody.position);
 				Assert.Equal((i % 10) * 0.05f, vehicle.inputvalue, 3);
 			}
+		}
+
+		static void NoIntro()
+		{
+		}
+
+		// The run as GameManager.StartGameIntro starts it (no intro is shown); answers the world's sections.
+		static List<string> StartGameIntro()
+		{
+			GameManager.onStartCutScene += NoIntro;
+			GameManager.instance.StartGameIntro();
+			GameManager.onStartCutScene -= NoIntro;
+			BrakesReplayManager.NotifyOnGameStart();
+			return new List<string>(GameManager.instance.worldBuilder.GetComponent<WorldBuilder>().sequence);
+		}
+
+		[Fact]
+		public void ReplayOfARunSteeringFullRightRebuildsItsWorldAndSteersFullRight()
+		{
+			Vehicle vehicle = MakeGame();
+			ThemeInfo.SetTheme(0);
+			Parts.Hud();
+			RunTests.MakeScreens();
+			vehicle.myDriver.mainBody = vehicle.myDriver.pelvis;
+			vehicle.abilityManager = vehicle.gameObject.AddComponent<VehicleAbilityManager>();
+			GameManager.instance.worldBuilder = new GameObject("WorldBuilder", typeof(WorldBuilder));
+
+			List<string> world = StartGameIntro();
+			for (int i = 0; i < 20; i++)
+			{
+				vehicle.inputvalue = 1f;
+				EngineLoop.Step();
+			}
+			BrakesReplayManager.NotifyOnGameEnd();
+			Assert.Equal(WorldBuilder.rngSeed, BrakesReplayManager.currentReplay.worldBuilderInfo.seed);
+
+			BrakesReplay replay = new BrakesReplay();
+			Assert.True(replay.LoadDataFromMemory(BrakesReplayManager.currentReplay.SaveDataToMemory(), false));
+			BrakesReplayManager.ViewThisReplayNext(replay);
+			vehicle.inputvalue = 0f;
+			Assert.Equal(world, StartGameIntro());
+			EngineLoop.Run(5, null);
+			Assert.True(BrakesReplayManager.PlayingReplay());
+			Assert.Equal(1f, vehicle.inputvalue, 3);
 		}
 
 		[Fact]

@@ -36,7 +36,7 @@ namespace Game.Tests
 			return GameManager.instance;
 		}
 
-		static HUDManager MakeScreens()
+		internal static HUDManager MakeScreens()
 		{
 			GameObject hud = Parts.Inactive("HUD");
 			foreach (string screen in new[] { "StartScreen", "GameScreen", "CrashScreen", "GameOverScreen" })
