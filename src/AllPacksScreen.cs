@@ -132,5 +132,10 @@ public class AllPacksScreen : MonoBehaviour
 
     public static void RegisterDeeplinkHandlers()
     {
+        // The pack link: args "id", the pack to show.
+        DraranorMessages.Action.RegisterDeeplink("pack", (command, path, args) => {
+            if (onPackDeeplink != null)
+                onPackDeeplink(args["id"] as string);
+        });
     }
 }

@@ -218,6 +218,8 @@ public class ChallengeScreen : MonoBehaviour
         SetLoadingFeedback(Translation.Get("onlinereplays.gettingmeta"));
 
         replay_id = id;
+
+        replayFilesCache.FetchBytes(replay_id, dataURL, 0, BrakesReplay.GetHeaderLength() - 1, OnReplayDataFetch);
     }
 
     /// <summary>
@@ -394,6 +396,18 @@ public class ChallengeScreen : MonoBehaviour
     #region Deeplink
     public static void RegisterDeeplinkHandlers ()
     {
+        // The challenge link: args "id", the replay's id, and "url", where its data is served. It is
+        // fetched at once when the screen is up, or when the screen next comes up.
+        DraranorMessages.Action.RegisterDeeplink("challenge", (command, path, args) => {
+            string id = args["id"] as string;
+            string url = args["url"] as string;
+            onLoad = (screen) => {
+                screen.dataURL = url;
+                screen.FetchReplayMetaThenShowInfo(id);
+            };
+            if (bActive)
+                instance.PendDeeplinkCheck();
+        });
     }
     #endregion
 
@@ -403,6 +417,7 @@ public class ChallengeScreen : MonoBehaviour
         if (onLoad == null)
             return;
 
+        onLoad(this);
         onLoad = null;
     }
 

@@ -280,16 +280,33 @@ public class DraranorMessages
 			UnityEngine.Application.OpenURL(URL);
 		}
 
+		/// <summary>
+		/// The deeplink handlers by command; each is handed the link's command, path and args.
+		/// </summary>
+		static Dictionary<string, System.Action<string, string, Dictionary<string, object>>> deeplinks = new Dictionary<string, System.Action<string, string, Dictionary<string, object>>>();
+
+		public static void RegisterDeeplink(string command, System.Action<string, string, Dictionary<string, object>> handler)
+		{
+			deeplinks[command] = handler;
+		}
+
 		void Deeplink(Action sender)
 		{
 			string com = sender.data["command"] as string;
+			string path = null;
+			Dictionary<string, object> args = null;
 			if (sender.data.ContainsKey("path"))
 			{
-				string path = sender.data["path"] as string;
+				path = sender.data["path"] as string;
 			}
 			if (sender.data.ContainsKey("args"))
 			{
-				Dictionary<string, object> args = sender.data["args"] as Dictionary<string, object>;
+				args = sender.data["args"] as Dictionary<string, object>;
+			}
+			System.Action<string, string, Dictionary<string, object>> handler;
+			if (deeplinks.TryGetValue(com, out handler))
+			{
+				handler(com, path, args);
 			}
 		}
 

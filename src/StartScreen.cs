@@ -362,6 +362,8 @@ public class StartScreen : MonoBehaviour
         /* listen for the konami code */
         Gamepad.bListenForDraranorSecretCode = true;
 
+        RegisterDeeplinkHandlers();
+
         if (!showSplash)
         {
             EnterMain();
@@ -824,6 +826,7 @@ public class StartScreen : MonoBehaviour
 
         CostumeScreen.RegisterDeeplinkHandlers();
         VehicleScreen.RegisterDeeplinkHandlers();
+        AllPacksScreen.RegisterDeeplinkHandlers();
 
         Facebook.RegisterDeeplinkHandlers();
         ChallengeScreen.RegisterDeeplinkHandlers();

@@ -1,4 +1,4 @@
-// Job 6, challenge a shared replay: ChallengeScreen takes a replay from the "replays" DownloadCache, loads it and hands it on as the ghost to race, or reports why it cannot.
+// Job 6, challenge a shared replay: a server message's challenge link brings up ChallengeScreen, which fetches the replay's header and then the whole replay through the "replays" DownloadCache, and hands it on as the ghost to race, or reports why it cannot.
 using System;
 using System.IO;
 using System.Reflection;
@@ -128,20 +128,79 @@ namespace Game.Tests
 			typeof(ChallengeScreen).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { argument });
 		}
 
-		[Fact]
-		public void CachedReplayIsDownloadedAndRacedAsTheGhost()
+		/// <summary>
+		/// A preview item as the scene's preview pool holds one; the vehicles and costumes it skins
+		/// itself with are prefabs, which do not ship.
+		/// </summary>
+		class PreviewItem : ItemPreviewObject
 		{
-			PutInReplaysCache("r42", MakeReplay().SaveDataToMemory());
-			ChallengeScreen screen = MakeScreen();
+			public override void Skin(int index)
+			{
+			}
+		}
 
-			// The shared replay's id (its deep-link caller is not in the code); the player races it (popup result 2).
-			Call(screen, "FetchReplayMetaThenShowInfo", "r42");
+		// The scene's preview system that renders the challenge's vehicle and costume.
+		static void MakePreviewSystem()
+		{
+			GameObject preview = Parts.Inactive("ItemPreviewSystem");
+			Parts.Add<Camera>(preview.transform, "Camera");
+			Parts.Node(preview.transform, "RenderPosition");
+			foreach (string item in new string[] { "Male", "Female", "Vehicle" })
+			{
+				Parts.Add<MeshRenderer>(preview.transform, "Pool/" + item);
+				Parts.Add<PreviewItem>(preview.transform, "Pool/" + item);
+			}
+			preview.AddComponent<ItemPreviewSystem>();
+			preview.SetActive(true);
+		}
+
+		// A server message carrying the challenge link for the replay served at url.
+		static void ChallengeLinkMessage(string id, string url)
+		{
+			DraranorMessages.Message.Parse("{\"actions\": [{\"type\": \"deeplink\", \"command\": \"challenge\", \"args\": {\"id\": \"" + id + "\", \"url\": \"" + url + "\"}}]}").InvokeActions();
+		}
+
+		[Fact]
+		public void ChallengeLinkShowsTheReplayThenRacesItAsTheGhost()
+		{
+			byte[] data = MakeReplay().SaveDataToMemory();
+			byte[] otherMajor = (byte[])data.Clone();
+			otherMajor[4]++;
+			// The replay server: the whole file, or the byte range asked for.
+			using TestServer server = new TestServer((request, response) => {
+				byte[] body = request.Url.AbsolutePath == "/old" ? otherMajor : data;
+				string range = request.Headers["Range"];
+				if (range == null)
+				{
+					DownloadTests.Reply(response, "application/octet-stream", body);
+					return;
+				}
+				int end = int.Parse(range.Substring(range.IndexOf('-') + 1));
+				response.StatusCode = 206;
+				DownloadTests.Reply(response, "application/octet-stream", body[..(end + 1)], "Content-Range", "bytes 0-" + end + "/" + body.Length);
+			});
+			MakePreviewSystem();
+			ChallengeScreen screen = MakeScreen();
+			// As StartScreen registers the links as it comes up; the screen is up, so the link runs at once.
+			ChallengeScreen.RegisterDeeplinkHandlers();
+
+			ChallengeLinkMessage("r42", server.root + "r42");
+			StepUntil(() => screen.transform.Find("Root").gameObject.activeSelf);
+			Assert.Equal("250m", screen.transform.Find("Root/Dialog/Info/Distance/Text").GetComponent<Text>().text);
+			Assert.Equal(VehicleInfoSet.instance.GetVehicle(GameData.GetVehicle()).getVehicleName(), screen.transform.Find("Root/Dialog/Equipped/Vehicle/Text").GetComponent<Text>().text);
+			Assert.Equal(1, server.requests);
+
+			// The player races it (popup result 2): the whole replay is downloaded and is the next run's ghost.
 			Call(screen, "ResolveChallenge", 2);
 			StepUntil(() => BrakesReplayManager.bChallengeNext);
-
-			Assert.True(BrakesReplayManager.bChallengeNext);
+			Assert.Equal(2, server.requests);
 			Assert.True(BrakesReplayManager.ghostReplay.WasDownloaded);
 			Assert.Equal(250f, BrakesReplayManager.ghostReplay.distance);
+
+			// A replay from another version is refused with the version error.
+			ChallengeLinkMessage("old", server.root + "old");
+			StepUntil(() => dialogText.text == Translation.Get("onlinereplays.versionmajorwrong"));
+			Assert.Equal(Translation.Get("onlinereplays.versionmajorwrong"), dialogText.text);
 			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
 			Assert.Empty(log.exceptions);
 		}

@@ -12,7 +12,7 @@ namespace Game.Tests
 {
 	public class DownloadTests : EngineTest
 	{
-		static void Reply(HttpListenerResponse response, string contentType, byte[] body, params string[] headers)
+		internal static void Reply(HttpListenerResponse response, string contentType, byte[] body, params string[] headers)
 		{
 			for (int i = 0; i < headers.Length; i += 2)
 				response.Headers[headers[i]] = headers[i + 1];
