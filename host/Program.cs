@@ -5,9 +5,11 @@
 using System;
 using System.IO;
 using System.Threading;
+using TorsaLia;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using ValueType = TorsaLia.ValueType;
 
 static class Program
 {
@@ -18,7 +20,7 @@ static class Program
 	{
 		if (args.Length == 2 && args[0] == "--script")
 		{
-			TorsaLia.ScriptRunner.RunFile(args[1], Console.Out);
+			RunScript(args[1]);
 			return 0;
 		}
 		if (args.Length == 2 && args[0] == "--data")
@@ -58,5 +60,38 @@ static class Program
 			Thread.Sleep(10);
 		Thread.Sleep(200);
 		return reached ? 0 : 1;
+	}
+
+	static void RunScript(string path)
+	{
+		string src = File.ReadAllText(path);
+		Function main = Compiler.FromSource(src);
+		VM vm = new VM(main);
+		vm.Execute(main.op, main.consts, main.functions);
+
+		// The module's locals sit at the bottom of each stack; anything above them was left by the
+		// script's last statement or its return.
+		for (int t = 1; t < (int)ValueType.Count; ++t)
+		{
+			ValueType type = (ValueType)t;
+			int sp = vm.GetSp(type);
+			if (sp >= main.localCounts[t - 1])
+				Console.WriteLine("result " + Name(type) + " = " + VMJson.Write(vm.stack.Slots(type).GetValue(sp)));
+		}
+
+		// FromSource keeps no names, so a second parse names the module's variables.
+		Parser parser = new Parser();
+		parser.TokenizeSource(src);
+		parser.ParseStatementList();
+		foreach (Symbol symbol in parser.scope.symbols.Values)
+		{
+			if (symbol.func == null && !symbol.isConst)
+				Console.WriteLine(Name(symbol.type) + " " + symbol.name + " = " + VMJson.Write(vm.stack.Slots(symbol.type).GetValue(symbol.index)));
+		}
+	}
+
+	static string Name(ValueType type)
+	{
+		return type.ToString().ToLowerInvariant();
 	}
 }

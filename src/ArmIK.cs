@@ -1,6 +1,9 @@
-// Two-bone arm IK on the upper arm bone: bends the elbow and turns the arm so the hand reaches target (a hand anchor on the steering wheel).
 using UnityEngine;
 
+/// <summary>
+/// Two-bone arm IK on the upper arm bone: bends the elbow and turns the arm so the hand reaches
+/// target (a hand anchor on the steering wheel).
+/// </summary>
 public class ArmIK : MonoBehaviour
 {
 	public Transform target;

@@ -1,9 +1,11 @@
-// Base of a replay: frame timing, recording streams, fx and pickup systems, and saving and loading.
 using System.Collections.Generic;
 using System.IO;
 using System;
 using UnityEngine;
 
+/// <summary>
+/// Base of a replay: frame timing, recording streams, fx and pickup systems, saving and loading.
+/// </summary>
 public abstract class BaseReplay
 {
 	public enum State

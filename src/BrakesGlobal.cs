@@ -1,6 +1,9 @@
-// The game's Global: the object kept across scenes, made once at start with the managers and services that live on it.
 using UnityEngine;
 
+/// <summary>
+/// The game's Global: the object kept across scenes, made once at start with the managers and
+/// services that live on it.
+/// </summary>
 public class BrakesGlobal : Global
 {
 	/// <summary>

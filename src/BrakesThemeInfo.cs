@@ -1,6 +1,9 @@
-// The game's theme rules behind ThemeInfo's hooks: which themes the random pick and the theme menu offer, and the theme a season puts in place of a regular one.
 using UnityEngine;
 
+/// <summary>
+/// The game's theme rules behind ThemeInfo's hooks: which themes the random pick and the theme menu
+/// offer, and the theme a season puts in place of a regular one.
+/// </summary>
 public static class BrakesThemeInfo
 {
 	/// <summary>

@@ -1,7 +1,10 @@
-// The HUD overlay kept over every screen of a scene: coin counter, distance, ghost feedback text and the crash effect icon and timer.
 using UnityEngine;
 using UnityEngine.UI;
 
+/// <summary>
+/// The HUD overlay kept over every screen of a scene: coin counter, distance, ghost feedback text
+/// and the crash effect icon and timer.
+/// </summary>
 public class CommonScreen : MonoBehaviour
 {
 	public static CommonScreen instance;

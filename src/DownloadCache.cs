@@ -518,7 +518,7 @@ public class DownloadCache
 
         }
 
-        // Only a Cache-Control header of public or private without max-age falls through to
+        // No Cache-Control header, or one of public or private without max-age, falls through to
         // Expires. A header carrying only unknown directives leaves cached false.
         if (cacheHdr == null || (cached && !expires))
         {

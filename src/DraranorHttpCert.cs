@@ -1,7 +1,9 @@
-// Sets up server certificate checking for DraranorHttp's HTTPS requests, once per process.
 using System.Net;
 using System.Net.Security;
 
+/// <summary>
+/// Sets up server certificate checking for DraranorHttp's HTTPS requests, once per process.
+/// </summary>
 public static class DraranorHttpCert
 {
 	static bool initialised;

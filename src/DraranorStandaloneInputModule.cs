@@ -1,7 +1,11 @@
-// The EventSystem's input module for gamepads and TV remotes: Gamepad hands it the current device's axes, inverts, key pad and submit key, and it moves and submits the UI selection with them.
 using UnityEngine;
 using UnityEngine.EventSystems;
 
+/// <summary>
+/// The EventSystem's input module for gamepads and TV remotes: Gamepad hands it the current
+/// device's axes, inverts, key pad and submit key, and it moves and submits the UI selection with
+/// them.
+/// </summary>
 public class DraranorStandaloneInputModule : StandaloneInputModule
 {
 	/// <summary>

@@ -1,6 +1,9 @@
-// Sends the game's named events to the analytics and its attribution event tokens to the attribution SDK.
 using com.adjust.sdk;
 
+/// <summary>
+/// Sends the game's named events to the analytics and its attribution event tokens to the
+/// attribution SDK.
+/// </summary>
 public static class EventPush
 {
 	public static void PushEvent(string eventName)

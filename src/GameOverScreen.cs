@@ -34,7 +34,7 @@ using Random = UnityEngine.Random;
 		private static int timesSinceLastRevive;
 		[NonSerialized]
 		public static float cachedDistance;
-		public static string replayServerInfoURL = "http://203.0.113.10:8081/faily/brakesServer/info.html";
+		public static string replayServerInfoURL = "http://127.0.0.1:8081/faily/brakesServer/info.html";
 		private const int REVIVE_REPEAT_RATE = 3;
 
 		private GameObject fader;

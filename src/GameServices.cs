@@ -721,8 +721,6 @@ public static class GameServices
     private static StatsCollection statsCollection_;
     private static User user_;
     private static Queue<StatMod> statMods_;
-    // The clock that the day, week and month keys and the set windows are read from.
-    internal static Func<DateTime> utcNow = () => DateTime.UtcNow;
 
     public static float GetRankMultiplier(int rank)
     {
@@ -829,7 +827,7 @@ public static class GameServices
         var stats = DraranorCompass.GetStats();
         if (stats != null)
         {
-            var now = utcNow();
+            var now = DateTime.UtcNow;
             // Same day key as in ApplyStatMods, so imported stats count as already touched today.
             long day = now.Ticks / TimeSpan.TicksPerDay;
             foreach (var stat in stats)
@@ -891,7 +889,7 @@ public static class GameServices
     /// </summary>
     private static void ApplyStatMods()
     {
-        var now = utcNow();
+        var now = DateTime.UtcNow;
         long day = now.Ticks / TimeSpan.TicksPerDay;
         while (statMods_.Count > 0)
         {
@@ -1094,7 +1092,7 @@ public static class GameServices
         {
             L = Translation.Get;
         }
-        var now = utcNow();
+        var now = DateTime.UtcNow;
         int setCount = config_.achSets_.Count;
         int achCount = 0;
         for (int i = 0; i < setCount; ++i)
@@ -1187,7 +1185,7 @@ public static class GameServices
 
     private static void ProcessAchievements()
     {
-        var now = utcNow();
+        var now = DateTime.UtcNow;
         int year = now.Year;
         // Day key is the count of whole days since 1 January of year 1, so consecutive days differ
         // by exactly 1, across years too, which the streak logic relies on.

@@ -1,8 +1,11 @@
-// Recording stream of one value of type T per frame, taken from and played back onto a target of type U.
 using System.Collections.Generic;
 using System.IO;
 using System;
 
+/// <summary>
+/// Recording stream of one value of type T per frame, taken from and played back onto a target of
+/// type U.
+/// </summary>
 public class GenericRecordingStream<T, U> : BaseRecordingStream
 {
 	public class GenericRecordingFrame : Frame

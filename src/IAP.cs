@@ -388,7 +388,7 @@ public static class IAP
     }
     #endregion
 
-    internal static AppReceipt ParseReceipt(byte[] data, uint cursor, uint maxlength)
+    static AppReceipt ParseReceipt(byte[] data, uint cursor, uint maxlength)
     {
         BerNode raw = new BerNode();
         raw.Parse(data, cursor, maxlength);

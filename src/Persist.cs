@@ -57,8 +57,7 @@ public static class Persist
 			ThreadPool.QueueUserWorkItem(delegate(object fileBytes)
 			{
 				byte[] bytes = (byte[])fileBytes;
-				// Queued saves write one at a time: two at once would race on the same three files, and a
-				// load's recovery of the temp file takes the same lock.
+				// Queued saves write one at a time: two at once would race on the same three files.
 				lock (saveLock)
 				// The temp file is written fully first so a crash mid-write leaves the previous
 				// file intact; it only takes the real name once the write succeeded.
@@ -126,39 +125,34 @@ public static class Persist
 
 	public static bool LoadDataOrBackup(string filePath, string tempPath, string backupPath, LoadDataHandler loadData, bool encrypted = false)
 	{
-		// A queued save may still be writing these files: its moves and the recovery below must not
-		// interleave.
-		lock (saveLock)
+		// Load normally
+		if (LoadDataFromPath(filePath, loadData, encrypted))
 		{
-			// Load normally
-			if (LoadDataFromPath(filePath, loadData, encrypted))
-			{
-				return true;
-			}
-
-			// Did we write to the output file?
-			if (LoadDataFromPath(tempPath, loadData, encrypted))
-			{
-				// If output file is gone move instead of replace
-				if (!File.Exists(filePath))
-				{
-					File.Move(tempPath, filePath);
-				}
-				else
-				{
-					File.Replace(tempPath, filePath, backupPath);
-				}
-				return true;
-			}
-
-			// Did it fail during the replace?
-			if (LoadDataFromPath(backupPath, loadData, encrypted))
-			{
-				return true;
-			}
-
-			return false;
+			return true;
 		}
+
+		// Did we write to the output file?
+		if (LoadDataFromPath(tempPath, loadData, encrypted))
+		{
+			// If output file is gone move instead of replace
+			if (!File.Exists(filePath))
+			{
+				File.Move(tempPath, filePath);
+			}
+			else
+			{
+				File.Replace(tempPath, filePath, backupPath);
+			}
+			return true;
+		}
+
+		// Did it fail during the replace?
+		if (LoadDataFromPath(backupPath, loadData, encrypted))
+		{
+			return true;
+		}
+
+		return false;
 	}
 
 	// Returns false if anything bad happens

@@ -1,6 +1,8 @@
-// Throws the loose props a vehicle carries (its child rigidbodies) out of it when it crashes.
 using UnityEngine;
 
+/// <summary>
+/// Throws the loose props a vehicle carries (its child rigidbodies) out of it when it crashes.
+/// </summary>
 public class PropEjector : MonoBehaviour
 {
 	/// <summary>

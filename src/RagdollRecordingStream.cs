@@ -1,8 +1,11 @@
-// Recording stream of a ragdoll: the pelvis pose in the world and each limb's pose relative to the pelvis.
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 
+/// <summary>
+/// Recording stream of a ragdoll: the pelvis pose in the world and each limb's pose relative to the
+/// pelvis.
+/// </summary>
 public class RagdollRecordingStream : BaseRecordingStream
 {
 	public class RagdollFrame : Frame

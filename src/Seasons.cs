@@ -1,7 +1,10 @@
-// The seasonal events by today's date: Christmas and the Spring Festival, which change logos, pickups and the present at a run's end.
 using System;
 using System.Globalization;
 
+/// <summary>
+/// The seasonal events by today's date: Christmas and the Spring Festival, which change logos,
+/// pickups and the present at a run's end.
+/// </summary>
 public static class Seasons
 {
 	public class Season

@@ -1,16 +1,13 @@
-// The player's mission stats as GameServices keeps them: changes are queued as stat mods and applied at the next refresh or round end.
 using System.Collections.Generic;
 
+/// <summary>
+/// The player's mission stats as GameServices keeps them: changes are queued as stat mods and
+/// applied at the next refresh or round end.
+/// </summary>
 public class StatsCollection
 {
-	/// <summary>
-	/// GameServices' live dictionary; the queued mods change it when they are applied.
-	/// </summary>
-	private Dictionary<string, GameServices.UserStat> stats;
-
 	internal StatsCollection(Dictionary<string, GameServices.UserStat> stats)
 	{
-		this.stats = stats;
 	}
 
 	/// <summary>

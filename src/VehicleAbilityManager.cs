@@ -117,8 +117,8 @@ public class VehicleAbilityManager : MonoBehaviour
             {
                 onPickupStatusChanged(type, false);
             }
-            // Reset puts duration back to default, so any ad or replay length lasts for one
-            // activation only.
+            // Reset puts duration back to default (doubled after DoublePower), so any ad or replay
+            // length lasts for one activation only.
             Reset();
         }
 

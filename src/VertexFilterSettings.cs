@@ -1,6 +1,9 @@
-// A vertex colour filter asset (Resources "Common/VertexFilters"): the hue, saturation and value range it takes and how it changes those colours.
 using UnityEngine;
 
+/// <summary>
+/// A vertex colour filter asset (Resources "Common/VertexFilters"): the hue, saturation and value
+/// range it takes and how it changes those colours.
+/// </summary>
 [CreateAssetMenu(fileName = "NewFilter")]
 public class VertexFilterSettings : ScriptableObject
 {

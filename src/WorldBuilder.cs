@@ -1,13 +1,14 @@
-// The world builder: produces the run's section sequence from the section rules and places the sections end to end ahead of the driver.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Sections are named by the terminal symbols of the section rules and loaded from
-/// Resources/(root)/Sections; props are named by the prop rules and pooled from Resources/(root)/Props.
-/// The same seed and rules give the same sequence, which is what a replay relies on.
+/// The world builder: produces the run's section sequence from the section rules and places the
+/// sections end to end ahead of the driver. Sections are named by the terminal symbols of the
+/// section rules and loaded from Resources/(root)/Sections; props are named by the prop rules and
+/// pooled from Resources/(root)/Props. The same seed and rules give the same sequence, which is
+/// what a replay relies on.
 /// </summary>
 public class WorldBuilder : MonoBehaviour
 {
@@ -52,12 +53,6 @@ public class WorldBuilder : MonoBehaviour
 	/// </summary>
 	public float tearDownDistance = 50f;
 	public int maxActiveSections = 16;
-
-	/// <summary>
-	/// Every section symbol produced for this world, in order, placed or not.
-	/// </summary>
-	[NonSerialized]
-	public List<string> sequence = new List<string>();
 
 	private Transform driver;
 	private System.Random rng;
@@ -199,7 +194,6 @@ public class WorldBuilder : MonoBehaviour
 		sectionsTheme = ThemeInfo.currentIndex;
 		int state = sectionRules.GetLogicState(ThemeInfo.current.stateFlags);
 		producer = new SequenceProducer(sectionRules, AXIOM, rng, state);
-		sequence.Clear();
 		nextPosition = transform.position;
 		nextRotation = transform.rotation;
 		BuildAhead();
@@ -231,7 +225,6 @@ public class WorldBuilder : MonoBehaviour
 			producer = null;
 			return;
 		}
-		sequence.Add(name);
 		// Drawn for every symbol, so the sequence does not depend on which prefabs exist.
 		int sectionSeed = rng.Next();
 

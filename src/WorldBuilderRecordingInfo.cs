@@ -1,6 +1,8 @@
-// The world a replay was recorded in: the world builder's seed and the hashes of its two rule sets.
 using System.IO;
 
+/// <summary>
+/// The world a replay was recorded in: the world builder's seed and its two rule sets' hashes.
+/// </summary>
 public class WorldBuilderRecordingInfo
 {
 	public int seed = -1;

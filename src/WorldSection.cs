@@ -1,12 +1,12 @@
-// A piece of the generated world: runs the generate and tear-down handlers its props register and tells where the next piece attaches.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Props inside a section register with it when they are enabled; Generate runs their handlers once
-/// with a random source seeded for this section, and TearDown runs the others and lets all go, so a
-/// section that is enabled again registers afresh.
+/// A piece of the generated world: runs the generate and tear-down handlers its props register and
+/// tells where the next piece attaches. Props inside a section register with it when they are
+/// enabled; Generate runs their handlers once with a random source seeded for this section, and
+/// TearDown runs the others and lets all go, so a section that is enabled again registers afresh.
 /// </summary>
 public class WorldSection : MonoBehaviour
 {

@@ -1,5 +1,7 @@
-// A compiled TorsaLia function: its signature, frame size, code, and constant and call tables.
 namespace TorsaLia {
+	/// <summary>
+	/// A compiled TorsaLia function: its signature, frame size, code, and constant and call tables.
+	/// </summary>
 	public class Function {
 		public string name;
 		public ValueType resultType;

@@ -1,7 +1,9 @@
-// Op4Type: picks the member of a typed opcode group (B_, I_, F_, S_, O_, A_, V_) for a value type.
 using System;
 
 namespace TorsaLia {
+	/// <summary>
+	/// Op4Type picks the member of a typed opcode group (B_, I_, F_, S_, O_, A_, V_) for a type.
+	/// </summary>
 	public static class OpExtensions {
 		/// <summary>
 		/// Called on the group's B_ member. The groups follow the order of ValueType Bool..Var, so

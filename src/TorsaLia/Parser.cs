@@ -1,10 +1,12 @@
-// The TorsaLia parser: turns source text into the typed AST and the scopes the Compiler compiles.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 
 namespace TorsaLia {
+	/// <summary>
+	/// The TorsaLia parser: turns source text into the typed AST and scopes the Compiler compiles.
+	/// </summary>
 	public class Parser {
 		enum TokenKind {
 			Ident,

@@ -1,8 +1,10 @@
-// The TorsaLia virtual machine: one stack per value type, frames per call, and the opcode loop.
 using System;
 using System.Globalization;
 
 namespace TorsaLia {
+	/// <summary>
+	/// The TorsaLia virtual machine: one stack per value type, frames per call, the opcode loop.
+	/// </summary>
 	public class VM {
 		public const int StackSize = 1024;
 
@@ -64,13 +66,6 @@ namespace TorsaLia {
 		public void StackPop(ValueType type) {
 			if (type != ValueType.Void)
 				SetSp(type, GetSp(type) - 1);
-		}
-
-		/// <summary>
-		/// The value at an absolute index of a type's stack, boxed.
-		/// </summary>
-		public object Value(ValueType type, int index) {
-			return this.stack.Slots(type).GetValue(index);
 		}
 
 		/// <summary>

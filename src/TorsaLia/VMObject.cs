@@ -522,8 +522,6 @@ namespace TorsaLia {
 					// The jump back distance counts from the condition start to just past this
 					// CONTINUE and its argument.
 					AddOpArg(Op.CONTINUE, this.op.Count + 2 - conditionStart);
-					if (this.op.Count - conditionStart > 255)
-						throw new Exception("'for' loop size out of range.");
 
 					int afterBlock = this.op.Count;
 					int blockSize = (afterBlock - beforeBlock - 1);

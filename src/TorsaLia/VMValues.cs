@@ -1,9 +1,9 @@
-// The runtime object and array values of TorsaLia, which the O_ and A_ opcodes work on.
 using System.Collections.Generic;
 
 namespace TorsaLia {
 	/// <summary>
-	/// A string-keyed map of var values that keeps its keys in insertion order (for O_KEYS and JSON).
+	/// TorsaLia's runtime object, which the O_ opcodes work on: a string-keyed map of var values that
+	/// keeps its keys in insertion order (for O_KEYS and JSON).
 	/// </summary>
 	public class VMObject {
 		public List<string> keys = new List<string>();
@@ -35,7 +35,7 @@ namespace TorsaLia {
 	}
 
 	/// <summary>
-	/// An ordered list of var values.
+	/// TorsaLia's runtime array, which the A_ opcodes work on: an ordered list of var values.
 	/// </summary>
 	public class VMArray : List<object> {
 		public VMArray() {

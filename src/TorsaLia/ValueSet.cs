@@ -1,7 +1,9 @@
-// One array per value type: the constant tables of a Function and the typed stacks of the VM.
 using System;
 
 namespace TorsaLia {
+	/// <summary>
+	/// One array per value type: the constant tables of a Function and the typed stacks of the VM.
+	/// </summary>
 	public class ValueSet {
 		public bool[] b;
 		public int[] i;

@@ -86,7 +86,8 @@ namespace Game.Tests
 			Assert.Equal(50, GameData.GetTotalCoinCount());
 			Assert.True(Find(screen, "Use").gameObject.activeSelf);
 			Assert.False(buy.gameObject.activeSelf);
-			Assert.True(Parts.LoadFirstSave());
+			WaitForSaves();
+			Assert.True(GameData.Load());
 			Assert.True(GameData.GetCostumeAvailable(PHIL_RACER) && GameData.GetTotalCoinCount() == 50);
 			Assert.Empty(log.exceptions);
 		}

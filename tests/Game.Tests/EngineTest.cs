@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 namespace Game.Tests
@@ -23,10 +24,18 @@ namespace Game.Tests
 			{
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
 				{
-					if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.FieldType.Name.StartsWith("Func") && !field.IsInitOnly)
+					if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly)
 						field.SetValue(null, null);
 				}
 			}
+		}
+
+		// Waits for the saves the game has queued on the thread pool, as the host does before it ends.
+		protected static void WaitForSaves()
+		{
+			while (ThreadPool.PendingWorkItemCount > 0)
+				Thread.Sleep(10);
+			Thread.Sleep(200);
 		}
 
 		// The data root is left in the temp folder: the game's saves finish on worker threads.

@@ -1,7 +1,6 @@
 // Job 7, game over and revive: with no rewarded video the game over screen offers no revive and folds the run into the saved best distance; a revive counts down 3, 2, 1 and resumes from the furthest respawn point.
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -121,15 +120,6 @@ namespace Game.Tests
 			return screen;
 		}
 
-		// The save file, once the queued write has put it in place.
-		static string SavedFile()
-		{
-			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
-			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
-				Thread.Sleep(10);
-			return saveFile;
-		}
-
 		[Fact]
 		public void WithNoRewardVideoGameOverOffersNoReviveAndSavesTheBestDistance()
 		{
@@ -140,7 +130,7 @@ namespace Game.Tests
 			Assert.False(screen.newReviveDialog.gameObject.activeSelf);
 			Assert.True(screen.newMainDialog.gameObject.activeSelf);
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
-			SavedFile();
+			WaitForSaves();
 			GameData.Load();
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
 			Assert.Empty(log.exceptions);
@@ -153,7 +143,8 @@ namespace Game.Tests
 			GameData.Load();
 			GameData.SetPresentCollected();
 			GameData.Save();
-			string saveFile = SavedFile();
+			WaitForSaves();
+			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
 			byte[] save = Persist.ReadAllBytes(saveFile, true);
 			System.BitConverter.GetBytes(System.DateTime.UtcNow.AddSeconds(-(4 * 3600 - 30)).Ticks).CopyTo(save, 20);
 			Persist.WriteAllBytes(saveFile, save, true);

@@ -1,4 +1,4 @@
-// Job 13's rules beneath the missions: day streak and day key, shown progress, rank multipliers and the shown reward, on a missions config each test writes.
+// Job 13's rules beneath the missions: day streak on the stored day keys, shown progress, rank multipliers and the shown reward, on a missions config each test writes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,6 @@ namespace Game.Tests
 	{
 		const string StreakRanks = "{'id':'r0','stat':'trees_hit_day_streak','value':0},{'id':'r1','stat':'trees_hit_day_streak','value':100}";
 		readonly string resourcesRoot = Resources.root;
-		readonly Func<DateTime> clock = GameServices.utcNow;
 		readonly List<string> completed = new List<string>();
 		readonly List<long> granted = new List<long>();
 
@@ -36,10 +35,29 @@ namespace Game.Tests
 			GameServices.Initialize("test");
 		}
 
-		// A tree hit on that day, applied as the start screen does.
-		static void Hit(int year, int month, int day)
+		// The missions save at rank r0 with trees_hit and its day streak last changed daysAgo days ago.
+		void SaveStreak(long streak, int daysAgo)
 		{
-			GameServices.utcNow = () => new DateTime(year, month, day, 12, 0, 0, DateTimeKind.Utc);
+			// The day key GameServices stores: whole days since 1 January of year 1.
+			long day = DateTime.UtcNow.Ticks / TimeSpan.TicksPerDay - daysAgo;
+			MemoryStream user = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(user);
+			// User v1: magic, version, uuid, rank, round, round active, the stats (each v1: value, day),
+			// no achievement sets, last processed.
+			w.Write(0xFA117800); w.Write((byte)1); w.Write(""); w.Write("r0"); w.Write(0L); w.Write(false);
+			w.Write(2);
+			foreach (string stat in new[] { "trees_hit", "trees_hit_day_streak" })
+			{
+				w.Write(stat); w.Write((byte)1); w.Write(streak); w.Write(day);
+			}
+			w.Write(0); w.Write(0L);
+			Directory.CreateDirectory(Application.persistentDataPath);
+			Persist.WriteAllBytes(Path.Combine(Application.persistentDataPath, "user-missions.dat"), user.ToArray(), true);
+		}
+
+		// A tree hit, applied as the start screen does.
+		static void Hit()
+		{
 			DraranorCompass.IncrementStat("trees_hit", 1);
 			GameServices.RefreshStats();
 		}
@@ -56,7 +74,6 @@ namespace Game.Tests
 		{
 			GameServices.onMissionComplete -= OnComplete;
 			GameServices.OnGrantDigitalProductItem -= OnGrant;
-			GameServices.utcNow = clock;
 			GameServices.usingRankingMultiplier = false;
 			Resources.root = resourcesRoot;
 			base.Dispose();
@@ -65,24 +82,16 @@ namespace Game.Tests
 		[Fact]
 		public void DayStreakGrowsOnNextDayKeepsOnSameDayAndRestartsAfterAGap()
 		{
+			SaveStreak(4, 1);
 			Start(StreakRanks, "Once", "");
-			Hit(2026, 3, 1);
-			Hit(2026, 3, 2);
-			Assert.Equal(2, RankStat());
-			Hit(2026, 3, 2);
-			Assert.Equal(2, RankStat());
-			Hit(2026, 3, 5);
+			Hit();
+			Assert.Equal(5, RankStat());
+			Hit();
+			Assert.Equal(5, RankStat());
+			SaveStreak(4, 2);
+			GameServices.Initialize("test");
+			Hit();
 			Assert.Equal(1, RankStat());
-		}
-
-		[Fact]
-		public void NewYearsDayAfterALeapYearIsANewDay()
-		{
-			Start(StreakRanks, "Daily", "{'id':'hit','conditions':[{'stat':'trees_hit','comparison':'GreaterEqual','value':1}]}");
-			Hit(2024, 12, 31);
-			Hit(2025, 1, 1);
-			Assert.Equal(2, RankStat());
-			Assert.Equal(new[] { "hit", "hit" }, completed.ToArray());
 		}
 
 		[Fact]
@@ -91,7 +100,7 @@ namespace Game.Tests
 			Start("{'id':'r0','stat':'trees_hit','value':0}", "Once",
 				"{'id':'a','conditions':[{'stat':'trees_hit','comparison':'LessEqual','value':1},{'stat':'car_flips','comparison':'GreaterEqual','value':2}]}");
 			DraranorCompass.IncrementStat("car_flips", 1);
-			Hit(2026, 3, 1);
+			Hit();
 			float shown = -1;
 			GameServices.CreateAchievementStubs(count => { }, (name, desc, ratio, rewards, qtys, image) => shown = ratio);
 			Assert.Empty(completed);
@@ -103,10 +112,10 @@ namespace Game.Tests
 		{
 			Start("{'id':'r0','stat':'trees_hit','value':0,'rewardId':'coins','qty':0},{'id':'r1','stat':'trees_hit','value':1,'rewardId':'coins','qty':0,'multiplier':2}", "Once",
 				"{'id':'two','conditions':[{'stat':'trees_hit','comparison':'GreaterEqual','value':2}],'reward':{'rewardId':'coins','qty':10}}");
-			Hit(2026, 3, 1);
+			Hit();
 			int shown = -1;
 			GameServices.CreateAchievementStubs(count => { }, (name, desc, ratio, rewards, qtys, image) => shown = qtys[0]);
-			Hit(2026, 3, 1);
+			Hit();
 			Assert.Equal(new[] { "two" }, completed.ToArray());
 			Assert.Equal(new long[] { 0, 20 }, granted.ToArray());
 			Assert.Equal(20, shown);

@@ -1,8 +1,6 @@
 // Job 13, missions and stats: BrakesGlobal.Create runs DraranorCompassWrapper.Setup, a round's stats complete missions of missions.json, and their coins reach GameData's saved total.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -11,20 +9,6 @@ namespace Game.Tests
 {
 	public class MissionsTests : EngineTest
 	{
-		// Clearing the scene runs DraranorCompass.OnDisable, which saves the missions user on a
-		// Persist worker thread; the folder goes once that write has replaced the file (.old made).
-		public override void Dispose()
-		{
-			EngineLoop.Reset();
-			string user = Path.Combine(Application.persistentDataPath, "user-missions");
-			DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-			while (!(File.Exists(user + ".old") && !File.Exists(user + ".tmp")) && DateTime.UtcNow < deadline)
-			{
-				Thread.Sleep(20);
-			}
-			base.Dispose();
-		}
-
 		[Fact]
 		public void RoundStatsCompleteMissionsAndPayCoinsIntoTheSave()
 		{
@@ -68,11 +52,8 @@ namespace Game.Tests
 			// DraranorCompass saves the game once the grants are in, on its next frame; Persist
 			// writes the file on a worker thread.
 			EngineLoop.Step();
-			DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-			while (!(GameData.Load() && GameData.GetTotalCoinCount() == coinsBefore + 75) && DateTime.UtcNow < deadline)
-			{
-				System.Threading.Thread.Sleep(20);
-			}
+			WaitForSaves();
+			Assert.True(GameData.Load());
 			Assert.Equal(coinsBefore + 75, GameData.GetTotalCoinCount());
 		}
 	}

@@ -1,5 +1,4 @@
 // Shared by the tests: builds what a scene or prefab holds for the screens and pickups under test.
-using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -120,16 +119,6 @@ namespace Game.Tests
 			blinger.textAddedCoin = Add<Text>(blingerObject.transform, "AddedCoins");
 			blingerObject.SetActive(true);
 			return hud;
-		}
-
-		// Loads the game's first save once Persist's worker thread has put savegame.dat in place.
-		public static bool LoadFirstSave()
-		{
-			string path = System.IO.Path.Combine(GameData.androidSavePath, "savegame");
-			DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-			while (!(System.IO.File.Exists(path + ".dat") && !System.IO.File.Exists(path + ".tmp")) && DateTime.UtcNow < deadline)
-				System.Threading.Thread.Sleep(10);
-			return GameData.Load();
 		}
 
 		// Runs frames until the reward coins have landed on the counter.

@@ -60,7 +60,8 @@ namespace Game.Tests
 			Parts.LandCoins();
 			Assert.True(screen.fullScreenSizeButton.gameObject.activeSelf);
 			Assert.Equal("100", CommonScreen.instance.coinsLabel.text);
-			Assert.True(Parts.LoadFirstSave());
+			WaitForSaves();
+			Assert.True(GameData.Load());
 			Assert.True(GameData.GetPresentsCollected() == 1 && GameData.GetTotalCoinCount() == 100);
 			Assert.Empty(log.exceptions);
 		}

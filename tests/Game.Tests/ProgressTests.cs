@@ -1,7 +1,6 @@
 // Job 2, keep the player's progress: GameData.Save writes the encrypted savegame.dat by way of .tmp (keeping .old), and GameData.Load reads it back, falling back to .tmp and .old.
 using System;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -15,22 +14,12 @@ namespace Game.Tests
 			return Path.Combine(dataRoot, "files", "savegame" + ext);
 		}
 
-		// Saves with the coins added and waits for the new .dat (a new IV makes every save differ).
-		void SaveCoins(int coins)
+		// Saves with the coins added and waits for the queued write.
+		static void SaveCoins(int coins)
 		{
 			GameData.AddPresentCoins(coins);
-			string dat = SavePath(".dat");
-			byte[] old = File.Exists(dat) ? File.ReadAllBytes(dat) : null;
 			Assert.True(GameData.Save());
-			DateTime deadline = DateTime.UtcNow.AddSeconds(5);
-			Func<bool> landed = () =>
-			{
-				try { return !File.Exists(SavePath(".tmp")) && File.Exists(dat) && (old == null || !File.ReadAllBytes(dat).AsSpan().SequenceEqual(old)); }
-				catch (IOException) { return false; }
-			};
-			while (!landed() && DateTime.UtcNow < deadline)
-				Thread.Sleep(10);
-			Assert.True(landed());
+			WaitForSaves();
 		}
 
 		[Fact]

@@ -1,4 +1,4 @@
-// Reading an App Store receipt: a small PKCS#7 receipt built here in DER, parsed by IAP.ParseReceipt; LoadReceiptFile stays behind the genuine check.
+// Reading an App Store receipt: a small PKCS#7 receipt built here in DER, its content read by IAP.AppReceipt; LoadReceiptFile stays behind the genuine check.
 using System;
 using System.IO;
 using System.Text;
@@ -56,19 +56,29 @@ namespace Game.Tests
 			return Der(0x30, Der(6, new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x07, 0x02 }), Der(0xA0, signedData));
 		}
 
-		static byte[] AppReceipt()
+		// The signed content: an OCTET STRING holding the receipt's attribute SET.
+		static byte[] Content()
 		{
 			byte[] purchase = Der(0x31, Attribute(1701, Int(2)), Attribute(1702, Utf8("coins.500")), Attribute(1703, Der(22, Encoding.ASCII.GetBytes("1000000042"))));
-			byte[] payload = Der(0x31, Attribute(2, Utf8(Application.identifier)), Attribute(3, Utf8("1.2")),
-				Attribute(4, new byte[200]), Attribute(17, purchase), Attribute(5, Hash));
-			return Receipt(Der(4, payload));
+			return Der(4, Der(0x31, Attribute(2, Utf8(Application.identifier)), Attribute(3, Utf8("1.2")),
+				Attribute(4, new byte[200]), Attribute(17, purchase), Attribute(5, Hash)));
+		}
+
+		// The content read as ParseReceipt reads it out of the signed data.
+		static IAP.AppReceipt Read(byte[] content, int length)
+		{
+			IAP.BerNode node = new IAP.BerNode();
+			node.Parse(content, 0, (uint)length);
+			IAP.AppReceipt receipt = new IAP.AppReceipt();
+			receipt.Parse(node);
+			return receipt;
 		}
 
 		[Fact]
-		public void ReceiptIsParsedWithItsPurchase()
+		public void ReceiptIsReadWithItsPurchase()
 		{
-			byte[] data = AppReceipt();
-			IAP.AppReceipt receipt = IAP.ParseReceipt(data, 0, (uint)data.Length);
+			byte[] data = Content();
+			IAP.AppReceipt receipt = Read(data, data.Length);
 
 			Assert.Equal(Application.identifier, receipt.bundle_id);
 			Assert.Equal("1.2", receipt.application_version);
@@ -86,21 +96,21 @@ namespace Game.Tests
 			// The receipt is this app's and parses, so only the genuine check keeps it out.
 			string path = Path.Combine(dataRoot, "receipt");
 			Directory.CreateDirectory(dataRoot);
-			File.WriteAllBytes(path, AppReceipt());
+			File.WriteAllBytes(path, Receipt(Content()));
 			Assert.Null(IAP.LoadReceiptFile(path));
 		}
 
 		[Fact]
 		public void MalformedReceiptIsRejected()
 		{
-			byte[] data = AppReceipt();
+			byte[] data = Content();
 			// Cut short, an object runs past the end.
-			Assert.Throws<Exception>(() => IAP.ParseReceipt(data, 0, (uint)data.Length - 1));
+			Assert.Throws<Exception>(() => Read(data, data.Length - 1));
 			// Indefinite lengths are not DER.
-			Assert.Throws<Exception>(() => IAP.ParseReceipt(new byte[] { 0x30, 0x80, 0, 0 }, 0, 4));
-			// The signed content must be an OCTET STRING.
-			byte[] wrong = Receipt(Utf8("1.2"));
-			Assert.Throws<Exception>(() => IAP.ParseReceipt(wrong, 0, (uint)wrong.Length));
+			Assert.Throws<Exception>(() => Read(new byte[] { 4, 0x80, 0, 0 }, 4));
+			// The content must hold a SET of attributes.
+			byte[] wrong = Der(4, Utf8("1.2"));
+			Assert.Throws<Exception>(() => Read(wrong, wrong.Length));
 		}
 	}
 }

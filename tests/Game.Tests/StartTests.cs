@@ -1,7 +1,5 @@
 // Job 1, start the game: the start scene as the host builds it runs Splash to the Main scene, and the next start loads the save of the one before.
-using System.IO;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -56,9 +54,7 @@ namespace Game.Tests
 			GameData.AddPresentCoins(30);
 			// GameManager (Main's content) saves so on quit; the file is written on the thread pool.
 			Assert.True(GameData.Save());
-			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
-			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
-				Thread.Sleep(10);
+			WaitForSaves();
 
 			EngineLoop.Reset();
 			SetGameLoaded(false);

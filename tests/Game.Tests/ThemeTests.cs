@@ -40,6 +40,7 @@ namespace Game.Tests
 			ThemeInfo.SetTheme(2);
 
 			EngineLoop.Reset();
+			WaitForSaves();
 			ForgetTheme();
 			GameData.Load();
 			BrakesGlobal.Create();

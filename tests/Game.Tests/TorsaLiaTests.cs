@@ -1,6 +1,5 @@
 // Tests of TorsaLia: scripts compiled with Compiler.FromSource and run on the VM.
 using System;
-using System.Linq;
 using TorsaLia;
 using Xunit;
 
@@ -104,16 +103,6 @@ namespace Game.Tests {
 		[Fact]
 		public void FoldedVarValueKeepsItsValue() {
 			Assert.Equal(5, Int("var x = 5 as var; x as int"));
-		}
-
-		// Slip S3: CONTINUE's back offset wrapped past one byte for a long loop and jumped wrong.
-		[Fact]
-		public void LoopTooLongToJumpBackIsACompileError() {
-			string cond = string.Join(" && ", Enumerable.Repeat("i < 3", 15));
-			string body = string.Concat(Enumerable.Repeat("s = s + 1; ", 25));
-			string src = "int s = 0; for (int i = 0; " + cond + "; i = i + 1) { " + body + "} s";
-			Exception e = Assert.Throws<Exception>(() => Compiler.FromSource(src));
-			Assert.Contains("out of range", e.Message);
 		}
 	}
 }

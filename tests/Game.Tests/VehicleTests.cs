@@ -107,7 +107,8 @@ namespace Game.Tests
 			Assert.Equal(500, GameData.GetTotalCoinCount());
 			Assert.Equal(Translation.Get("iap.purchasesuccessful"), screen.transform.Find("TransactionStatus/Text").GetComponent<Text>().text);
 			Assert.True(Find(screen, "Use").gameObject.activeSelf);
-			Assert.True(Parts.LoadFirstSave());
+			WaitForSaves();
+			Assert.True(GameData.Load());
 			Assert.True(GameData.GetVehicleAvailable(PIG) && GameData.GetTotalCoinCount() == 500);
 			Assert.Empty(log.exceptions);
 		}

@@ -1,4 +1,4 @@
-// Job 4, generate the world from rules: WorldBuilder produces the section sequence from the seed and the Rules text assets.
+// Job 4, generate the world from rules: WorldBuilder places the section sequence it produces from the seed and the Rules text assets.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -16,11 +16,21 @@ namespace Game.Tests
 			WorldBuilder.rulesHash = null;
 			WorldBuilder.propRulesHash = null;
 			WorldBuilder.rngSeed = seed;
+			// No section prefab ships: a section 10 long for each symbol, as the Sections folder would hold.
+			var prefabs = (Dictionary<string, GameObject>)typeof(WorldBuilder).GetField("sectionPrefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			foreach (string name in WorldBuilder.GetRules().GetTerminalSymbolsSet())
+			{
+				prefabs[name] = Parts.Inactive(name);
+				prefabs[name].AddComponent<WorldSection>();
+				Parts.Child(prefabs[name].transform, "EndPoint").transform.localPosition = new Vector3(0f, 0f, 10f);
+			}
 			Transform driver = new GameObject("Driver").transform;
 			WorldBuilder builder = new GameObject("WorldBuilder").AddComponent<WorldBuilder>();
 			builder.StartBuild(driver);
-			// No section prefab ships, so the builder records the sequence and places nothing.
-			return new List<string>(builder.sequence);
+			WorldBuilder.ThemeTearDown();
+			var world = new List<string>();
+			builder.ForEachActiveSection(section => world.Add(section.name));
+			return world;
 		}
 
 		[Fact]
