@@ -61,6 +61,18 @@ namespace Game.Tests
 			return all;
 		}
 
+		// No section prefab ships: a section 10 long for each rule symbol, as the Sections folder would hold.
+		public static void Sections()
+		{
+			var prefabs = (System.Collections.Generic.Dictionary<string, GameObject>)typeof(WorldBuilder).GetField("sectionPrefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			foreach (string name in WorldBuilder.GetRules().GetTerminalSymbolsSet())
+			{
+				prefabs[name] = Inactive(name);
+				prefabs[name].AddComponent<WorldSection>();
+				Child(prefabs[name].transform, "EndPoint").transform.localPosition = new Vector3(0f, 0f, 10f);
+			}
+		}
+
 		// A reference the scene sets on a [SerializeField] field.
 		public static void Set(object target, string field, object value)
 		{

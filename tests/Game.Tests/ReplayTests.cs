@@ -92,7 +92,9 @@ namespace Game.Tests
 			GameManager.instance.StartGameIntro();
 			GameManager.onStartCutScene -= NoIntro;
 			BrakesReplayManager.NotifyOnGameStart();
-			return new List<string>(GameManager.instance.worldBuilder.GetComponent<WorldBuilder>().sequence);
+			var world = new List<string>();
+			GameManager.instance.worldBuilder.GetComponent<WorldBuilder>().ForEachActiveSection(section => world.Add(section.name));
+			return world;
 		}
 
 		[Fact]
@@ -105,6 +107,7 @@ namespace Game.Tests
 			vehicle.myDriver.mainBody = vehicle.myDriver.pelvis;
 			vehicle.abilityManager = vehicle.gameObject.AddComponent<VehicleAbilityManager>();
 			GameManager.instance.worldBuilder = new GameObject("WorldBuilder", typeof(WorldBuilder));
+			Parts.Sections();
 
 			List<string> world = StartGameIntro();
 			for (int i = 0; i < 20; i++)

@@ -16,14 +16,7 @@ namespace Game.Tests
 			WorldBuilder.rulesHash = null;
 			WorldBuilder.propRulesHash = null;
 			WorldBuilder.rngSeed = seed;
-			// No section prefab ships: a section 10 long for each symbol, as the Sections folder would hold.
-			var prefabs = (Dictionary<string, GameObject>)typeof(WorldBuilder).GetField("sectionPrefabs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			foreach (string name in WorldBuilder.GetRules().GetTerminalSymbolsSet())
-			{
-				prefabs[name] = Parts.Inactive(name);
-				prefabs[name].AddComponent<WorldSection>();
-				Parts.Child(prefabs[name].transform, "EndPoint").transform.localPosition = new Vector3(0f, 0f, 10f);
-			}
+			Parts.Sections();
 			Transform driver = new GameObject("Driver").transform;
 			WorldBuilder builder = new GameObject("WorldBuilder").AddComponent<WorldBuilder>();
 			builder.StartBuild(driver);
