@@ -6,11 +6,7 @@ namespace com.adjust.sdk
 	public enum AdjustLogLevel
 	{
 		Verbose = 1,
-		Debug,
 		Info,
-		Warn,
-		Error,
-		Assert,
 		Suppress
 	}
 

@@ -127,11 +127,6 @@ namespace com.adjust.sdk
 			}
 		}
 
-		public int Count
-		{
-			get { return members.Count; }
-		}
-
 		int IndexOf(string aKey)
 		{
 			for (int i = 0; i < members.Count; i++)

@@ -9,7 +9,6 @@ namespace AppicPlay
 	{
 		public enum BANNER_SIZE
 		{
-			SIZE_320_50
 		}
 
 		const string NoFill = "no ad available";

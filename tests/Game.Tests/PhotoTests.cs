@@ -117,9 +117,10 @@ namespace Game.Tests
 			rig.SetActive(true);
 
 			Rect preview = screen.GetPreviewRect();
-			Input.SetTouches(new Touch { position = preview.center, phase = TouchPhase.Began });
+			Vector2 middle = preview.position + preview.size / 2f;
+			Input.SetTouches(new Touch { position = middle, phase = TouchPhase.Began });
 			EngineLoop.Step();
-			Input.SetTouches(new Touch { position = preview.center + new Vector2(preview.width, 0f), phase = TouchPhase.Moved });
+			Input.SetTouches(new Touch { position = middle + new Vector2(preview.width, 0f), phase = TouchPhase.Moved });
 			EngineLoop.Step();
 
 			Assert.Equal(180f, pivot.rotation.eulerAngles.y, 2);

@@ -48,7 +48,7 @@ namespace Game.Tests
 
 			screen.fullScreenSizeButton.onClick.Invoke();
 			Assert.False(screen.fullScreenSizeButton.gameObject.activeSelf);
-			UnityEngine.Object.FindObjectOfType<AE_SendMessage>().Send();
+			GameObject.Find("Present(Clone)/Lid").GetComponent<AE_SendMessage>().Send();
 			Assert.Equal("100", amount.text);
 			// No video to double it: the present is collected as it is.
 			Assert.False(screen.btnWatchVideo.gameObject.activeSelf);

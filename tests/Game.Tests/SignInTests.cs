@@ -46,7 +46,7 @@ namespace Game.Tests
 			Parts.Child(hud.transform, "StartScreen", false);
 			GameObject screen = Parts.Child(hud.transform, "SignBoardScreen", false);
 			SignBoardManager board = screen.AddComponent<SignBoardManager>();
-			SignBoardConfig config = ScriptableObject.CreateInstance<SignBoardConfig>();
+			SignBoardConfig config = new SignBoardConfig();
 			config.signBoardItems = new SignBoardItem[7];
 			for (int i = 0; i < 7; i++)
 				config.signBoardItems[i] = new SignBoardItem { index = i, type = SignBoardRewardType.Gold, quantity = 10 * (i + 1) };

@@ -69,7 +69,7 @@ namespace Game.Tests
 		// A bake config as it loads from its asset: fields first, then OnEnable.
 		static VertexBakeConfig NewConfig(Material source, Material target, string version)
 		{
-			VertexBakeConfig asset = ScriptableObject.CreateInstance<VertexBakeConfig>();
+			VertexBakeConfig asset = new VertexBakeConfig();
 			asset.name = "PropBakes";
 			asset.cacheVersion = version;
 			asset.bakeGroups = new[] { new VertexBakeConfig.BakeGroup {

@@ -60,11 +60,6 @@ namespace UnityEngine
 			bools[id] = value;
 		}
 
-		public void SetBool(string name, bool value)
-		{
-			SetBool(StringToHash(name), value);
-		}
-
 		public void SetFloat(int id, float value)
 		{
 			floats[id] = value;

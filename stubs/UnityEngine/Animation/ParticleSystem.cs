@@ -15,8 +15,6 @@ namespace UnityEngine
 		bool velocityEnabled;
 		MinMaxCurve velocityX, velocityY, velocityZ;
 
-		public bool isPlaying { get { return playing; } }
-
 		public MainModule main { get { return new MainModule(this); } }
 		public ShapeModule shape { get { return new ShapeModule(this); } }
 		public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
@@ -56,7 +54,6 @@ namespace UnityEngine
 		public struct Particle
 		{
 			public Vector3 position;
-			public Vector3 velocity;
 		}
 
 		public struct MinMaxCurve

@@ -9,22 +9,8 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
 		Android = 11,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-		WebGLPlayer = 17
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2
 	}
 
 	public enum SystemLanguage
@@ -90,7 +76,6 @@ namespace UnityEngine
 		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
 		public static event Action quitting;
-		public static event Action<bool> focusChanged;
 
 		/// <summary>
 		/// Stand-in setting: the folder that holds persistentDataPath, temporaryCachePath and the PlayerPrefs file.
@@ -117,16 +102,6 @@ namespace UnityEngine
 			get { return Folder("cache"); }
 		}
 
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
-		}
-
-		public static string streamingAssetsPath
-		{
-			get { return Path.Combine(dataPath, "StreamingAssets"); }
-		}
-
 		static string Folder(string name)
 		{
 			string path = Path.Combine(dataRoot, name);
@@ -144,22 +119,7 @@ namespace UnityEngine
 			get { return false; }
 		}
 
-		public static bool isMobilePlatform
-		{
-			get { return true; }
-		}
-
-		public static bool isConsolePlatform
-		{
-			get { return false; }
-		}
-
 		public static bool isPlaying
-		{
-			get { return true; }
-		}
-
-		public static bool isFocused
 		{
 			get { return true; }
 		}
@@ -288,23 +248,6 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
-		public static bool runInBackground { get; set; }
-
-		public static NetworkReachability internetReachability
-		{
-			get
-			{
-				try
-				{
-					return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-				}
-				catch (Exception)
-				{
-					return NetworkReachability.NotReachable;
-				}
-			}
-		}
-
 		public static bool genuineCheckAvailable
 		{
 			get { return false; }
@@ -352,13 +295,6 @@ namespace UnityEngine
 			Action handler = quitting;
 			if (handler != null)
 				handler();
-		}
-
-		internal static void RaiseFocusChanged(bool focus)
-		{
-			Action<bool> handler = focusChanged;
-			if (handler != null)
-				handler(focus);
 		}
 	}
 }

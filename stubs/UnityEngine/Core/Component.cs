@@ -9,7 +9,6 @@ namespace UnityEngine
 	public enum SendMessageOptions
 	{
 		RequireReceiver = 0,
-		DontRequireReceiver = 1
 	}
 
 	public class Component : Object
@@ -42,34 +41,9 @@ namespace UnityEngine
 			return m_GameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
-		public Component GetComponent(string type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			return m_GameObject.TryGetComponent<T>(out component);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return m_GameObject.GetComponents<T>();
-		}
-
-		public void GetComponents<T>(List<T> results)
-		{
-			m_GameObject.GetComponents<T>(results);
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			return m_GameObject.GetComponents(type);
 		}
 
 		public T GetComponentInChildren<T>()
@@ -82,16 +56,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponentInChildren<T>(includeInactive);
 		}
 
-		public Component GetComponentInChildren(Type t)
-		{
-			return m_GameObject.GetComponentInChildren(t, false);
-		}
-
-		public Component GetComponentInChildren(Type t, bool includeInactive)
-		{
-			return m_GameObject.GetComponentInChildren(t, includeInactive);
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return m_GameObject.GetComponentsInChildren<T>(false);
@@ -102,124 +66,9 @@ namespace UnityEngine
 			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			m_GameObject.GetComponentsInChildren<T>(false, results);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-		{
-			m_GameObject.GetComponentsInChildren<T>(includeInactive, result);
-		}
-
-		public Component[] GetComponentsInChildren(Type t)
-		{
-			return m_GameObject.GetComponentsInChildren(t, false);
-		}
-
-		public Component[] GetComponentsInChildren(Type t, bool includeInactive)
-		{
-			return m_GameObject.GetComponentsInChildren(t, includeInactive);
-		}
-
 		public T GetComponentInParent<T>()
 		{
 			return m_GameObject.GetComponentInParent<T>(false);
-		}
-
-		public T GetComponentInParent<T>(bool includeInactive)
-		{
-			return m_GameObject.GetComponentInParent<T>(includeInactive);
-		}
-
-		public Component GetComponentInParent(Type t)
-		{
-			return m_GameObject.GetComponentInParent(t, false);
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return m_GameObject.GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
-		}
-
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-		{
-			m_GameObject.GetComponentsInParent<T>(includeInactive, results);
-		}
-
-		public Component[] GetComponentsInParent(Type t)
-		{
-			return m_GameObject.GetComponentsInParent(t, false);
-		}
-
-		public Component[] GetComponentsInParent(Type t, bool includeInactive)
-		{
-			return m_GameObject.GetComponentsInParent(t, includeInactive);
-		}
-
-		public void SendMessage(string methodName)
-		{
-			m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			m_GameObject.SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.SendMessage(methodName, null, options);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			m_GameObject.SendMessage(methodName, value, options);
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			m_GameObject.SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			m_GameObject.SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.SendMessageUpwards(methodName, null, options);
-		}
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			m_GameObject.SendMessageUpwards(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			m_GameObject.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.BroadcastMessage(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter, options);
 		}
 	}
 
@@ -256,13 +105,6 @@ namespace UnityEngine
 		internal Action m_FixedUpdate;
 		internal Action m_LateUpdate;
 
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		// ---- coroutines ----
 
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -289,21 +131,6 @@ namespace UnityEngine
 			return EngineLoop.StartCoroutine(this, routine, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine)
-		{
-			return StartCoroutine(routine);
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			EngineLoop.StopCoroutines(this, routine, null, null);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			EngineLoop.StopCoroutines(this, null, routine, null);
-		}
-
 		public void StopCoroutine(string methodName)
 		{
 			EngineLoop.StopCoroutines(this, null, null, methodName);
@@ -324,28 +151,8 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			if (repeatRate <= 0.00001f && repeatRate != 0f)
-				throw new UnityException("Invoke repeat rate has to be larger than 0.00001F)");
+				throw new UnityException("InvokeRepeating of " + methodName + ": a repeat rate of " + repeatRate + " is too small.");
 			EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			EngineLoop.CancelInvoke(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			EngineLoop.CancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return EngineLoop.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return EngineLoop.IsInvoking(this, methodName);
 		}
 	}
 
@@ -356,32 +163,6 @@ namespace UnityEngine
 		}
 
 		public UnityException(string message) : base(message)
-		{
-		}
-
-		public UnityException(string message, Exception innerException) : base(message, innerException)
-		{
-		}
-	}
-
-	public class MissingReferenceException : Exception
-	{
-		public MissingReferenceException()
-		{
-		}
-
-		public MissingReferenceException(string message) : base(message)
-		{
-		}
-	}
-
-	public class MissingComponentException : Exception
-	{
-		public MissingComponentException()
-		{
-		}
-
-		public MissingComponentException(string message) : base(message)
 		{
 		}
 	}

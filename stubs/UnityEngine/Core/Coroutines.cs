@@ -29,7 +29,7 @@ namespace UnityEngine
 		{
 			if (owner.m_Destroyed || owner.m_GameObject == null || !owner.m_GameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("No coroutine starts on '" + owner.name + "': its object is inactive or destroyed.");
 				return null;
 			}
 			Coroutine co = new Coroutine();
@@ -233,16 +233,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string methodName)
-		{
-			foreach (InvokeEntry entry in s_Invokes)
-			{
-				if (!entry.cancelled && entry.target == (object)target && (methodName == null || entry.methodName == methodName))
-					return true;
-			}
-			return false;
-		}
-
 		static void RunInvokes()
 		{
 			if (s_Invokes.Count == 0)
@@ -263,7 +253,7 @@ namespace UnityEngine
 					entry.cancelled = true;
 				if (!ScriptMessages.HasMethod(entry.target.GetType(), entry.methodName))
 				{
-					Debug.LogError("Trying to Invoke method: " + entry.target.GetType().Name + "." + entry.methodName + " couldn't be called.");
+					Debug.LogError("Invoke found no method " + entry.methodName + " on " + entry.target.GetType().Name + ".");
 					entry.cancelled = true;
 					continue;
 				}

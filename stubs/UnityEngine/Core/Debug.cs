@@ -16,29 +16,9 @@ namespace UnityEngine
 	{
 		static readonly object s_Lock = new object();
 
-		public static bool isDebugBuild
-		{
-			get { return false; }
-		}
-
 		public static void Log(object message)
 		{
 			Write(LogType.Log, Text(message), null);
-		}
-
-		public static void Log(object message, Object context)
-		{
-			Write(LogType.Log, Text(message), null);
-		}
-
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write(LogType.Log, string.Format(format, args), null);
-		}
-
-		public static void LogFormat(Object context, string format, params object[] args)
-		{
-			Write(LogType.Log, string.Format(format, args), null);
 		}
 
 		public static void LogWarning(object message)
@@ -46,39 +26,9 @@ namespace UnityEngine
 			Write(LogType.Warning, Text(message), null);
 		}
 
-		public static void LogWarning(object message, Object context)
-		{
-			Write(LogType.Warning, Text(message), null);
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write(LogType.Warning, string.Format(format, args), null);
-		}
-
-		public static void LogWarningFormat(Object context, string format, params object[] args)
-		{
-			Write(LogType.Warning, string.Format(format, args), null);
-		}
-
 		public static void LogError(object message)
 		{
 			Write(LogType.Error, Text(message), null);
-		}
-
-		public static void LogError(object message, Object context)
-		{
-			Write(LogType.Error, Text(message), null);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write(LogType.Error, string.Format(format, args), null);
-		}
-
-		public static void LogErrorFormat(Object context, string format, params object[] args)
-		{
-			Write(LogType.Error, string.Format(format, args), null);
 		}
 
 		public static void LogException(Exception exception)
@@ -91,71 +41,6 @@ namespace UnityEngine
 			if (exception == null)
 				return;
 			Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace);
-		}
-
-		public static void LogAssertion(object message)
-		{
-			Write(LogType.Assert, Text(message), null);
-		}
-
-		public static void Assert(bool condition)
-		{
-			if (!condition)
-				Write(LogType.Assert, "Assertion failed", null);
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-				Write(LogType.Assert, Text(message), null);
-		}
-
-		public static void Assert(bool condition, string message)
-		{
-			if (!condition)
-				Write(LogType.Assert, message, null);
-		}
-
-		public static void Assert(bool condition, object message, Object context)
-		{
-			if (!condition)
-				Write(LogType.Assert, Text(message), null);
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest)
-		{
-		}
-
-		public static void Break()
-		{
 		}
 
 		static string Text(object message)

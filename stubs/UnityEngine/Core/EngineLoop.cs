@@ -4,17 +4,14 @@
 //                                          finished loads and async operations, Start (once, before a behaviour's first
 //                                          Update), FixedUpdate (each 0.02 s fixed step due; WaitForFixedUpdate resumes),
 //                                          Update, Invoke timers, coroutines (null, WaitForSeconds, WaitForSecondsRealtime,
-//                                          WaitUntil/WaitWhile, nested IEnumerator/Coroutine, AsyncOperation), objects
-//                                          destroyed with Destroy removed, LateUpdate, WaitForEndOfFrame, Input's Down/Up reset.
+//                                          nested IEnumerator/Coroutine, AsyncOperation), objects destroyed with Destroy
+//                                          removed, LateUpdate, WaitForEndOfFrame, Input's Down/Up reset.
 //   EngineLoop.Run(maxFrames, until)       steps until until() answers true (checked before each frame; until may be null),
 //                                          Application.Quit is called (OnApplicationQuit is then sent), or maxFrames pass;
 //                                          answers the number of frames run.
 //   EngineLoop.Reset()                     for tests: destroys every object, clears the scene list back to one empty active
 //                                          scene (and the scene events), resets Time, Input and Screen, clears coroutines,
 //                                          invokes, the Resources cache and the quit request.
-//   EngineLoop.SendApplicationPause(bool)  sends OnApplicationPause to every active script (the app goes to/returns from
-//   EngineLoop.SendApplicationFocus(bool)  the background); likewise OnApplicationFocus.
-//   EngineLoop.quitRequested               Application.Quit was called (until Reset).
 //
 // Lifecycle messages are found by name on each MonoBehaviour (private ones too): Awake and OnEnable when its GameObject is
 // (or becomes) active, OnDisable, OnDestroy. An exception thrown by a message, a coroutine or an Invoke is logged with
@@ -39,11 +36,6 @@ namespace UnityEngine
 		static bool s_InFrame;
 		static int s_GameObjectsRemoved;
 		static int s_BehavioursRemoved;
-
-		public static bool quitRequested
-		{
-			get { return Application.quitRequested; }
-		}
 
 		// ---- the loop ----
 
@@ -176,31 +168,6 @@ namespace UnityEngine
 			Application.quitDelivered = false;
 		}
 
-		public static void SendApplicationPause(bool paused)
-		{
-			SendToActive(delegate (ScriptMessages m) { return m.OnApplicationPause; }, paused);
-			if (paused)
-				PlayerPrefs.Save();
-		}
-
-		public static void SendApplicationFocus(bool focus)
-		{
-			SendToActive(delegate (ScriptMessages m) { return m.OnApplicationFocus; }, focus);
-			Application.RaiseFocusChanged(focus);
-		}
-
-		static void SendToActive(Func<ScriptMessages, MethodInfo> pick, bool value)
-		{
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-			{
-				if (mb.m_Destroyed || !mb.m_Awoken || mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy)
-					continue;
-				MethodInfo mi = pick(mb.m_Messages);
-				if (mi != null)
-					Send(mb, mi, mi.GetParameters().Length == 1 ? new object[] { value } : null);
-			}
-		}
-
 		enum Phase
 		{
 			FixedUpdate,
@@ -288,7 +255,7 @@ namespace UnityEngine
 
 		// ---- async operations ----
 
-		// Polls an operation once a frame until it is done, then raises its completed event.
+		// Polls an operation once a frame until it is done, then marks it done.
 		internal static void Watch(AsyncOperation op)
 		{
 			if (!s_Watched.Contains(op))
@@ -367,7 +334,7 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		internal static List<Object> FindObjects(Type type, bool includeInactive, bool firstOnly)
+		internal static List<Object> FindObjects(Type type, bool includeInactive)
 		{
 			List<Object> found = new List<Object>();
 			if (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Object))
@@ -375,11 +342,7 @@ namespace UnityEngine
 				foreach (ScriptableObject so in s_Assets)
 				{
 					if (!so.m_Destroyed && type.IsInstanceOfType(so))
-					{
 						found.Add(so);
-						if (firstOnly)
-							return found;
-					}
 				}
 			}
 			foreach (GameObject go in s_GameObjects)
@@ -393,32 +356,8 @@ namespace UnityEngine
 					if (!c.m_Destroyed && type.IsInstanceOfType(c))
 						found.Add(c);
 				}
-				if (firstOnly && found.Count > 0)
-					return found;
 			}
 			return found;
-		}
-
-		internal static Type FindComponentType(string className)
-		{
-			foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type[] types;
-				try
-				{
-					types = asm.GetTypes();
-				}
-				catch (ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type t in types)
-				{
-					if (t != null && (t.Name == className || t.FullName == className) && typeof(Component).IsAssignableFrom(t))
-						return t;
-				}
-			}
-			return null;
 		}
 
 		static void Compact()

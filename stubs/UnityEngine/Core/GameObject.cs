@@ -97,12 +97,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		/// <summary>
 		/// Activates or deactivates the object; OnEnable/OnDisable go down the tree to every behaviour whose activity changes.
 		/// </summary>
@@ -129,17 +123,6 @@ namespace UnityEngine
 			return EngineLoop.AddComponent(this, componentType);
 		}
 
-		public Component AddComponent(string className)
-		{
-			Type t = EngineLoop.FindComponentType(className);
-			if (t == null)
-			{
-				Debug.LogError("Can't add component because class '" + className + "' doesn't exist!");
-				return null;
-			}
-			return AddComponent(t);
-		}
-
 		public T GetComponent<T>()
 		{
 			foreach (Component c in m_Components)
@@ -160,22 +143,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-			{
-				if (c.GetType().Name == type || c.GetType().FullName == type)
-					return c;
-			}
-			return null;
-		}
-
-		public bool TryGetComponent<T>(out T component)
-		{
-			component = GetComponent<T>();
-			return component != null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> list = new List<T>();
@@ -193,17 +160,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> list = new List<Component>();
-			foreach (Component c in m_Components)
-			{
-				if (type.IsInstanceOfType(c))
-					list.Add(c);
-			}
-			return list.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -212,11 +168,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
 		}
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -249,11 +200,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			GetComponentsInChildren<T>(false, results);
-		}
-
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
 		{
 			results.Clear();
@@ -261,18 +207,6 @@ namespace UnityEngine
 			CollectInChildren(typeof(T), includeInactive, found);
 			foreach (Component c in found)
 				results.Add((T)(object)c);
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return GetComponentsInChildren(type, false);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> found = new List<Component>();
-			CollectInChildren(type, includeInactive, found);
-			return found.ToArray();
 		}
 
 		void CollectInChildren(Type type, bool includeInactive, List<Component> found)
@@ -302,11 +236,6 @@ namespace UnityEngine
 			return (T)(object)GetComponentInParent(typeof(T), includeInactive);
 		}
 
-		public Component GetComponentInParent(Type type)
-		{
-			return GetComponentInParent(type, false);
-		}
-
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{
 			for (Transform t = m_Transform; t != null; t = t.m_Parent)
@@ -319,47 +248,6 @@ namespace UnityEngine
 					return c;
 			}
 			return null;
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> list = new List<T>();
-			GetComponentsInParent<T>(includeInactive, list);
-			return list.ToArray();
-		}
-
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			foreach (Component c in GetComponentsInParent(typeof(T), includeInactive))
-				results.Add((T)(object)c);
-		}
-
-		public Component[] GetComponentsInParent(Type type)
-		{
-			return GetComponentsInParent(type, false);
-		}
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive)
-		{
-			List<Component> found = new List<Component>();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				GameObject go = t.m_GameObject;
-				if (!includeInactive && !go.activeInHierarchy)
-					continue;
-				foreach (Component c in go.m_Components)
-				{
-					if (type.IsInstanceOfType(c))
-						found.Add(c);
-				}
-			}
-			return found.ToArray();
 		}
 
 		// ---- find ----
@@ -396,32 +284,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in EngineLoop.AllGameObjects())
-			{
-				if (go.m_Tag == tag && go.activeInHierarchy)
-					return go;
-			}
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in EngineLoop.AllGameObjects())
-			{
-				if (go.m_Tag == tag && go.activeInHierarchy)
-					found.Add(go);
-			}
-			return found.ToArray();
-		}
-
 		// ---- messages ----
 
 		public void SendMessage(string methodName)
@@ -434,11 +296,6 @@ namespace UnityEngine
 			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			SendMessage(methodName, null, options);
-		}
-
 		/// <summary>
 		/// Calls the method of that name on every MonoBehaviour of this object (an inactive object gets no message).
 		/// </summary>
@@ -446,72 +303,7 @@ namespace UnityEngine
 		{
 			bool received = activeInHierarchy && Deliver(methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName)
-		{
-			SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			SendMessageUpwards(methodName, null, options);
-		}
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (t.m_GameObject.activeInHierarchy && t.m_GameObject.Deliver(methodName, value))
-					received = true;
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, null, options);
-		}
-
-		/// <summary>
-		/// Calls the method of that name on every MonoBehaviour of this object and of its active children.
-		/// </summary>
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool received = Broadcast(methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		bool Broadcast(string methodName, object parameter)
-		{
-			if (!activeInHierarchy)
-				return false;
-			bool received = Deliver(methodName, parameter);
-			foreach (Transform child in m_Transform.m_Children.ToArray())
-			{
-				if (child.m_GameObject.Broadcast(methodName, parameter))
-					received = true;
-			}
-			return received;
+				Debug.LogError("Nothing on '" + name + "' took the message " + methodName + ".");
 		}
 
 		bool Deliver(string methodName, object value)

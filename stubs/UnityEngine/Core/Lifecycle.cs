@@ -34,11 +34,8 @@ namespace UnityEngine
 			}
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type needed in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-				{
-					if (needed != null && go.GetComponent(needed) == null)
-						AddComponent(go, needed);
-				}
+				if (go.GetComponent(req.m_Type0) == null)
+					AddComponent(go, req.m_Type0);
 			}
 			Component c = (Component)Activator.CreateInstance(type, true);
 			Attach(go, c);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Object (name, instance id, Destroy, DontDestroyOnLoad, Instantiate, Find*,
+// Stand-in for the Unity engine: UnityEngine.Object (name, Destroy, DontDestroyOnLoad, Instantiate, FindObjectsOfType,
 // and Unity's null rule: a destroyed object compares equal to null and is false as a bool).
 using System;
 using System.Collections.Generic;
@@ -6,20 +6,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-	[Flags]
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
-	}
-
 	public class Object
 	{
 		static int s_LastInstanceID;
@@ -56,24 +42,17 @@ namespace UnityEngine
 			}
 		}
 
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID()
-		{
-			return m_InstanceID;
-		}
-
 		public override int GetHashCode()
 		{
 			return m_InstanceID;
 		}
 
+		/// <summary>
+		/// The same object; a destroyed object also equals null.
+		/// </summary>
 		public override bool Equals(object other)
 		{
-			Object otherAsObject = other as Object;
-			if (otherAsObject == null && other != null && !(other is Object))
-				return false;
-			return CompareBaseObjects(this, otherAsObject);
+			return other == null ? m_Destroyed : ReferenceEquals(this, other);
 		}
 
 		public override string ToString()
@@ -81,32 +60,27 @@ namespace UnityEngine
 			return name + " (" + GetType().FullName + ")";
 		}
 
-		static bool CompareBaseObjects(Object lhs, Object rhs)
+		// Unity's null rule: a destroyed object counts as null; a null reference equals any destroyed object.
+		static bool Gone(Object o)
 		{
-			bool lhsNull = (object)lhs == null;
-			bool rhsNull = (object)rhs == null;
-			if (lhsNull && rhsNull)
-				return true;
-			if (rhsNull)
-				return lhs.m_Destroyed;
-			if (lhsNull)
-				return rhs.m_Destroyed;
-			return ReferenceEquals(lhs, rhs);
+			return (object)o == null || o.m_Destroyed;
 		}
 
-		public static implicit operator bool(Object exists)
+		public static implicit operator bool(Object o)
 		{
-			return !CompareBaseObjects(exists, null);
+			return !Gone(o);
 		}
 
-		public static bool operator ==(Object x, Object y)
+		public static bool operator ==(Object a, Object b)
 		{
-			return CompareBaseObjects(x, y);
+			if ((object)a == null || (object)b == null)
+				return Gone(a) && Gone(b);
+			return ReferenceEquals(a, b);
 		}
 
-		public static bool operator !=(Object x, Object y)
+		public static bool operator !=(Object a, Object b)
 		{
-			return !CompareBaseObjects(x, y);
+			return !(a == b);
 		}
 
 		// ---- destroy ----
@@ -137,11 +111,6 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj)
 		{
 			DestroyImmediate(obj, false);
-		}
-
-		public static void DestroyObject(Object obj)
-		{
-			Destroy(obj, 0f);
 		}
 
 		/// <summary>
@@ -176,11 +145,6 @@ namespace UnityEngine
 			return ObjectCloner.Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Instantiate(original, parent, false);
-		}
-
 		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
 		{
 			CheckNullArgument(original);
@@ -191,12 +155,6 @@ namespace UnityEngine
 		{
 			CheckNullArgument(original);
 			return ObjectCloner.CloneAt(original, null, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			CheckNullArgument(original);
-			return ObjectCloner.CloneAt(original, parent, position, rotation);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
@@ -219,11 +177,6 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original, position, rotation);
 		}
 
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
-		}
-
 		static void CheckNullArgument(Object original)
 		{
 			if ((object)original == null || original.m_Destroyed)
@@ -232,27 +185,6 @@ namespace UnityEngine
 
 		// ---- find ----
 
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), false);
-		}
-
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), includeInactive);
-		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			return FindObjectOfType(type, false);
-		}
-
-		public static Object FindObjectOfType(Type type, bool includeInactive)
-		{
-			List<Object> found = EngineLoop.FindObjects(type, includeInactive, true);
-			return found.Count > 0 ? found[0] : null;
-		}
-
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
 			return FindObjectsOfType<T>(false);
@@ -260,24 +192,10 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
 		{
-			List<Object> found = EngineLoop.FindObjects(typeof(T), includeInactive, false);
+			List<Object> found = EngineLoop.FindObjects(typeof(T), includeInactive);
 			T[] result = new T[found.Count];
 			for (int i = 0; i < result.Length; i++)
 				result[i] = (T)found[i];
-			return result;
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindObjectsOfType(type, false);
-		}
-
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-		{
-			List<Object> found = EngineLoop.FindObjects(type, includeInactive, false);
-			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
-			for (int i = 0; i < result.Length; i++)
-				result[i] = found[i];
 			return result;
 		}
 	}

@@ -81,7 +81,6 @@ namespace UnityEngine
 			copy.tag = source.tag;
 			copy.layer = source.layer;
 			copy.isStatic = source.isStatic;
-			copy.hideFlags = source.hideFlags;
 			map[source] = copy;
 			if (source.m_Transform is RectTransform)
 			{
@@ -157,7 +156,6 @@ namespace UnityEngine
 			map[original] = copy;
 			CopyFields(original, copy, original.GetType(), map, 0);
 			copy.name = original.name + "(Clone)";
-			copy.hideFlags = original.hideFlags;
 			ScriptableObject so = copy as ScriptableObject;
 			if (so != null)
 				ScriptableObject.SendCreated(so);

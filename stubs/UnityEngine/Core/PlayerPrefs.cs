@@ -9,13 +9,6 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error)
-		{
-		}
-	}
-
 	public static class PlayerPrefs
 	{
 		const string FileName = "playerprefs.json";
@@ -138,21 +131,6 @@ namespace UnityEngine
 			return Get(key, 0);
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, value);
-		}
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Get(key, defaultValue);
-		}
-
-		public static float GetFloat(string key)
-		{
-			return Get(key, 0f);
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Set(key, value ?? "");
@@ -161,11 +139,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue)
 		{
 			return Get(key, defaultValue);
-		}
-
-		public static string GetString(string key)
-		{
-			return Get(key, "");
 		}
 
 		public static bool HasKey(string key)
@@ -180,15 +153,6 @@ namespace UnityEngine
 			{
 				if (key != null && Values.Remove(key))
 					s_Dirty = true;
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			lock (s_Lock)
-			{
-				Values.Clear();
-				s_Dirty = true;
 			}
 		}
 

@@ -6,19 +6,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
-		public enum Axis
-		{
-			Horizontal = 0,
-			Vertical = 1
-		}
 
 		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -48,17 +35,6 @@ namespace UnityEngine
 			set { m_AnchoredPosition = value; hasChanged = true; }
 		}
 
-		public Vector3 anchoredPosition3D
-		{
-			get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-			set
-			{
-				m_AnchoredPosition = new Vector2(value.x, value.y);
-				m_LocalPosition.z = value.z;
-				hasChanged = true;
-			}
-		}
-
 		public Vector2 sizeDelta
 		{
 			get { return m_SizeDelta; }
@@ -69,30 +45,6 @@ namespace UnityEngine
 		{
 			get { return m_Pivot; }
 			set { m_Pivot = value; hasChanged = true; }
-		}
-
-		public Vector2 offsetMin
-		{
-			get { return m_AnchoredPosition - (m_SizeDelta * (m_Pivot)); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				m_SizeDelta -= offset;
-				m_AnchoredPosition += (offset * (Vector2.one - m_Pivot));
-				hasChanged = true;
-			}
-		}
-
-		public Vector2 offsetMax
-		{
-			get { return m_AnchoredPosition + (m_SizeDelta * (Vector2.one - m_Pivot)); }
-			set
-			{
-				Vector2 offset = value - offsetMax;
-				m_SizeDelta += offset;
-				m_AnchoredPosition += (offset * (m_Pivot));
-				hasChanged = true;
-			}
 		}
 
 		// The rectangle of the parent in the parent's local space (a root with a Canvas: the screen).
@@ -160,7 +112,7 @@ namespace UnityEngine
 		{
 			if (fourCornersArray == null || fourCornersArray.Length < 4)
 			{
-				Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
+				Debug.LogError("GetLocalCorners needs an array with room for four corners.");
 				return;
 			}
 			Rect r = rect;
@@ -174,48 +126,12 @@ namespace UnityEngine
 		{
 			if (fourCornersArray == null || fourCornersArray.Length < 4)
 			{
-				Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
+				Debug.LogError("GetWorldCorners needs an array with room for four corners.");
 				return;
 			}
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++)
 				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect pr = ParentRect();
-			if (axis == Axis.Horizontal)
-				m_SizeDelta.x = size - pr.width * (m_AnchorMax.x - m_AnchorMin.x);
-			else
-				m_SizeDelta.y = size - pr.height * (m_AnchorMax.y - m_AnchorMin.y);
-			hasChanged = true;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			bool vertical = edge == Edge.Top || edge == Edge.Bottom;
-			bool fromEnd = edge == Edge.Top || edge == Edge.Right;
-			float anchor = fromEnd ? 1f : 0f;
-			if (vertical)
-			{
-				m_AnchorMin.y = anchor;
-				m_AnchorMax.y = anchor;
-				m_SizeDelta.y = size;
-				m_AnchoredPosition.y = fromEnd ? -inset - size * (1f - m_Pivot.y) : inset + size * m_Pivot.y;
-			}
-			else
-			{
-				m_AnchorMin.x = anchor;
-				m_AnchorMax.x = anchor;
-				m_SizeDelta.x = size;
-				m_AnchoredPosition.x = fromEnd ? -inset - size * (1f - m_Pivot.x) : inset + size * m_Pivot.x;
-			}
-			hasChanged = true;
-		}
-
-		public void ForceUpdateRectTransforms()
-		{
 		}
 
 		internal override void CopyLocalFrom(Transform other)

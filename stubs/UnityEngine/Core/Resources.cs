@@ -15,7 +15,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
-using UnityEngine.Serialization;
 
 namespace UnityEngine
 {
@@ -82,11 +81,6 @@ namespace UnityEngine
 			return asset;
 		}
 
-		public static Object[] LoadAll(string path)
-		{
-			return LoadAll(path, typeof(Object));
-		}
-
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			Object[] all = LoadAll(path, typeof(T));
@@ -144,14 +138,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		/// <summary>
-		/// Loads the asset now; the request is done at the start of the next frame.
-		/// </summary>
-		public static ResourceRequest LoadAsync(string path)
-		{
-			return LoadAsync(path, typeof(Object));
-		}
-
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object
 		{
 			return LoadAsync(path, typeof(T));
@@ -171,21 +157,6 @@ namespace UnityEngine
 			AsyncOperation op = new AsyncOperation();
 			EngineLoop.DoneNextFrame(op);
 			return op;
-		}
-
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			lock (s_Cache)
-			{
-				List<string> keys = new List<string>();
-				foreach (KeyValuePair<string, Object> kv in s_Cache)
-				{
-					if (ReferenceEquals(kv.Value, assetToUnload))
-						keys.Add(kv.Key);
-				}
-				foreach (string k in keys)
-					s_Cache.Remove(k);
-			}
 		}
 
 		// ---- files ----
@@ -367,25 +338,13 @@ namespace UnityEngine
 					if (!ObjectCloner.IsSerializable(f.FieldType, 0))
 						continue;
 					JsonElement value;
-					if (!Find(json, f, out value))
+					if (!json.TryGetProperty(f.Name, out value))
 						continue;
 					object converted;
 					if (TryConvert(value, f.FieldType, f.GetValue(target), depth, out converted))
 						f.SetValue(target, converted);
 				}
 			}
-		}
-
-		static bool Find(JsonElement json, FieldInfo f, out JsonElement value)
-		{
-			if (json.TryGetProperty(f.Name, out value))
-				return true;
-			foreach (FormerlySerializedAsAttribute old in f.GetCustomAttributes(typeof(FormerlySerializedAsAttribute), false))
-			{
-				if (json.TryGetProperty(old.oldName, out value))
-					return true;
-			}
-			return false;
 		}
 
 		// An asset written inside the JSON of another: a ScriptableObject of its fields (its "name" is the object's name),

@@ -12,30 +12,6 @@ namespace UnityEngine
 			EngineLoop.RegisterAsset(this);
 		}
 
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type type = FindType(className);
-			if (type == null)
-			{
-				Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name.");
-				return null;
-			}
-			return CreateInstance(type);
-		}
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			ScriptableObject so = CreateUnawakened(type);
-			if (so != null)
-				SendCreated(so);
-			return so;
-		}
-
-		public static T CreateInstance<T>() where T : ScriptableObject
-		{
-			return (T)CreateInstance(typeof(T));
-		}
-
 		// A new instance without its Awake/OnEnable yet (Resources fills its fields first).
 		internal static ScriptableObject CreateUnawakened(Type type)
 		{
@@ -54,32 +30,6 @@ namespace UnityEngine
 				ScriptMessages.Call(so, m.Awake, null);
 			if (m.OnEnable != null && !so.m_Destroyed)
 				ScriptMessages.Call(so, m.OnEnable, null);
-		}
-
-		static Type FindType(string className)
-		{
-			foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type[] types;
-				try
-				{
-					types = asm.GetTypes();
-				}
-				catch (System.Reflection.ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type t in types)
-				{
-					if (t != null && (t.Name == className || t.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(t))
-						return t;
-				}
-			}
-			return null;
-		}
-
-		public void SetDirty()
-		{
 		}
 	}
 
@@ -117,11 +67,6 @@ namespace UnityEngine
 		public byte[] bytes
 		{
 			get { return (byte[])m_Bytes.Clone(); }
-		}
-
-		public long dataSize
-		{
-			get { return m_Bytes.Length; }
 		}
 
 		public override string ToString()

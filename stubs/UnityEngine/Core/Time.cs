@@ -15,8 +15,6 @@ namespace UnityEngine
 		static float s_FixedUnscaledTime;
 		static float s_FixedDeltaTime = 0.02f;
 		static float s_TimeScale = 1f;
-		static float s_MaximumDeltaTime = 1f / 3f;
-		static float s_LevelLoadTime;
 		static int s_FrameCount;
 		static double s_Realtime;
 		internal static bool s_InFixed;
@@ -24,11 +22,6 @@ namespace UnityEngine
 		public static float time
 		{
 			get { return s_InFixed ? s_FixedTime : s_Time; }
-		}
-
-		public static double timeAsDouble
-		{
-			get { return time; }
 		}
 
 		public static float deltaTime
@@ -49,16 +42,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime
 		{
 			get { return s_InFixed ? fixedUnscaledDeltaTime : s_UnscaledDeltaTime; }
-		}
-
-		public static float fixedTime
-		{
-			get { return s_FixedTime; }
-		}
-
-		public static float fixedUnscaledTime
-		{
-			get { return s_FixedUnscaledTime; }
 		}
 
 		public static float fixedDeltaTime
@@ -86,18 +69,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static float maximumDeltaTime
-		{
-			get { return s_MaximumDeltaTime; }
-			set { s_MaximumDeltaTime = Math.Max(value, s_FixedDeltaTime); }
-		}
-
 		public static int frameCount
-		{
-			get { return s_FrameCount; }
-		}
-
-		public static int renderedFrameCount
 		{
 			get { return s_FrameCount; }
 		}
@@ -107,30 +79,13 @@ namespace UnityEngine
 			get { return (float)s_Realtime; }
 		}
 
-		public static double realtimeSinceStartupAsDouble
-		{
-			get { return s_Realtime; }
-		}
-
-		public static float timeSinceLevelLoad
-		{
-			get { return time - s_LevelLoadTime; }
-		}
-
-		public static bool inFixedTimeStep
-		{
-			get { return s_InFixed; }
-		}
-
-		public static int captureFramerate { get; set; }
-
 		internal static void BeginFrame()
 		{
 			s_FrameCount++;
 			s_UnscaledDeltaTime = FrameLength;
 			s_UnscaledTime += FrameLength;
 			s_Realtime += FrameLength;
-			s_DeltaTime = Math.Min(FrameLength, s_MaximumDeltaTime) * s_TimeScale;
+			s_DeltaTime = FrameLength * s_TimeScale;
 			s_Time += s_DeltaTime;
 		}
 
@@ -144,11 +99,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static void LevelLoaded()
-		{
-			s_LevelLoadTime = s_Time;
-		}
-
 		internal static void Reset()
 		{
 			s_Time = 0f;
@@ -159,12 +109,9 @@ namespace UnityEngine
 			s_FixedUnscaledTime = 0f;
 			s_FixedDeltaTime = 0.02f;
 			s_TimeScale = 1f;
-			s_MaximumDeltaTime = 1f / 3f;
-			s_LevelLoadTime = 0f;
 			s_FrameCount = 0;
 			s_Realtime = 0;
 			s_InFixed = false;
-			captureFramerate = 0;
 		}
 	}
 }

@@ -100,24 +100,6 @@ namespace UnityEngine
 			get { return m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale; }
 		}
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-		{
-			this.position = position;
-			this.rotation = rotation;
-		}
-
-		public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-		{
-			this.localPosition = localPosition;
-			this.localRotation = localRotation;
-		}
-
-		public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-		{
-			position = this.position;
-			rotation = this.rotation;
-		}
-
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
@@ -158,62 +140,15 @@ namespace UnityEngine
 			return m_Parent != null ? m_Parent.TransformPoint(p) : p;
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 position)
 		{
 			Vector3 p = m_Parent != null ? m_Parent.InverseTransformPoint(position) : position;
 			return Divide(Quaternion.Inverse(m_LocalRotation) * (p - localPosition), m_LocalScale);
 		}
 
-		public Vector3 InverseTransformPoint(float x, float y, float z)
-		{
-			return InverseTransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 TransformDirection(Vector3 direction)
 		{
 			return rotation * direction;
-		}
-
-		public Vector3 TransformDirection(float x, float y, float z)
-		{
-			return TransformDirection(new Vector3(x, y, z));
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 InverseTransformDirection(float x, float y, float z)
-		{
-			return InverseTransformDirection(new Vector3(x, y, z));
-		}
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
-			return m_Parent != null ? m_Parent.TransformVector(v) : v;
-		}
-
-		public Vector3 TransformVector(float x, float y, float z)
-		{
-			return TransformVector(new Vector3(x, y, z));
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			Vector3 v = m_Parent != null ? m_Parent.InverseTransformVector(vector) : vector;
-			return Divide(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
-		}
-
-		public Vector3 InverseTransformVector(float x, float y, float z)
-		{
-			return InverseTransformVector(new Vector3(x, y, z));
 		}
 
 		static Vector3 Divide(Vector3 v, Vector3 s)
@@ -241,29 +176,6 @@ namespace UnityEngine
 			Translate(new Vector3(x, y, z), Space.Self);
 		}
 
-		public void Translate(float x, float y, float z, Space relativeTo)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			if (relativeTo != null)
-				position += relativeTo.TransformDirection(translation);
-			else
-				position += translation;
-		}
-
-		public void Translate(float x, float y, float z, Transform relativeTo)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Rotate(Vector3 eulers)
-		{
-			Rotate(eulers, Space.Self);
-		}
-
 		public void Rotate(Vector3 eulers, Space relativeTo)
 		{
 			Quaternion eulerRot = Quaternion.Euler(eulers.x, eulers.y, eulers.z);
@@ -283,34 +195,10 @@ namespace UnityEngine
 			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 		}
 
-		public void Rotate(Vector3 axis, float angle)
-		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
-			rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
 		public void LookAt(Transform target)
 		{
 			if (target != null)
 				LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Transform target, Vector3 worldUp)
-		{
-			if (target != null)
-				LookAt(target.position, worldUp);
 		}
 
 		public void LookAt(Vector3 worldPosition)
@@ -395,7 +283,7 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			if (index < 0 || index >= m_Children.Count)
-				throw new UnityException("Transform child out of bounds");
+				throw new UnityException("'" + name + "' has no child " + index + ".");
 			return m_Children[index];
 		}
 
@@ -427,11 +315,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			if (parent == null)
@@ -442,12 +325,6 @@ namespace UnityEngine
 					return true;
 			}
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_Children.ToArray())
-				child.SetParent(null, true);
 		}
 
 		List<Transform> Siblings()
@@ -474,49 +351,18 @@ namespace UnityEngine
 			siblings.Insert(index, this);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
 		public void SetAsLastSibling()
 		{
 			SetSiblingIndex(int.MaxValue);
 		}
 
 		/// <summary>
-		/// The children in order; like Unity, the enumeration reads the child list as it is at each step.
+		/// The children in order, the child list read afresh at each step (a loop that moves a child away sees the list shrink).
 		/// </summary>
 		public IEnumerator GetEnumerator()
 		{
-			return new ChildEnumerator(this);
-		}
-
-		sealed class ChildEnumerator : IEnumerator
-		{
-			readonly Transform outer;
-			int currentIndex = -1;
-
-			internal ChildEnumerator(Transform outer)
-			{
-				this.outer = outer;
-			}
-
-			public object Current
-			{
-				get { return outer.GetChild(currentIndex); }
-			}
-
-			public bool MoveNext()
-			{
-				int childCount = outer.childCount;
-				return ++currentIndex < childCount;
-			}
-
-			public void Reset()
-			{
-				currentIndex = -1;
-			}
+			for (int i = 0; i < m_Children.Count; i++)
+				yield return m_Children[i];
 		}
 
 		// Copies the placement of another transform (used when cloning and when a RectTransform replaces a Transform).

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: what a coroutine can yield (YieldInstruction, WaitForSeconds, WaitForSecondsRealtime,
-// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction, WaitUntil, WaitWhile) and the Coroutine handle.
-using System;
+// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction) and the Coroutine handle.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -45,68 +44,26 @@ namespace UnityEngine
 			return keepWaiting;
 		}
 
-		public virtual void Reset()
+		public void Reset()
 		{
 		}
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
+	/// <summary>
+	/// Waits the given seconds of real time (not slowed by timeScale), counted from when it is made.
+	/// </summary>
+	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
 	{
-		float m_WaitUntilTime = -1f;
+		readonly float m_End;
 
-		public float waitTime { get; set; }
-
-		public WaitForSecondsRealtime(float time)
+		public WaitForSecondsRealtime(float seconds)
 		{
-			waitTime = time;
+			m_End = Time.realtimeSinceStartup + seconds;
 		}
 
 		public override bool keepWaiting
 		{
-			get
-			{
-				if (m_WaitUntilTime < 0f)
-					m_WaitUntilTime = Time.realtimeSinceStartup + waitTime;
-				bool wait = Time.realtimeSinceStartup < m_WaitUntilTime;
-				if (!wait)
-					m_WaitUntilTime = -1f;
-				return wait;
-			}
-		}
-
-		public override void Reset()
-		{
-			m_WaitUntilTime = -1f;
-		}
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-
-		public WaitUntil(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return !m_Predicate(); }
-		}
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			m_Predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return m_Predicate(); }
+			get { return Time.realtimeSinceStartup < m_End; }
 		}
 	}
 

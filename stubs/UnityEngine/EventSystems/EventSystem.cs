@@ -74,8 +74,6 @@ namespace UnityEngine.EventSystems
 		public enum InputButton
 		{
 			Left = 0,
-			Right = 1,
-			Middle = 2
 		}
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -111,7 +109,6 @@ namespace UnityEngine.EventSystems
 
 	public interface IBeginDragHandler : IEventSystemHandler
 	{
-		void OnBeginDrag(PointerEventData eventData);
 	}
 
 	public interface ISelectHandler : IEventSystemHandler
@@ -142,7 +139,7 @@ namespace UnityEngine.EventSystems
 		{
 			T result = data as T;
 			if (result == null)
-				throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data != null ? data.GetType().ToString() : "null", typeof(T)));
+				throw new ArgumentException("This event needs " + typeof(T).Name + " data.");
 			return result;
 		}
 
@@ -317,9 +314,8 @@ namespace UnityEngine.EventSystems
 	/// <summary>Moves the selection with the horizontal and vertical axes and submits with the submit button, read from Input; there is no pointer or touch processing.</summary>
 	public class StandaloneInputModule : BaseInputModule
 	{
-		float prevActionTime;
-		Vector2 lastMoveVector;
-		int consecutiveMoveCount;
+		MoveDirection lastMove = MoveDirection.None;
+		float nextMoveTime;
 
 		public string horizontalAxis = "Horizontal";
 		public string verticalAxis = "Vertical";
@@ -331,45 +327,30 @@ namespace UnityEngine.EventSystems
 		{
 			if (!eventSystem.sendNavigationEvents)
 				return;
-			if (!SendMoveEventToSelectedObject())
-				SendSubmitEventToSelectedObject();
+			if (!Move())
+				Submit();
 		}
 
-		// A held direction repeats after repeatDelay, then inputActionsPerSecond times a second.
-		protected bool SendMoveEventToSelectedObject()
+		// The selected object gets a move event; a direction held on repeats after repeatDelay, then inputActionsPerSecond times a second.
+		bool Move()
 		{
-			float time = Time.unscaledTime;
-			Vector2 movement = new Vector2(Input.GetAxisRaw(horizontalAxis), Input.GetAxisRaw(verticalAxis));
-			if (Mathf.Approximately(movement.x, 0f) && Mathf.Approximately(movement.y, 0f))
+			AxisEventData data = GetAxisEventData(Input.GetAxisRaw(horizontalAxis), Input.GetAxisRaw(verticalAxis), 0.6f);
+			if (data.moveDir == MoveDirection.None)
 			{
-				consecutiveMoveCount = 0;
+				lastMove = MoveDirection.None;
 				return false;
 			}
-			bool similarDir = Vector2.Dot(movement, lastMoveVector) > 0;
-			if (similarDir && consecutiveMoveCount == 1)
-			{
-				if (time <= prevActionTime + repeatDelay)
-					return false;
-			}
-			else if (time <= prevActionTime + 1f / inputActionsPerSecond)
+			float now = Time.unscaledTime;
+			bool held = data.moveDir == lastMove;
+			if (held && now < nextMoveTime)
 				return false;
-
-			AxisEventData axisEventData = GetAxisEventData(movement.x, movement.y, 0.6f);
-			if (axisEventData.moveDir != MoveDirection.None)
-			{
-				ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, axisEventData, ExecuteEvents.moveHandler);
-				if (!similarDir)
-					consecutiveMoveCount = 0;
-				consecutiveMoveCount++;
-				prevActionTime = time;
-				lastMoveVector = movement;
-			}
-			else
-				consecutiveMoveCount = 0;
-			return axisEventData.used;
+			nextMoveTime = now + (held ? 1f / inputActionsPerSecond : repeatDelay);
+			lastMove = data.moveDir;
+			ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, ExecuteEvents.moveHandler);
+			return data.used;
 		}
 
-		protected bool SendSubmitEventToSelectedObject()
+		bool Submit()
 		{
 			GameObject selected = eventSystem.currentSelectedGameObject;
 			if (selected == null)

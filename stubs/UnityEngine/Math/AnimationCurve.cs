@@ -29,22 +29,6 @@ namespace UnityEngine
 			}
 		}
 
-		// Adds a key keeping time order; returns its index, or -1 when a key already sits at that time.
-		public int AddKey(Keyframe key)
-		{
-			int index = 0;
-			while (index < m_Keys.Count && m_Keys[index].time < key.time)
-			{
-				index++;
-			}
-			if (index < m_Keys.Count && m_Keys[index].time == key.time)
-			{
-				return -1;
-			}
-			m_Keys.Insert(index, key);
-			return index;
-		}
-
 		// Straight line from (timeStart, valueStart) to (timeEnd, valueEnd).
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{

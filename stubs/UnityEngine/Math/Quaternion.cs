@@ -291,17 +291,6 @@ namespace UnityEngine
 			return point + rotation.w * t + Vector3.Cross(q, t);
 		}
 
-		// Same rotation when the dot product is (nearly) one.
-		public static bool operator ==(Quaternion a, Quaternion b)
-		{
-			return Dot(a, b) > 0.999999f;
-		}
-
-		public static bool operator !=(Quaternion a, Quaternion b)
-		{
-			return !(a == b);
-		}
-
 		public bool Equals(Quaternion other)
 		{
 			return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);

@@ -17,12 +17,6 @@ namespace UnityEngine
 
 		private static State current = Seeded(Environment.TickCount);
 
-		public static State state
-		{
-			get { return current; }
-			set { current = value; }
-		}
-
 		public static void InitState(int seed)
 		{
 			current = Seeded(seed);

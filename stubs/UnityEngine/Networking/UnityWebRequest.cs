@@ -16,14 +16,10 @@ namespace UnityEngine.Networking
 		/// </summary>
 		public int timeout;
 
-		Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
 		WebTransfer transfer;
 		UnityWebRequestAsyncOperation operation;
 		bool done;
-		long code;
-		string errorText;
 		bool networkFailed;
-		Dictionary<string, string> responseHeaders;
 
 		public UnityWebRequest(string url, string method)
 		{
@@ -54,18 +50,13 @@ namespace UnityEngine.Networking
 			return request;
 		}
 
-		public void SetRequestHeader(string name, string value)
-		{
-			requestHeaders[name] = value;
-		}
-
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			operation = new UnityWebRequestAsyncOperation(this);
 			transfer = new WebTransfer();
 			byte[] content = uploadHandler != null ? uploadHandler.data : null;
 			string contentType = uploadHandler != null ? uploadHandler.contentType : null;
-			transfer.Start(method, url, requestHeaders, content, contentType, timeout);
+			transfer.Start(method, url, content, contentType, timeout);
 			EngineLoop.Watch(operation);
 			return operation;
 		}
@@ -90,59 +81,17 @@ namespace UnityEngine.Networking
 				if (transfer == null || !transfer.Finished)
 					return false;
 				done = true;
-				networkFailed = transfer.networkError != null;
-				if (networkFailed)
-					errorText = transfer.networkError;
-				else
-				{
-					code = transfer.status;
-					responseHeaders = transfer.headers;
-					if (code >= 400)
-						errorText = "HTTP/1.1 " + code + " " + transfer.reason;
-					if (downloadHandler != null)
-						downloadHandler.Receive(transfer.body);
-				}
+				networkFailed = transfer.failed;
+				if (!networkFailed && downloadHandler != null)
+					downloadHandler.Receive(transfer.body);
 				operation.MarkDone();
 				return true;
 			}
 		}
 
-		public long responseCode
-		{
-			get { return isDone ? code : 0; }
-		}
-
-		public string error
-		{
-			get { return isDone ? errorText : null; }
-		}
-
 		public bool isNetworkError
 		{
 			get { return isDone && networkFailed; }
-		}
-
-		public bool isHttpError
-		{
-			get { return isDone && !networkFailed && code >= 400; }
-		}
-
-		/// <summary>
-		/// A response header by name (any case), or null.
-		/// </summary>
-		public string GetResponseHeader(string name)
-		{
-			string value;
-			if (isDone && responseHeaders != null && responseHeaders.TryGetValue(name, out value))
-				return value;
-			return null;
-		}
-
-		public Dictionary<string, string> GetResponseHeaders()
-		{
-			if (isDone && responseHeaders != null)
-				return new Dictionary<string, string>(responseHeaders);
-			return null;
 		}
 
 		/// <summary>
@@ -180,11 +129,6 @@ namespace UnityEngine.Networking
 		public byte[] data
 		{
 			get { return received; }
-		}
-
-		public string text
-		{
-			get { return received != null ? Encoding.UTF8.GetString(received) : null; }
 		}
 
 		internal virtual void Receive(byte[] body)

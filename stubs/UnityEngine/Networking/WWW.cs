@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's WWW: a real HTTP GET that a coroutine can yield on until it is done.
 using System;
-using System.Collections.Generic;
-using System.Text;
 using UnityEngine.Networking;
 
 namespace UnityEngine
@@ -13,14 +11,12 @@ namespace UnityEngine
 		WebTransfer transfer;
 		bool done;
 		byte[] body;
-		string errorText;
-		Dictionary<string, string> headers = new Dictionary<string, string>();
 
 		public WWW(string url)
 		{
 			this.url = url;
 			transfer = new WebTransfer();
-			transfer.Start("GET", url, null, null, null, 0);
+			transfer.Start("GET", url, null, null, 0);
 		}
 
 		public override bool keepWaiting
@@ -40,22 +36,10 @@ namespace UnityEngine
 				if (!transfer.Finished)
 					return false;
 				done = true;
-				if (transfer.networkError != null)
-					errorText = transfer.networkError;
-				else
-				{
+				if (!transfer.failed)
 					body = transfer.body;
-					headers = transfer.headers;
-					if (transfer.status >= 400)
-						errorText = transfer.status + " " + transfer.reason;
-				}
 				return true;
 			}
-		}
-
-		public string error
-		{
-			get { return isDone ? errorText : null; }
 		}
 
 		public byte[] bytes
@@ -63,18 +47,8 @@ namespace UnityEngine
 			get { return isDone && body != null ? body : new byte[0]; }
 		}
 
-		public string text
-		{
-			get { return Encoding.UTF8.GetString(bytes); }
-		}
-
-		public Dictionary<string, string> responseHeaders
-		{
-			get { return isDone ? headers : new Dictionary<string, string>(); }
-		}
-
 		/// <summary>
-		/// Decodes the downloaded image into the texture.
+		/// Sizes the texture to the downloaded image (Texture2D.LoadImage reads only the width and height; no pixels are decoded).
 		/// </summary>
 		public void LoadImageIntoTexture(Texture2D texture)
 		{

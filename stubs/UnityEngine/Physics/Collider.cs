@@ -50,10 +50,7 @@ namespace UnityEngine
 
 	public struct WheelHit
 	{
-		public Collider collider;
 		public Vector3 point;
-		public Vector3 normal;
-		public float force;
 	}
 
 	public class WheelCollider : Collider

@@ -15,22 +15,13 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0,
-		FreezePositionX = 2,
-		FreezePositionY = 4,
-		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
 		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
 	}
 
 	public enum RigidbodyInterpolation
 	{
 		None = 0,
 		Interpolate = 1,
-		Extrapolate = 2
 	}
 
 	public class Rigidbody : Component
@@ -179,11 +170,6 @@ namespace UnityEngine
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
 		{
 			AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
-		}
-
-		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius)
-		{
-			AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
 		}
 	}
 }

@@ -150,8 +150,6 @@ namespace UnityEngine.Rendering
 	{
 		Off = 0,
 		On = 1,
-		TwoSided = 2,
-		ShadowsOnly = 3
 	}
 
 	public enum LightProbeUsage

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		RGB24 = 3,
 		RGBA32 = 4,
-		ARGB32 = 5,
 		RGB565 = 7
 	}
 
@@ -19,13 +18,6 @@ namespace UnityEngine
 
 	public enum CubemapFace
 	{
-		Unknown = -1,
-		PositiveX = 0,
-		NegativeX = 1,
-		PositiveY = 2,
-		NegativeY = 3,
-		PositiveZ = 4,
-		NegativeZ = 5
 	}
 
 	public class Texture : Object

@@ -11,13 +11,6 @@ namespace UnityEngine.SceneManagement
 	public enum LoadSceneMode
 	{
 		Single = 0,
-		Additive = 1
-	}
-
-	public enum UnloadSceneOptions
-	{
-		None = 0,
-		UnloadAllEmbeddedSceneObjects = 1
 	}
 
 	public struct Scene
@@ -48,15 +41,6 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		public string path
-		{
-			get
-			{
-				SceneData d = data;
-				return d != null && d.buildIndex >= 0 ? d.name : "";
-			}
-		}
-
 		public int buildIndex
 		{
 			get
@@ -64,56 +48,6 @@ namespace UnityEngine.SceneManagement
 				SceneData d = data;
 				return d != null ? d.buildIndex : -1;
 			}
-		}
-
-		public bool isLoaded
-		{
-			get
-			{
-				SceneData d = data;
-				return d != null && d.loaded;
-			}
-		}
-
-		public int rootCount
-		{
-			get
-			{
-				SceneData d = data;
-				return d != null ? d.roots.Count : 0;
-			}
-		}
-
-		public bool IsValid()
-		{
-			return data != null;
-		}
-
-		public GameObject[] GetRootGameObjects()
-		{
-			List<GameObject> list = new List<GameObject>();
-			GetRootGameObjects(list);
-			return list.ToArray();
-		}
-
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			SceneData d = data;
-			if (d == null || !d.loaded)
-				return;
-			foreach (Transform t in d.roots)
-				rootGameObjects.Add(t.gameObject);
-		}
-
-		public static bool operator ==(Scene lhs, Scene rhs)
-		{
-			return lhs.m_Handle == rhs.m_Handle;
-		}
-
-		public static bool operator !=(Scene lhs, Scene rhs)
-		{
-			return lhs.m_Handle != rhs.m_Handle;
 		}
 
 		public override bool Equals(object other)
@@ -211,16 +145,6 @@ namespace UnityEngine.SceneManagement
 			return names;
 		}
 
-		public static int sceneCountInBuildSettings
-		{
-			get { return BuildNames.Length; }
-		}
-
-		public static int sceneCount
-		{
-			get { return s_Loaded.Count; }
-		}
-
 		static int IndexOfName(string sceneName)
 		{
 			if (string.IsNullOrEmpty(sceneName))
@@ -267,65 +191,6 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene()
 		{
 			return new Scene(s_Active.handle);
-		}
-
-		public static bool SetActiveScene(Scene scene)
-		{
-			SceneData d = scene.data;
-			if (d == null || !d.loaded || d == s_DontDestroy)
-				return false;
-			if (d != s_Active)
-			{
-				Scene previous = GetActiveScene();
-				s_Active = d;
-				Action<Scene, Scene> handler = activeSceneChanged;
-				if (handler != null)
-					handler(previous, scene);
-			}
-			return true;
-		}
-
-		public static Scene GetSceneAt(int index)
-		{
-			if (index < 0 || index >= s_Loaded.Count)
-				throw new ArgumentException("Invalid scene index " + index);
-			return new Scene(s_Loaded[index].handle);
-		}
-
-		public static Scene GetSceneByName(string name)
-		{
-			foreach (SceneData d in s_Loaded)
-			{
-				if (string.Equals(d.name, name, StringComparison.OrdinalIgnoreCase))
-					return new Scene(d.handle);
-			}
-			return new Scene(0);
-		}
-
-		public static Scene GetSceneByBuildIndex(int buildIndex)
-		{
-			foreach (SceneData d in s_Loaded)
-			{
-				if (d.buildIndex == buildIndex)
-					return new Scene(d.handle);
-			}
-			return new Scene(0);
-		}
-
-		public static Scene CreateScene(string sceneName)
-		{
-			SceneData d = NewScene(sceneName, -1);
-			s_Loaded.Add(d);
-			return new Scene(d.handle);
-		}
-
-		public static void MoveGameObjectToScene(GameObject go, Scene scene)
-		{
-			SceneData d = scene.data;
-			if (go == null || d == null || !d.loaded || go.transform.parent != null)
-				return;
-			RemoveRoot(go);
-			AddRoot(go, d.handle);
 		}
 
 		// ---- roots ----
@@ -379,7 +244,7 @@ namespace UnityEngine.SceneManagement
 			int index = IndexOfName(sceneName);
 			if (index < 0)
 			{
-				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+				Debug.LogError("No scene named '" + sceneName + "' is in the build list.");
 				return;
 			}
 			Queue(index, mode, null);
@@ -389,7 +254,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= BuildNames.Length)
 			{
-				Debug.LogError("Cannot load scene: Invalid scene with build index " + sceneBuildIndex + ". Make sure the scene is added to the build settings.");
+				Debug.LogError("No scene has build index " + sceneBuildIndex + ".");
 				return;
 			}
 			Queue(sceneBuildIndex, mode, null);
@@ -410,7 +275,7 @@ namespace UnityEngine.SceneManagement
 			int index = IndexOfName(sceneName);
 			if (index < 0)
 			{
-				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+				Debug.LogError("No scene named '" + sceneName + "' is in the build list.");
 				return null;
 			}
 			return Queue(index, mode, new AsyncOperation());
@@ -420,7 +285,7 @@ namespace UnityEngine.SceneManagement
 		{
 			if (sceneBuildIndex < 0 || sceneBuildIndex >= BuildNames.Length)
 			{
-				Debug.LogError("Cannot load scene: Invalid scene with build index " + sceneBuildIndex + ". Make sure the scene is added to the build settings.");
+				Debug.LogError("No scene has build index " + sceneBuildIndex + ".");
 				return null;
 			}
 			return Queue(sceneBuildIndex, mode, new AsyncOperation());
@@ -435,32 +300,6 @@ namespace UnityEngine.SceneManagement
 			p.requestFrame = Time.frameCount;
 			s_Pending.Add(p);
 			return op;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			AsyncOperation op = new AsyncOperation();
-			SceneData d = scene.data;
-			if (d == null || !d.loaded || d == s_DontDestroy || s_Loaded.Count < 2)
-			{
-				Debug.LogError("Unloading the last loaded scene " + scene.name + " is not supported.");
-				return null;
-			}
-			Unload(d);
-			if (s_Active == d)
-				SetActiveScene(new Scene(s_Loaded[0].handle));
-			EngineLoop.DoneNextFrame(op);
-			return op;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			return UnloadSceneAsync(GetSceneByName(sceneName));
-		}
-
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-		{
-			return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
 		}
 
 		// Called by EngineLoop at the start of each frame: loads asked for in an earlier frame take effect.
@@ -498,7 +337,6 @@ namespace UnityEngine.SceneManagement
 					Unload(old);
 				s_Loaded.Add(scene);
 				s_Active = scene;
-				Time.LevelLoaded();
 				Action<Scene, Scene> changed = activeSceneChanged;
 				if (changed != null)
 					changed(previous, new Scene(scene.handle));

@@ -39,9 +39,7 @@ namespace UnityEngine.UI
 	{
 		public enum Transition
 		{
-			None = 0,
 			ColorTint = 1,
-			SpriteSwap = 2,
 			Animation = 3
 		}
 
@@ -197,7 +195,6 @@ namespace UnityEngine.UI
 	{
 		public enum MovementType
 		{
-			Unrestricted = 0,
 			Elastic = 1,
 			Clamped = 2
 		}
