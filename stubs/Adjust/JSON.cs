@@ -1,5 +1,4 @@
 // Stand-in for the attribution SDK's bundled JSON reader (com.adjust.sdk JSON.Parse, JSONNode, JSONClass), over System.Text.Json.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Animator (parameters and the last played state kept as state; no animation is evaluated) and RuntimeAnimatorController.
-using System;
 using System.Collections.Generic;
 using System.Text;
 

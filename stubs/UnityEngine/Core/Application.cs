@@ -2,7 +2,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Net.NetworkInformation;
 using System.Reflection;
 
 namespace UnityEngine
@@ -10,7 +9,7 @@ namespace UnityEngine
 	public enum RuntimePlatform
 	{
 		IPhonePlayer = 8,
-		Android = 11,
+		Android = 11
 	}
 
 	public enum SystemLanguage

@@ -1,14 +1,13 @@
 // Stand-in for the Unity engine: Component, Behaviour (enabled, with OnEnable/OnDisable) and MonoBehaviour (coroutines,
-// Invoke by method name, print). The lifecycle messages themselves are sent by EngineLoop.
+// Invoke by method name). The lifecycle messages themselves are sent by EngineLoop.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum SendMessageOptions
 	{
-		RequireReceiver = 0,
+		RequireReceiver = 0
 	}
 
 	public class Component : Object
@@ -110,7 +109,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null)
-				throw new NullReferenceException("routine is null");
+				throw new NullReferenceException("StartCoroutine was given no routine.");
 			return EngineLoop.StartCoroutine(this, routine, null);
 		}
 
@@ -125,7 +124,7 @@ namespace UnityEngine
 			IEnumerator routine = result as IEnumerator;
 			if (routine == null)
 			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				Debug.LogError("No coroutine method " + methodName + " on " + GetType().Name + ".");
 				return null;
 			}
 			return EngineLoop.StartCoroutine(this, routine, methodName);

@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine: GameObject (components, activity, tag and layer, Find, SendMessage/BroadcastMessage, scene).
+// Stand-in for the Unity engine: GameObject (components, activity, tag and layer, Find, SendMessage, scene).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine

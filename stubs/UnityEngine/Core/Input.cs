@@ -36,7 +36,7 @@ namespace UnityEngine
 		JoystickButton0 = 330,
 		JoystickButton1 = 331,
 		JoystickButton2 = 332,
-		JoystickButton3 = 333,
+		JoystickButton3 = 333
 	}
 
 	public static class Input

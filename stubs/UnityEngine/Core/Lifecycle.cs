@@ -14,12 +14,12 @@ namespace UnityEngine
 		{
 			if (type == null)
 			{
-				Debug.LogError("AddComponent asking for invalid type");
+				Debug.LogError("AddComponent was given no type.");
 				return null;
 			}
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
 			{
-				Debug.LogError("AddComponent asking for \"" + type.Name + "\" which is not a Component type");
+				Debug.LogError("AddComponent: " + type.Name + " is not a component type.");
 				return null;
 			}
 			if (go.m_Destroyed)
@@ -237,7 +237,7 @@ namespace UnityEngine
 			Transform t = obj as Transform;
 			if (t != null)
 			{
-				Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+				Debug.LogError("A Transform goes only with its GameObject; destroy the GameObject.");
 				return;
 			}
 			Component c = obj as Component;

@@ -131,7 +131,7 @@ namespace UnityEngine
 				return;
 			if (go.transform.parent != null)
 			{
-				Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+				Debug.LogWarning("DontDestroyOnLoad keeps only root objects; '" + go.name + "' has a parent.");
 				return;
 			}
 			UnityEngine.SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go);
@@ -180,7 +180,7 @@ namespace UnityEngine
 		static void CheckNullArgument(Object original)
 		{
 			if ((object)original == null || original.m_Destroyed)
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate was given no object (null or destroyed).");
 		}
 
 		// ---- find ----

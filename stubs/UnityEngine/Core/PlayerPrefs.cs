@@ -2,9 +2,7 @@
 // used and again when the data root changes; written by Save, at the end of a frame that changed it, and on quit).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -49,9 +47,6 @@ namespace UnityEngine
 					if (doc.RootElement.TryGetProperty("ints", out section))
 						foreach (JsonProperty p in section.EnumerateObject())
 							values[p.Name] = p.Value.GetInt32();
-					if (doc.RootElement.TryGetProperty("floats", out section))
-						foreach (JsonProperty p in section.EnumerateObject())
-							values[p.Name] = (float)p.Value.GetDouble();
 					if (doc.RootElement.TryGetProperty("strings", out section))
 						foreach (JsonProperty p in section.EnumerateObject())
 							values[p.Name] = p.Value.GetString() ?? "";
@@ -76,11 +71,6 @@ namespace UnityEngine
 					foreach (KeyValuePair<string, object> kv in s_Values)
 						if (kv.Value is int)
 							w.WriteNumber(kv.Key, (int)kv.Value);
-					w.WriteEndObject();
-					w.WriteStartObject("floats");
-					foreach (KeyValuePair<string, object> kv in s_Values)
-						if (kv.Value is float)
-							w.WriteNumber(kv.Key, (double)(float)kv.Value);
 					w.WriteEndObject();
 					w.WriteStartObject("strings");
 					foreach (KeyValuePair<string, object> kv in s_Values)

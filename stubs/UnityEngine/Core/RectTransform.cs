@@ -1,12 +1,9 @@
 // Stand-in for the Unity engine: RectTransform (anchors, pivot, anchored position and size as plain geometry in the
 // parent's rectangle; a root object with a Canvas spans the screen).
-using System;
-
 namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-
 		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		Vector2 m_AnchoredPosition = new Vector2(0f, 0f);

@@ -1,6 +1,5 @@
-// Stand-in for the Unity engine: Screen (a 1080x1920 portrait phone screen kept as state), ScreenOrientation, SleepTimeout, Resolution, Cursor.
-using System;
-
+// Stand-in for the Unity engine: Screen (a 1080x1920 portrait phone screen: its size, orientation and sleep timeout kept as
+// state; tests may set another size), ScreenOrientation, SleepTimeout.
 namespace UnityEngine
 {
 	public enum ScreenOrientation

@@ -20,8 +20,6 @@ namespace UnityEngine
 		internal MethodInfo LateUpdate;
 		internal MethodInfo OnDisable;
 		internal MethodInfo OnDestroy;
-		internal MethodInfo OnApplicationPause;
-		internal MethodInfo OnApplicationFocus;
 		internal MethodInfo OnApplicationQuit;
 
 		internal static ScriptMessages For(Type type)
@@ -40,8 +38,6 @@ namespace UnityEngine
 				m.LateUpdate = Find(type, "LateUpdate", null);
 				m.OnDisable = Find(type, "OnDisable", null);
 				m.OnDestroy = Find(type, "OnDestroy", null);
-				m.OnApplicationPause = Find(type, "OnApplicationPause", typeof(bool));
-				m.OnApplicationFocus = Find(type, "OnApplicationFocus", typeof(bool));
 				m.OnApplicationQuit = Find(type, "OnApplicationQuit", null);
 				s_Cache[type] = m;
 				return m;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: ScriptableObject (data assets; Awake and OnEnable on creation) and TextAsset.
 using System;
-using System.IO;
 using System.Text;
 
 namespace UnityEngine
@@ -17,7 +16,7 @@ namespace UnityEngine
 		{
 			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
 			{
-				Debug.LogError("Instance of " + (type != null ? type.Name : "null") + " couldn't be created because it is not a ScriptableObject type.");
+				Debug.LogError((type != null ? type.Name : "null") + " is not a ScriptableObject type; no asset is made.");
 				return null;
 			}
 			return (ScriptableObject)Activator.CreateInstance(type, true);

@@ -18,7 +18,7 @@ namespace UnityEngine
 	public enum AndroidActivityIndicatorStyle
 	{
 		DontShow = -1,
-		Large = 0,
+		Large = 0
 	}
 
 	public static class Handheld

@@ -62,7 +62,7 @@ namespace UnityEngine
 			{
 				if (value < 0f || float.IsNaN(value))
 				{
-					Debug.LogError("Time.timeScale is out of range. The value must be at least 0.");
+					Debug.LogError("Time.timeScale takes no negative value.");
 					return;
 				}
 				s_TimeScale = value;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Transform (local and world position, rotation and scale through the parent chain;
 // parent, child order, Find, sibling index) and Space.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
@@ -237,7 +236,7 @@ namespace UnityEngine
 				return;
 			if (p != null && p.IsChildOf(this))
 			{
-				Debug.LogError("Cannot set the parent of the GameObject '" + name + "' to one of its own children.");
+				Debug.LogError("'" + name + "' cannot go under one of its own children.");
 				return;
 			}
 			Vector3 worldPos = position;

@@ -73,7 +73,7 @@ namespace UnityEngine.EventSystems
 	{
 		public enum InputButton
 		{
-			Left = 0,
+			Left = 0
 		}
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)

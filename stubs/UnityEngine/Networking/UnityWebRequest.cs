@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's UnityWebRequest (with its async operation and download/upload handlers): real HTTP, finished when the main thread next looks.
 using System;
-using System.Collections.Generic;
-using System.Text;
 
 namespace UnityEngine.Networking
 {

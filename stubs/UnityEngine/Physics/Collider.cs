@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: colliders (shape and state kept; no contacts are ever found) and the wheel collider with its ground hit.
-using System;
-
 namespace UnityEngine
 {
 	public class Collider : Component

@@ -15,13 +15,13 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0,
-		FreezePosition = 14,
+		FreezePosition = 14
 	}
 
 	public enum RigidbodyInterpolation
 	{
 		None = 0,
-		Interpolate = 1,
+		Interpolate = 1
 	}
 
 	public class Rigidbody : Component

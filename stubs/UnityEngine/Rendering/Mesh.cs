@@ -1,12 +1,11 @@
 // Stand-in for the Unity engine: Mesh (vertex arrays and sub-mesh indices kept as plain data), BoneWeight, MeshTopology, MeshFilter, CombineInstance.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public enum MeshTopology
 	{
-		Triangles = 0,
+		Triangles = 0
 	}
 
 	public struct BoneWeight

@@ -149,7 +149,7 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off = 0,
-		On = 1,
+		On = 1
 	}
 
 	public enum LightProbeUsage

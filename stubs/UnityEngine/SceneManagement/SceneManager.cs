@@ -10,7 +10,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single = 0,
+		Single = 0
 	}
 
 	public struct Scene
@@ -330,19 +330,14 @@ namespace UnityEngine.SceneManagement
 		static void Load(int buildIndex, LoadSceneMode mode)
 		{
 			SceneData scene = NewScene(BuildNames[buildIndex], buildIndex);
-			if (mode == LoadSceneMode.Single)
-			{
-				Scene previous = GetActiveScene();
-				foreach (SceneData old in s_Loaded.ToArray())
-					Unload(old);
-				s_Loaded.Add(scene);
-				s_Active = scene;
-				Action<Scene, Scene> changed = activeSceneChanged;
-				if (changed != null)
-					changed(previous, new Scene(scene.handle));
-			}
-			else
-				s_Loaded.Add(scene);
+			Scene previous = GetActiveScene();
+			foreach (SceneData old in s_Loaded.ToArray())
+				Unload(old);
+			s_Loaded.Add(scene);
+			s_Active = scene;
+			Action<Scene, Scene> changed = activeSceneChanged;
+			if (changed != null)
+				changed(previous, new Scene(scene.handle));
 			Action<Scene, LoadSceneMode> loaded = sceneLoaded;
 			if (loaded != null)
 				loaded(new Scene(scene.handle), mode);

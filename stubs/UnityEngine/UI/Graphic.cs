@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: UI graphics (Graphic, Image, RawImage, Text), Canvas, CanvasGroup, VertexHelper and RectTransformUtility, kept as state; nothing is drawn or laid out.
-using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
