@@ -1,5 +1,4 @@
 // Stand-in for the attribution SDK's bundled JSON reader (com.adjust.sdk JSON.Parse, JSONNode, JSONClass), over System.Text.Json.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -125,11 +124,6 @@ namespace com.adjust.sdk
 				else
 					members[i] = new KeyValuePair<string, JSONNode>(aKey, value);
 			}
-		}
-
-		public int Count
-		{
-			get { return members.Count; }
 		}
 
 		int IndexOf(string aKey)

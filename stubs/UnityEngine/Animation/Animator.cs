@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: Animator (parameters and the last played state kept as state; no animation is evaluated) and RuntimeAnimatorController.
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -58,11 +57,6 @@ namespace UnityEngine
 		public void SetBool(int id, bool value)
 		{
 			bools[id] = value;
-		}
-
-		public void SetBool(string name, bool value)
-		{
-			SetBool(StringToHash(name), value);
 		}
 
 		public void SetFloat(int id, float value)

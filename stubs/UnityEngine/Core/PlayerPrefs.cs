@@ -2,20 +2,11 @@
 // used and again when the data root changes; written by Save, at the end of a frame that changed it, and on quit).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error)
-		{
-		}
-	}
-
 	public static class PlayerPrefs
 	{
 		const string FileName = "playerprefs.json";
@@ -56,9 +47,6 @@ namespace UnityEngine
 					if (doc.RootElement.TryGetProperty("ints", out section))
 						foreach (JsonProperty p in section.EnumerateObject())
 							values[p.Name] = p.Value.GetInt32();
-					if (doc.RootElement.TryGetProperty("floats", out section))
-						foreach (JsonProperty p in section.EnumerateObject())
-							values[p.Name] = (float)p.Value.GetDouble();
 					if (doc.RootElement.TryGetProperty("strings", out section))
 						foreach (JsonProperty p in section.EnumerateObject())
 							values[p.Name] = p.Value.GetString() ?? "";
@@ -83,11 +71,6 @@ namespace UnityEngine
 					foreach (KeyValuePair<string, object> kv in s_Values)
 						if (kv.Value is int)
 							w.WriteNumber(kv.Key, (int)kv.Value);
-					w.WriteEndObject();
-					w.WriteStartObject("floats");
-					foreach (KeyValuePair<string, object> kv in s_Values)
-						if (kv.Value is float)
-							w.WriteNumber(kv.Key, (double)(float)kv.Value);
 					w.WriteEndObject();
 					w.WriteStartObject("strings");
 					foreach (KeyValuePair<string, object> kv in s_Values)
@@ -138,21 +121,6 @@ namespace UnityEngine
 			return Get(key, 0);
 		}
 
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, value);
-		}
-
-		public static float GetFloat(string key, float defaultValue)
-		{
-			return Get(key, defaultValue);
-		}
-
-		public static float GetFloat(string key)
-		{
-			return Get(key, 0f);
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Set(key, value ?? "");
@@ -161,11 +129,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue)
 		{
 			return Get(key, defaultValue);
-		}
-
-		public static string GetString(string key)
-		{
-			return Get(key, "");
 		}
 
 		public static bool HasKey(string key)
@@ -180,15 +143,6 @@ namespace UnityEngine
 			{
 				if (key != null && Values.Remove(key))
 					s_Dirty = true;
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			lock (s_Lock)
-			{
-				Values.Clear();
-				s_Dirty = true;
 			}
 		}
 

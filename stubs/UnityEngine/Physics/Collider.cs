@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: colliders (shape and state kept; no contacts are ever found) and the wheel collider with its ground hit.
-using System;
-
 namespace UnityEngine
 {
 	public class Collider : Component
@@ -50,10 +48,7 @@ namespace UnityEngine
 
 	public struct WheelHit
 	{
-		public Collider collider;
 		public Vector3 point;
-		public Vector3 normal;
-		public float force;
 	}
 
 	public class WheelCollider : Collider

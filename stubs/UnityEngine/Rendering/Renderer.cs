@@ -149,9 +149,7 @@ namespace UnityEngine.Rendering
 	public enum ShadowCastingMode
 	{
 		Off = 0,
-		On = 1,
-		TwoSided = 2,
-		ShadowsOnly = 3
+		On = 1
 	}
 
 	public enum LightProbeUsage
