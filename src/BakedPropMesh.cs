@@ -169,7 +169,7 @@ public class BakedPropMesh : MonoBehaviour
 
         // Append all baked meshes for this prop to our config so
         // any future instances can use the already baked meshes.
-        if (!meshBaked)
+        if (!meshBaked && bakedMeshes != null)
         {
             bakeConfig.AddMeshes(ThemeInfo.current.name, propName, bakedMeshes);
         }

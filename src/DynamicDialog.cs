@@ -55,7 +55,7 @@ public class DynamicDialog
 		
 		var dialogXform = popupDialog.transform.Find("Dialog");
         headerObj = dialogXform.Find("Header").gameObject;
-        headerTxt = headerObj.GetComponentInChildren<Text>();
+        headerTxt = headerObj.GetComponentInChildren<Text>(true);
         
         messageText = dialogXform.Find("Content/Text").GetComponent<Text>();
         
@@ -71,7 +71,7 @@ public class DynamicDialog
         for (int i=0; i<buttonRoot.childCount; i++)
         {
             buttonObjs[i] = buttonRoot.GetChild(i).gameObject;
-            buttonTxts[i] = buttonObjs[i].GetComponentInChildren<Text>();
+            buttonTxts[i] = buttonObjs[i].GetComponentInChildren<Text>(true);
         }
 
     }

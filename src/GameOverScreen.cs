@@ -528,6 +528,8 @@ using Random = UnityEngine.Random;
 		void EvaluateRevive()
 		{
 			cachedDistance = GameData.travelledDistance;
+			travelledDistanceLastRound = GameData.travelledDistance;
+			thrownDistanceLastRound = GameData.thrownDistance;
 			bool reviveAdAvailable = EvreToManager.Instance.IsRewardVideoAvailable;
 			bool showReviveBool = !wasChallengingReplay && !wasWatchingReplay;
 			if ( reviveAdAvailable && showReviveBool && !hasBeenEnabled && !reviveAdQueued && GameData.travelledDistance >= 200f
@@ -653,6 +655,7 @@ using Random = UnityEngine.Random;
 
 			if(cachedDistance <= 0f)
 				cachedDistance = GameData.travelledDistance;
+			travelledDistanceLastRound = GameData.travelledDistance;
 			thrownDistanceLastRound = GameData.thrownDistance;
 
 			//Allow a pass if we have just watched a replay, which may be far away from a recorder.

@@ -151,7 +151,7 @@ public class GiftScreen : MonoBehaviour {
 
 			// Costumes 0 and 1, owned ones, the driver's current one and any with a special
 			// ability are never prizes.
-			if (i != 0 && i != 1 && !GameData.GetCostumePurchased(i) && GameData.GetCostume(GameData.GetDriver()) != i && CostumeInfoSet.instance.GetCostume(i).specialAbility == CrashEffect.Effect.None){
+			if (i != 0 && i != 1 && !GameData.GetCostumePurchased(i) && !GameData.GetCostumeUnlocked(i) && GameData.GetCostume(GameData.GetDriver()) != i && CostumeInfoSet.instance.GetCostume(i).specialAbility == CrashEffect.Effect.None){
 				prizePool.Add (i);
 			}
 

@@ -41,7 +41,7 @@ public class RuleProp : MonoBehaviour {
 			// If this happens, it may be that there are two RuleProps that overlap, one is being deleted in an Update loop.
 			return;
 
-		var asset = WorldBuilder.instance.GetPrefab(piece);
+		var asset = WorldBuilder.instance.GetPrefab(piece.TrimStart(RandomProp.controlChars.ToCharArray()));
 		if (asset == null)
 			return;
 		// Destroyed in TearDown instead of despawned, because the prop did not come from the pool.

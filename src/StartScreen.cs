@@ -125,9 +125,6 @@ public class StartScreen : MonoBehaviour
         mainUI = transform.Find("Main").gameObject;
         splashUI = transform.Find("Splash").gameObject;
 
-        mainUI.SetActive(false);
-        splashUI.SetActive(true);
-
         enterMainButton = transform.Find("Splash/TapIcon/ControllerButton").gameObject.GetComponent<Button>();
 
         Transform t = mainUI.transform;
@@ -361,6 +358,9 @@ public class StartScreen : MonoBehaviour
 
         /* listen for the konami code */
         Gamepad.bListenForDraranorSecretCode = true;
+
+        mainUI.SetActive(false);
+        splashUI.SetActive(true);
 
         if (!showSplash)
         {

@@ -350,13 +350,14 @@ public class WorldBuilder : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unloads the section meshes of any theme but themeIndex: the theme's baked meshes and the
-	/// assets nothing holds any more.
+	/// Unloads the section meshes of any theme but themeIndex: the theme's baked meshes (saved
+	/// first, so the next run reads them back) and the assets nothing holds any more.
 	/// </summary>
 	public static void UnloadSectionMeshes(int themeIndex)
 	{
 		if (sectionsTheme == themeIndex)
 			return;
+		VertexBakeConfig.SaveAllBakes();
 		VertexBakeConfig.UnloadAllBakes();
 		Resources.UnloadUnusedAssets();
 		sectionsTheme = -1;

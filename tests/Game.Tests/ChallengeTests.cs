@@ -28,7 +28,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The shared DynamicDialog popup under parent, with two option buttons; it finds its texts while shown.
+		/// The shared DynamicDialog popup under parent, with two option buttons.
 		/// </summary>
 		internal static Text MakeDynamicDialog(Transform parent)
 		{

@@ -1,6 +1,7 @@
-// Job 7, game over and revive: with no rewarded video the game over screen offers no revive and folds the run into the saved best distance; a revive counts down 3, 2, 1 and resumes from the furthest respawn point.
+// Job 7, game over and revive: with no rewarded video the game over screen shows the first round's mission, offers no revive and folds the run into the saved best distance; a revive goes on from the run's distance, counts down 3, 2, 1 and resumes from the furthest respawn point.
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,6 +18,7 @@ namespace Game.Tests
 			log.Dispose();
 			GameManager.instance = null;
 			GameManager.reviving = false;
+			StartScreen.quickRestart = false;
 			GameOverScreen.cachedDistance = 0;
 			RespawnPoint.ResetRespawn();
 			base.Dispose();
@@ -32,7 +34,7 @@ namespace Game.Tests
 		}
 
 		// A popup as DynamicDialog reads it.
-		static void MakeDialog(Transform parent, string name)
+		internal static void MakeDialog(Transform parent, string name)
 		{
 			Transform dialog = Parts.Add<PopupDialog>(parent, name).transform;
 			dialog.gameObject.SetActive(false);
@@ -65,11 +67,16 @@ namespace Game.Tests
 				Ui<Text>(t, path);
 			Parts.Node(t, "Distances/BestDistanceReward");
 			Parts.Node(t, "Fader");
+			float x = 0f;
 			foreach (string path in new[] { "Settings", "Compass", "Home", "Replay", "Leaderboard", "BottomRowButtons/Vehicle", "BottomRowButtons/Costume",
 				"BottomRowButtons/Share", "BottomRowButtons/GhostChallenge", "BottomRowButtons/Restart", "ShareMenu/Dialog/Options/ReplayKit",
 				"ShareMenu/Dialog/Options/ToLeaderboards", "ShareMenu/Dialog/Options/ShareReplay" })
-				Ui<Button>(t, path);
+				// Side by side, as the rows lay them out for the gamepad's left and right.
+				Ui<Button>(t, path).transform.position = new Vector3(x++, 0f, 0f);
 			MakeDialog(t, "MissionCompletePopup");
+			// The share menu and its feedback, for a recorded run.
+			Parts.Add<PopupDialog>(t, "ShareMenu");
+			Parts.Add<PopupDialog>(t, "ShareFeedback");
 
 			NewReviveDialog revive = Parts.Add<NewReviveDialog>(t, "NewReviveDialog");
 			revive.gameObject.SetActive(false);
@@ -96,8 +103,9 @@ namespace Game.Tests
 			return screen;
 		}
 
-		// A run of the given length ends in a crash and the HUD goes on to the game over screen.
-		static GameOverScreen RunToGameOver(float distance)
+		// A run of the given length (and throw) ends in a crash and the HUD goes on to the game over
+		// screen; the first round completes the mission first_round, whose popup the player closes.
+		static GameOverScreen RunToGameOver(float distance, float thrown = 0f)
 		{
 			GameData.ResetSessionStats();
 			MakeGame();
@@ -114,20 +122,27 @@ namespace Game.Tests
 			EngineLoop.Step();
 
 			hud.GoToScreen(HUDManager.Screen.Game);
+			// GameManager.StartGame starts the missions' round.
+			DraranorCompass.StartRound();
 			GameData.travelledDistance = distance;
+			GameData.thrownDistance = thrown;
 			hud.GoToScreen(HUDManager.Screen.Crashed);
 			hud.GoToScreen(HUDManager.Screen.GameOver);
+			EngineLoop.Run(10, null);
+			// The mission's coins are saved before the player closes its popup.
+			SavedFile();
+			screen.transform.Find("MissionCompletePopup").GetComponent<PopupDialog>().Dismiss();
 			EngineLoop.Run(10, null);
 			return screen;
 		}
 
-		// The save file, once the queued write has put it in place.
-		static string SavedFile()
+		// The save file, once the queued write has put it in place (or, with ".old", replaced it).
+		static string SavedFile(string written = ".dat")
 		{
-			string saveFile = Path.Combine(GameData.androidSavePath, "savegame.dat");
-			for (int i = 0; i < 500 && !File.Exists(saveFile); i++)
+			string save = Path.Combine(GameData.androidSavePath, "savegame");
+			for (int i = 0; i < 500 && !(File.Exists(save + written) && !File.Exists(save + ".tmp")); i++)
 				Thread.Sleep(10);
-			return saveFile;
+			return save + ".dat";
 		}
 
 		[Fact]
@@ -137,10 +152,11 @@ namespace Game.Tests
 			// A 250 m run: long enough for a revive, were a video ready.
 			GameOverScreen screen = RunToGameOver(250f);
 
+			Assert.Equal(Translation.Get("missions.missioncomplete"), screen.transform.Find("MissionCompletePopup/Dialog/Header/Text").GetComponent<Text>().text);
 			Assert.False(screen.newReviveDialog.gameObject.activeSelf);
 			Assert.True(screen.newMainDialog.gameObject.activeSelf);
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
-			SavedFile();
+			SavedFile(".old");
 			GameData.Load();
 			Assert.Equal(250f, GameData.GetTravelledDistanceMax());
 			Assert.Empty(log.exceptions);
@@ -163,6 +179,21 @@ namespace Game.Tests
 
 			Text present = screen.transform.Find("Present/Text").GetComponent<Text>();
 			Assert.Equal(Translation.Format("gameoverscreen.tillnextpresent", 2, 0), present.text);
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
+		public void ARevivePicksUpAtTheRunsTravelledAndThrownDistance()
+		{
+			// The run is recorded, as GameManager.StartGameIntro sets it up.
+			ChallengeTests.MakeReplay();
+			BrakesReplayManager.SetupRecordMode();
+			GameOverScreen screen = RunToGameOver(250f, 12f);
+			// The rewarded video's reward, which the ad stand-in never pays.
+			typeof(GameOverScreen).GetMethod("OnReviveAdShowResult", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { "Revive", 1 });
+
+			Assert.True(GameManager.reviving);
+			Assert.Equal(262f, GameData.travelledDistance);
 			Assert.Empty(log.exceptions);
 		}
 

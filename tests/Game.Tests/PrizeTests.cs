@@ -1,4 +1,4 @@
-// Job 11, prizes and gifts: CoinPresentScreen opens the present for its coins and starts the present timer, and GameData names the eligible prizes the prize screen draws from.
+// Job 11, prizes and gifts: CoinPresentScreen opens the present for its coins and starts the present timer, GameData names the eligible prizes the prize screen draws from, and with nothing left to win GiftScreen counts the season's present as given.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,6 +13,7 @@ namespace Game.Tests
 		{
 			log.Dispose();
 			GameManager.instance = null;
+			Seasons.usingPresents = false;
 			base.Dispose();
 		}
 
@@ -80,6 +81,44 @@ namespace Game.Tests
 			GameData.SetCostume(0, 2);
 			Assert.Empty(GameData.GetEligiblePrizeCars());
 			Assert.Equal(new[] { 4 }, Array.ConvertAll(GameData.GetEligiblePrizeCostumes(), c => c.index));
+		}
+
+		[Fact]
+		public void WithEveryPrizeWonTheSeasonsGiftIsCountedAndTheGameOverFollows()
+		{
+			// Every vehicle and costume but the defaults already won.
+			GameData.Load();
+			for (int i = 1; i < VehicleInfoSet.instance.data.Length; i++)
+				GameData.SetVehicleUnlocked(i);
+			for (int i = 2; i < CostumeInfoSet.instance.data.Length; i++)
+				GameData.SetCostumeUnlocked(i);
+			Parts.Managers();
+			Parts.Hud();
+			GameObject hudObject = Parts.Inactive("HUD");
+			foreach (string name in new[] { "StartScreen", "GameOverScreen" })
+				Parts.Node(hudObject.transform, name).SetActive(false);
+			// The gift screen and the gift scene it spawns.
+			GiftScreen gift = Parts.Add<GiftScreen>(hudObject.transform, "GiftCollectScreen");
+			gift.gameObject.SetActive(false);
+			Parts.Add<Text>(gift.transform, "ResultBanner/Text");
+			foreach (string name in new[] { "Accept", "Back", "OpenGift" })
+				Parts.Add<Button>(gift.transform, name);
+			Parts.Node(gift.transform, "GreetingsBanner");
+			Transform prefabs = Parts.Inactive("Prefabs").transform;
+			Parts.Add<AE_SendMessage>(prefabs, "Gift/Present").gameObject.AddComponent<Animator>();
+			Parts.Add<Camera>(prefabs, "Gift/Camera");
+			gift.giftUIObj = Parts.Node(prefabs, "Gift");
+			HUDManager hud = hudObject.AddComponent<HUDManager>();
+			hudObject.SetActive(true);
+			EngineLoop.Step();
+
+			// The season's present comes after the run; with nothing left to win it counts as given.
+			Seasons.usingPresents = true;
+			hud.GoToEndScreen();
+			EngineLoop.Run(30, null);
+			Assert.Equal(HUDManager.Screen.GameOver, hud.GetCurrentScreen());
+			Assert.Equal(1, GameData.GetPresentsForSeasonCollected());
+			Assert.Empty(log.exceptions);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Job 3, play a run: the HUD shows the run's distance, a cliff fall brings the crash screen and the game over follows once the driver rests; with the run's camera, props, head look and pick-up rules.
+// Job 3, play a run: the start screen's Start button starts the run's intro, the HUD shows the run's distance, a cliff fall brings the crash screen and the game over follows once the driver rests; with the run's camera, props, head look and pick-up rules.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -75,6 +75,83 @@ namespace Game.Tests
 			Assert.Equal(HUDManager.Screen.Crashed, screens.GetCurrentScreen());
 			EngineLoop.Run(20, null);
 			Assert.Equal(HUDManager.Screen.GameOver, screens.GetCurrentScreen());
+			Assert.Empty(log.exceptions);
+		}
+
+		/// <summary>
+		/// The start screen under hud as the Main scene holds it: the splash, and the main menu with
+		/// its buttons, theme menu (a slot a theme and one for a random theme), notification area
+		/// and dialog, and ad banners; the pack screens beside it.
+		/// </summary>
+		static StartScreen MakeStartScreen(Transform hud)
+		{
+			Parts.Add<PackScreen>(hud, "PackScreen").gameObject.SetActive(false);
+			Parts.Node(hud, "AllPacksScreen");
+			GameObject screenObject = Parts.Node(hud, "StartScreen");
+			screenObject.SetActive(false);
+			screenObject.AddComponent<Animator>();
+			Transform t = screenObject.transform;
+			Parts.Add<Button>(t, "Splash/TapIcon/ControllerButton");
+			Parts.Add<Text>(t, "Splash/Present/Text");
+			Transform main = Parts.Node(t, "Main").transform;
+			Parts.Node(main, "NotificationArea/Root");
+			Parts.Add<NotificationArea>(main, "NotificationArea");
+			Parts.Add<Text>(main, "StartGameInfo");
+			Parts.Node(main, "AutoRecordButton");
+			Parts.Add<Animator>(main, "ThemeName");
+			Parts.Add<Text>(main, "ThemeName/Text");
+			Parts.Add<SdfImage>(main, "ThemeButton/Icon");
+			foreach (string name in new[] { "SettingsButton", "ThemeButton", "VehicleButton", "StartButton", "CostumeButton", "CompassButton",
+				"BannerSlot/Root/ShieldAdBanner", "BannerSlot/Root/MissileAdBanner", "BannerSlot/Root/LMGAdBanner" })
+				Parts.Add<Button>(main, name);
+			for (int i = 0; i <= ThemeInfoSet.instance.data.Length; i++)
+			{
+				Parts.Add<Image>(main, "ThemeMenu/Slot" + i);
+				Parts.Add<SdfImage>(main, "ThemeMenu/Slot" + i + "/Button").gameObject.AddComponent<Button>();
+			}
+			GameOverTests.MakeDialog(main, "NotificationDialog");
+			StartScreen screen = screenObject.AddComponent<StartScreen>();
+			NativeContainer native = Parts.Inactive("Native").AddComponent<NativeContainer>();
+			native.canvas = native.rectTransform = native.gameObject.AddComponent<RectTransform>();
+			screen.nativeRevive = screen.nativeEnd = native;
+			return screen;
+		}
+
+		[Fact]
+		public void TheStartButtonStartsTheRunsIntro()
+		{
+			GameData.Load();
+			ThemeInfo.SetTheme(0);
+			GameManager game = MakeRun();
+			Vehicle car = game.playerVehicle;
+			car.abilityManager = car.gameObject.AddComponent<VehicleAbilityManager>();
+			car.myDriver.mainBody = Parts.Add<Rigidbody>(car.myDriver.transform, "Pelvis");
+			game.worldBuilder = new GameObject("WorldBuilder", typeof(WorldBuilder));
+			Parts.Managers();
+			// The game services of the start (BrakesGlobal.Create).
+			DraranorCompassWrapper.Setup();
+			Parts.Hud();
+			GameObject hud = Parts.Inactive("HUD");
+			StartScreen start = MakeStartScreen(hud.transform);
+			Parts.Node(hud.transform, "GameScreen").SetActive(false);
+			HUDManager screens = hud.AddComponent<HUDManager>();
+			hud.SetActive(true);
+			EngineLoop.Step();
+
+			int intros = 0;
+			System.Action onIntro = () => intros++;
+			GameManager.onStartCutScene += onIntro;
+			try
+			{
+				start.transform.Find("Main/StartButton").GetComponent<Button>().onClick.Invoke();
+				EngineLoop.Run(30, null);
+			}
+			finally
+			{
+				GameManager.onStartCutScene -= onIntro;
+			}
+			Assert.Equal(HUDManager.Screen.Game, screens.GetCurrentScreen());
+			Assert.Equal(1, intros);
 			Assert.Empty(log.exceptions);
 		}
 

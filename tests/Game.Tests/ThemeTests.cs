@@ -1,4 +1,5 @@
-// Job 22, themes and sky: the chosen theme is kept in PlayerPrefs ThemeIndex and set up for the next scene with its sky; a theme's state flags filter the colours of the props baked for it, which VertexBakeConfig keeps in a FileCache.
+// Job 22, themes and sky: the chosen theme is kept in PlayerPrefs ThemeIndex and set up for the next scene with its sky; a theme's state flags filter the colours of the props baked for it, which VertexBakeConfig keeps in a FileCache, saved as the world builder lets them go.
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -121,8 +122,12 @@ namespace Game.Tests
 			Assert.Equal("Bush_BakedProps_LOD0", baked.name);
 			AssertFrosted(baked.colors);
 
-			// Saved to the cache, the bake is read back by the next start and the next instance uses it.
-			config.Save();
+			// Leaving the Snow world the start preloaded, the world builder saves its bakes as it lets
+			// them go: the next start reads them back and the next instance uses them.
+			IEnumerator preload = WorldBuilder.PreloadAsync();
+			while (preload.MoveNext()) { }
+			WorldBuilder.ThemeTearDown();
+			WorldBuilder.UnloadSectionMeshes(0);
 			VertexBakeConfig next = NewConfig(bark, bakedProps, "1");
 			Mesh[] cached;
 			Assert.True(next.TryGetMeshes("Snow", "Bush", out cached));
@@ -139,16 +144,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void APropWithNothingToBakeKeepsItsOwnRenderers()
+		public void APropWithNothingToBakeKeepsItsOwnRenderersAndAddsNoBake()
 		{
 			ThemeInfo.SetTheme(0);
-			Material bark = NewMaterial("Bark");
-			VertexBakeConfig config = NewConfig(bark, NewMaterial("BakedProps"), "1");
+			Material bark = NewMaterial("Bark"), bakedProps = NewMaterial("BakedProps");
+			VertexBakeConfig config = NewConfig(bark, bakedProps, "1");
 			GameObject prop = NewProp("Rock", config, NewMaterial("Stone"));
 			GameObject again = NewProp("Rock(Clone)", config, NewMaterial("Stone"));
+			NewProp("Bush", config, bark);
 
 			Assert.True(prop.transform.Find("Leaves").GetComponent<MeshRenderer>().enabled);
 			Assert.True(again.transform.Find("Leaves").GetComponent<MeshRenderer>().enabled);
+			// The theme's bake file holds the bush and no rock.
+			config.Save();
+			Mesh[] cached;
+			VertexBakeConfig next = NewConfig(bark, bakedProps, "1");
+			Assert.True(next.TryGetMeshes(ThemeInfo.current.name, "Bush", out cached));
+			Assert.False(next.TryGetMeshes(ThemeInfo.current.name, "Rock", out cached));
 			Assert.Empty(log.exceptions);
 		}
 	}

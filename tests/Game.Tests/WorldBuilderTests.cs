@@ -35,7 +35,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PropFieldSpreadsItsPropsOverItsWholeBoxAtItsGridSize()
+		public void PropFieldSpreadsItsPropsOverItsWholeBoxAtItsGridSizeAndARulePropPlacesOne()
 		{
 			EngineLoop.Reset();
 			ThemeInfo.SetTheme(0);
@@ -60,7 +60,13 @@ namespace Game.Tests
 			field.gridSize = 4;
 			fieldObject.SetActive(true);
 			section.Generate(3);
+			// A rule prop places one rock too, its symbol's mark left off as the pool names it.
+			GameObject spot = new GameObject("RockSpot");
+			spot.SetActive(false);
+			spot.AddComponent<RuleProp>().axiom = "Rock";
+			spot.SetActive(true);
 			WorldBuilder.ThemeTearDown();
+			Assert.Contains(spot.transform.GetChild(0).name, new[] { "Boulder", "Stone" });
 
 			// Five rows 4 apart from the box's near edge, each prop inside the box (-10 to 10).
 			var rows = new HashSet<float>();
