@@ -125,9 +125,6 @@ public class StartScreen : MonoBehaviour
         mainUI = transform.Find("Main").gameObject;
         splashUI = transform.Find("Splash").gameObject;
 
-        mainUI.SetActive(false);
-        splashUI.SetActive(true);
-
         enterMainButton = transform.Find("Splash/TapIcon/ControllerButton").gameObject.GetComponent<Button>();
 
         Transform t = mainUI.transform;
@@ -363,6 +360,9 @@ public class StartScreen : MonoBehaviour
         Gamepad.bListenForDraranorSecretCode = true;
 
         RegisterDeeplinkHandlers();
+
+        mainUI.SetActive(false);
+        splashUI.SetActive(true);
 
         if (!showSplash)
         {
