@@ -208,10 +208,6 @@ public class VehicleScreen : MonoBehaviour
 		transactionStatus = phrasetrans.gameObject;
 		transactionStatusText = phrasetrans.GetChild(0).GetComponent<Text>();
 
-		// A finished trial starts the screen in post-trial mode, which changes which button
-		// gamepad navigation starts on.
-		bPostTrial = GameData.IsTrialComplete();
-
 		availabilityNote = xForm.Find("AvailabilityNote").gameObject;
 		availabilityNote.SetActive(false);
 
@@ -250,6 +246,11 @@ public class VehicleScreen : MonoBehaviour
 
 	void Start()
 	{
+		// A finished trial starts the screen in post-trial mode, which changes which button
+		// gamepad navigation starts on. It is set here, not in Awake, because OnEnable comes
+		// first and the vehicle is only chosen below.
+		bPostTrial = GameData.IsTrialComplete();
+
 		inTransition = true;
 		isTransacting = false;
 

@@ -163,7 +163,9 @@ namespace Game.Tests
 		[Fact]
 		public void ChallengeLinkShowsTheReplayThenRacesItAsTheGhost()
 		{
-			byte[] data = MakeReplay().SaveDataToMemory();
+			BrakesReplay replay = MakeReplay();
+			replay.themeID = 0;
+			byte[] data = replay.SaveDataToMemory();
 			byte[] otherMajor = (byte[])data.Clone();
 			otherMajor[4]++;
 			// The replay server: the whole file, or the byte range asked for.
@@ -188,6 +190,7 @@ namespace Game.Tests
 			StepUntil(() => screen.transform.Find("Root").gameObject.activeSelf);
 			Assert.Equal("250m", screen.transform.Find("Root/Dialog/Info/Distance/Text").GetComponent<Text>().text);
 			Assert.Equal(VehicleInfoSet.instance.GetVehicle(GameData.GetVehicle()).getVehicleName(), screen.transform.Find("Root/Dialog/Equipped/Vehicle/Text").GetComponent<Text>().text);
+			Assert.Equal("Hills", screen.transform.Find("Root/Dialog/Info/Theme/Text").GetComponent<Text>().text);
 			Assert.Equal(1, server.requests);
 
 			// The player races it (popup result 2): the whole replay is downloaded and is the next run's ghost.

@@ -148,6 +148,21 @@ namespace Game.Tests
 			Assert.True(VehicleTrialScreen.SetupTrialOffer());
 			GameData.SetVehicleUnlocked(2);
 			Assert.False(VehicleTrialScreen.SetupTrialOffer());
+
+			// The trial's runs are used up; the garage opens on the trial vehicle, and a remote's
+			// navigation starts on Buy since it is not owned.
+			GameData.ActivateTrial(PIG);
+			GameData.ApplySessionStats();
+			GameData.ApplySessionStats();
+			BrakesGlobal.Create();
+			Button coinButton;
+			VehicleScreen screen = OpenGarage(0, out coinButton);
+			UnityEngine.EventSystems.EventSystem.current.gameObject.AddComponent<DraranorStandaloneInputModule>();
+			Input.SetJoystickNames("Android TV Remote");
+			Input.SetKey(KeyCode.Menu, true);
+			EngineLoop.Run(3, null);
+			Assert.Same(Find(screen, "Buy").gameObject, Gamepad.GetCurrentlySelected());
+			Assert.Empty(log.exceptions);
 		}
 	}
 }
