@@ -15,7 +15,7 @@ namespace Game.Tests
 			return button;
 		}
 
-		static void Press(KeyCode key)
+		internal static void Press(KeyCode key)
 		{
 			Input.SetKey(key, true);
 			EngineLoop.Run(3, null);

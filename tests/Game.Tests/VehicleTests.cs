@@ -159,8 +159,7 @@ namespace Game.Tests
 			VehicleScreen screen = OpenGarage(0, out coinButton);
 			UnityEngine.EventSystems.EventSystem.current.gameObject.AddComponent<DraranorStandaloneInputModule>();
 			Input.SetJoystickNames("Android TV Remote");
-			Input.SetKey(KeyCode.Menu, true);
-			EngineLoop.Run(3, null);
+			InputTests.Press(KeyCode.Menu);
 			Assert.Same(Find(screen, "Buy").gameObject, Gamepad.GetCurrentlySelected());
 			Assert.Empty(log.exceptions);
 		}
