@@ -28,7 +28,7 @@ public class AudioSourcePool : MonoBehaviour
 
     void Awake()
     {
-        // Sources are created once here; mixerGroup is applied only at creation.
+        // Sources are created here and recreated if destroyed with a parent; mixerGroup is applied only at creation.
         sources = new AudioSourcePoolObject[numSources];
         for (int i=0; i<numSources; i++)
         {
@@ -48,6 +48,7 @@ public class AudioSourcePool : MonoBehaviour
     {
         for (int i=0; i<sources.Length; i++)
         {
+            EnsureSource(i);
             // Running time-scaled sounds are re-pitched every frame so slow motion reaches sounds
             // already playing.
             if (sources[i].timeScale && sources[i].source.isPlaying)
@@ -70,8 +71,22 @@ public class AudioSourcePool : MonoBehaviour
         }
     }
 
+    private void EnsureSource(int i)
+    {
+        if (sources[i].source == null)
+        {
+            GameObject sObj = new GameObject();
+            sObj.name = "Source_" + i.ToString();
+            sObj.transform.parent = transform;
+            sources[i].source = sObj.AddComponent<AudioSource>();
+            sources[i].source.outputAudioMixerGroup = mixerGroup;
+            sources[i].important = false;
+        }
+    }
+
     public void Play(AudioClip clip, float _volume, float _pitch, bool _spatial3D, bool _attach, Transform _parentSource, bool _timeScale, bool _important)
     {
+        EnsureSource(nextIndex);
         // Don't pre-empt ongoing important sounds
         if (sources[nextIndex].source.isPlaying && sources[nextIndex].important)
         {
@@ -113,6 +128,10 @@ public class AudioSourcePool : MonoBehaviour
         if (sources[nextIndex].timeScale)
         {
             sources[nextIndex].source.pitch = _pitch * Time.timeScale;
+        }
+        else
+        {
+            sources[nextIndex].source.pitch = _pitch;
         }
 
         sources[nextIndex].source.Play();
