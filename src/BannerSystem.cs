@@ -307,6 +307,7 @@ public class BannerSystem : MonoBehaviour
 			// The index order is kept across refills unless the banner count changes.
 			if (this.indices == null || this.indices.Length != banners.Length) {
 				this.indices = Enumerable.Range(0,banners.Length).ToArray();
+				this.lastBannerIndex = 0;
 				Shuffle();
 			}
 		}
@@ -320,9 +321,12 @@ public class BannerSystem : MonoBehaviour
 		{
 			// The walk starts where the last Evaluate stopped, so fills rotate through the group.
 			int start = lastBannerIndex;
+			// An empty group has nothing to place, and the modulo below would divide by zero.
+			if (banners.Length == 0) {
+				return;
+			}
 			while (bannerTally < NUM_BANNER_SLOTS) {
 				
-				// An empty group fails here, and the modulo below would divide by zero.
 				var banner = banners[indices[lastBannerIndex]];
 				
 				if (banner.eligible) {
@@ -333,12 +337,12 @@ public class BannerSystem : MonoBehaviour
 
 				// continue walking banner list until that banner is eligibile
 				lastBannerIndex = (lastBannerIndex+1) % banners.Length;
-				if (lastBannerIndex == 0) {
+				if (lastBannerIndex == 0 && start == 0) {
 					Shuffle();
 				}
 				
-				// Stops when the quota is met or after one full lap. A reshuffle at index 0 can
-				// change which banners the rest of that lap visits.
+				// Stops when the quota is met or after one full lap. A reshuffle happens only when
+				// a lap that began at index 0 has ended.
 				if (requestedAmount == 0 || lastBannerIndex == start) {
 					// we've exhausted our opportunties
 					break;
