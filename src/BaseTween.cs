@@ -122,7 +122,7 @@ public abstract class BaseTween : MonoBehaviour
                     Stop();
                     break;
                 case TweenMode.Loop:
-                    time %= duration;
+                    time = (time % duration + duration) % duration;
                     break;
                 case TweenMode.PingPong:
                     // PingPong folds the overshoot back, e.g. duration 1 and time 1.2 becomes 0.8
@@ -158,7 +158,7 @@ public abstract class BaseTween : MonoBehaviour
             // continue where it paused.
             time = UnityEngine.Random.Range(0, duration);
         } else {
-            time = startTime * duration;
+            time = _isForward ? startTime * duration : duration;
         }
 
         _isPlaying = true;
@@ -189,7 +189,8 @@ public abstract class BaseTween : MonoBehaviour
     }
 
     /// <summary>
-    /// Flips direction and starts playing if stopped, which resets time from startTime.
+    /// Flips direction and starts playing if stopped, which resets time from startTime, or from the
+    /// end when running backwards.
     /// </summary>
     public void Reverse()
     {
