@@ -186,8 +186,8 @@ public class BrakesReplay : BaseReplay
 		vehicleID = bin.ReadInt16 ();
 		driverID = bin.ReadInt16 ();
 		costumeID = bin.ReadInt16 ();
-		// themeID was written as short but is read unsigned, so a stored -1 comes back as 65535.
-		themeID = bin.ReadUInt16 ();
+		// themeID was written as short and is read signed, so a stored -1 comes back as -1.
+		themeID = bin.ReadInt16 ();
 
 		worldBuilderInfo.Read (bin);
 		// A replay whose world rules differ from the current build cannot reproduce the same

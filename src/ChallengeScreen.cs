@@ -103,10 +103,10 @@ public class ChallengeScreen : MonoBehaviour
         // Pads to at least two digits, so a distance of 7 shows as "07m".
         distanceText.text = string.Format("{0:00}m", replay.distance);
 
-        ThemeInfo theme = ThemeInfoSet.instance.data[replay.themeID];
-
-        themeText.text = Translation.Get(theme.themeUIname);
-        themeIcon.sprite = theme.themeIcon;
+        // A random theme (-1) has no entry, so it shows only its name.
+        themeText.text = replay.GetThemeName();
+        if (replay.themeID >= 0)
+            themeIcon.sprite = ThemeInfoSet.instance.data[replay.themeID].themeIcon;
 
         popup.Show(ResolveChallenge);
     }
