@@ -198,8 +198,8 @@ public class BrakesReplayManager : MonoBehaviour
 	}
 
 	public static void SetupChallengeMode() {
-		// Without a current replay the run is only recorded and the ghost is dropped.
-		if (instance.current == null) {
+		// Without a ghost replay the run is only recorded.
+		if (instance.ghost == null) {
 			SetupRecordMode ();
 			instance.ghost = null;
 		} else {
