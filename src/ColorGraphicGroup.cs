@@ -18,7 +18,7 @@ public class ColorGraphicGroup : MonoBehaviour
     {
         if (!onUpdate) return;
 
-        ChangeColor(color);
+        ChangeColor(color, true);
     }
 
     void OnEnable ()
