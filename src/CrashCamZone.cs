@@ -41,7 +41,13 @@ public class CrashCamZone : MonoBehaviour
 
     void OnTriggerExit(Collider other)
     {
-        // Any collider leaving clears the shared flag, even while another one is still inside.
+        Vehicle vehicle = other.transform.root.GetComponent<Vehicle>();
+        Driver driver = other.transform.root.GetComponent<Driver>();
+
+        if ((vehicle != null && vehicle.bGhost) || (driver != null && driver.bGhost))
+            return;
+
+        // Any non-ghost collider leaving clears the shared flag, even while another one is still inside.
         inCrashCamZone = false;
         iAmActive = false;
     }
