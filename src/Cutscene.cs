@@ -292,6 +292,7 @@ public class Cutscene : MonoBehaviour
             onCutSceneEnded();
         }
 
+        checkForSkip = false;
         PlayerPrefs.SetInt("CutsceneSkippable", 1);
 
         if (testing)
@@ -330,8 +331,9 @@ public class Cutscene : MonoBehaviour
                     {
                         shots[s].set.SetActive(false);
                     }
-                    // The ShotSequence coroutine is not stopped here, and checkForSkip stays true,
-                    // so pressing again repeats this block.
+                    // The ShotSequence coroutine is stopped here, and CutsceneOver clears
+                    // checkForSkip, so this block runs only once.
+                    StopAllCoroutines();
                     CutsceneOver();
                     AudioManager.instance.StartMusic(0);
                 }
