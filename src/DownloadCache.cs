@@ -176,22 +176,6 @@ public class DownloadCache
     }
 
 
-    /// <summary>
-    /// SortedList rejects duplicate keys, so two files with the same last-access time make Add
-    /// throw. Init's catch then leaves the LRU list partly built.
-    /// </summary>
-    private class DescendedDateComparer : IComparer<DateTime>
-    {
-        public int Compare(DateTime x, DateTime y)
-        {
-            var comparison = Comparer<DateTime>.Default.Compare(x, y);
-            // Reverse the comparison
-            return 0 - comparison;
-        }
-
-        // we want to descend: newer files at top
-    }
-
     private string name;
 
     // Base location of the cache on disk
@@ -292,15 +276,16 @@ public class DownloadCache
             // since last access time is generally a much more reliable sorter
             // (files can stay around a while after being rarely touched)
             // we'll sort the files in our doubly-linked list by last access time
-            SortedList<DateTime, CacheFileInfo> sorted = new SortedList<DateTime, CacheFileInfo>(new DescendedDateComparer()); // we want to descend: newer files at top
+            List<KeyValuePair<DateTime, CacheFileInfo>> sorted = new List<KeyValuePair<DateTime, CacheFileInfo>>(filesDict.Count);
             foreach (var cfi in filesDict.Values)
             {
                 var lastAccess = File.GetLastAccessTimeUtc(GetPath(cfi.filename));
-                sorted.Add(lastAccess, cfi);
+                sorted.Add(new KeyValuePair<DateTime, CacheFileInfo>(lastAccess, cfi));
             }
-            foreach (var cfi in sorted.Values)
+            sorted.Sort((a, b) => a.Key.CompareTo(b.Key)); // ascend: older files at head, evicted first
+            foreach (var kv in sorted)
             {
-                cfi.lruNode = filesLru.AddLast(cfi);
+                kv.Value.lruNode = filesLru.AddLast(kv.Value);
             }
         }
         catch
@@ -383,8 +368,8 @@ public class DownloadCache
         {
             if (File.Exists(filepath))
                 File.Delete(filepath);
-            if (File.Exists(filepath + CacheFileInfo.FILE_EXT))
-                File.Delete(filepath + CacheFileInfo.FILE_EXT);
+            if (File.Exists(cachePath + cfi.filename + CacheFileInfo.FILE_EXT))
+                File.Delete(cachePath + cfi.filename + CacheFileInfo.FILE_EXT);
         }
         catch { }
     }
@@ -406,8 +391,8 @@ public class DownloadCache
         string dest = GetPath(filename);
         try
         {
-            if (File.Exists(dest + CacheFileInfo.FILE_EXT))
-                File.Delete(dest + CacheFileInfo.FILE_EXT);
+            if (File.Exists(cachePath + filename + CacheFileInfo.FILE_EXT))
+                File.Delete(cachePath + filename + CacheFileInfo.FILE_EXT);
             EnsureDirectory();
             
             File.Copy(origin, dest, true);
@@ -732,7 +717,7 @@ public class DownloadCache
                         TryStoreCacheInfo(http, uri, filename);
 
                     // On failure, an expired but range-covering copy is still served.
-                    req.onCompletion(null, cacheCanSatisfy); // serve network failed; with whether cached is ok
+                    req.onCompletion(null, cacheCanSatisfy && filesDict.ContainsKey(filename)); // serve network failed; with whether cached is ok
                 }
                 else
                     // no cached file, all we know is network failed
@@ -821,7 +806,7 @@ public class DownloadCache
                     if (!filesDict[filename].TryConvertRange(ref start, ref end))
                         onCompletion(null);
                     else
-                        Persist.ReadByteRangeAsync(GetPath(filename), start, end - start + 1, onCompletion);
+                        Persist.ReadByteRangeAsync(GetPath(filename), start - filesDict[filename].partialStart, end - start + 1, onCompletion);
                 }
             }
             else if (http != null && http.bytes != null)
@@ -837,9 +822,9 @@ public class DownloadCache
                 {
                     // Full file returned but we explicitly asked for a range
                     byte[] bytes = null;
-                    // Reached on a 200 to a ranged request. The entry may not exist if the
-                    // response was not cacheable, in which case this throws.
-                    if (filesDict[filename].TryConvertRange(ref start, ref end))
+                    // Reached on a 200 to a ranged request. The range is converted against the
+                    // received bytes.
+                    if (new CacheFileInfo(filename) { length = http.bytes.Length }.TryConvertRange(ref start, ref end))
                     {
                         bytes = new byte[end - start + 1];
                         Array.ConstrainedCopy(http.bytes, start, bytes, 0, bytes.Length);
@@ -932,8 +917,8 @@ public class DownloadCache
             // size.
             Texture2D tex = new Texture2D(2, 2);
             tex.LoadImage(bytes);
-            // Add throws if a concurrent fetch of the same uri already inserted the key.
-            textureCache.Add(uri, new WeakReference(tex));
+            // A concurrent fetch of the same uri may already have inserted the key; it is replaced.
+            textureCache[uri] = new WeakReference(tex);
             onCompletion(CreateSprite(tex));
         });
 
