@@ -115,11 +115,10 @@ public class DraranorHttp {
 			}
 
 			if (jsonDictionary.TryGetValue("range", out obj)) {
-				// Range values must be boxed ints; a long or double stored here throws on the
-				// cast.
-				int start = (int)obj;
+				// Range values may be any boxed number; they are converted to int.
+				int start = Convert.ToInt32(obj);
 				if (jsonDictionary.TryGetValue("rangeEnd", out obj)) {
-					request.AddRange(start, (int)obj);
+					request.AddRange(start, Convert.ToInt32(obj));
 				} else {
 					request.AddRange(start);
 				}
@@ -155,7 +154,7 @@ public class DraranorHttp {
 			}
 
 			if (jsonDictionary.TryGetValue("timeout", out obj)) {
-				timeout = (int)obj;
+				timeout = Convert.ToInt32(obj);
 			}
 		}
 
