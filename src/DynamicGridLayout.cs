@@ -60,11 +60,11 @@ public class DynamicGridLayout : MonoBehaviour
 		
 		if (grid.constraint == GridLayoutGroup.Constraint.FixedColumnCount) {
 			// The element count is taken once in Awake, so children added later are not counted.
-			// Integer division rounds down: 7 children in 3 columns gives 2 rows.
-			rows = lastElementCount / columns;
+			// Division rounds up so partial rows fit: 7 children in 3 columns gives 3 rows.
+			rows = Mathf.Max(1, (lastElementCount + columns - 1) / columns);
 		}
 		else if (grid.constraint == GridLayoutGroup.Constraint.FixedRowCount) {
-			columns = lastElementCount / rows;
+			columns = Mathf.Max(1, (lastElementCount + rows - 1) / rows);
 		}
 		
 		grid.cellSize = new Vector2(parent.rect.width / columns, parent.rect.height / rows);
