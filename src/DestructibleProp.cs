@@ -180,8 +180,8 @@ public class DestructibleProp : MonoBehaviour
 			}
 			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? effect.location.rotation : Quaternion.identity, forceVector);
 			var main = particle.main;
-			// Sets one colour: the minimum start colour times the tint.
-			main.startColor = main.startColor.colorMin * effect.particleTint;
+			// Sets one colour: the start colour times the tint.
+			main.startColor = main.startColor.color * effect.particleTint;
 			if (effect.material != null)
 			{
 				particle.GetComponent<ParticleSystemRenderer>().material = effect.material;
@@ -204,7 +204,7 @@ public class DestructibleProp : MonoBehaviour
         {
 			var particle = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? effect.location.rotation : Quaternion.identity);
 			var main = particle.main;
-			main.startColor = main.startColor.colorMin * effect.particleTint;
+			main.startColor = main.startColor.color * effect.particleTint;
 			if (effect.material != null)
 			{
 				particle.GetComponent<ParticleSystemRenderer>().material = effect.material;

@@ -154,7 +154,8 @@ public class FXManager : MonoBehaviour
             }
             // The first instance's color and material are stored so each reuse undoes changes
             // callers made to the last use.
-            particleStartColors[index] = effectPools[index][0].main.startColor.colorMin;
+            ParticleSystem.MinMaxGradient startColor = effectPools[index][0].main.startColor;
+            particleStartColors[index] = startColor.mode == ParticleSystemGradientMode.Color ? startColor.color : startColor.colorMin;
             particleStartMaterials[index] = effectPools[index][0].GetComponent<ParticleSystemRenderer>().material;
         }
     }

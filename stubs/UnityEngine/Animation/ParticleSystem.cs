@@ -3,6 +3,11 @@ using System;
 
 namespace UnityEngine
 {
+	public enum ParticleSystemGradientMode
+	{
+		Color = 0
+	}
+
 	public class ParticleSystem : Component
 	{
 		bool playing;
@@ -63,11 +68,16 @@ namespace UnityEngine
 
 		public struct MinMaxGradient
 		{
+			public ParticleSystemGradientMode mode;
+			public Color color;
 			public Color colorMin;
 
+			/// <summary>A single constant color: mode Color, the color in color and colorMin left black, as in Unity.</summary>
 			public MinMaxGradient(Color color)
 			{
-				colorMin = color;
+				mode = ParticleSystemGradientMode.Color;
+				this.color = color;
+				colorMin = new Color(0f, 0f, 0f, 1f);
 			}
 
 			public static implicit operator MinMaxGradient(Color color)
