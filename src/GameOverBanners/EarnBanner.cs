@@ -31,7 +31,7 @@ namespace GameOverBanners
             this.earnClaimButton.onClick.AddListener(() =>
             {
                 // Disabled before the check so a second tap cannot start another video; ShowBanner
-                // also leaves it disabled.
+                // enables it again.
                 earnClaimButton.interactable = false;
                 if (EvreToManager.Instance.IsRewardVideoAvailable)
                     onClick();
@@ -74,7 +74,7 @@ namespace GameOverBanners
         public void ShowBanner(Action<Transform> ShowBanner)
         {
             ShowBanner(earnBanner);
-            earnClaimButton.interactable = false;
+            earnClaimButton.interactable = true;
         }
     }
 }
