@@ -522,11 +522,12 @@ public class Gamepad : MonoBehaviour
 				}
 			}
 			inputModule.DisableMouse();
-			// Re-selects the first button when nothing usable is selected or a new first button
-			// was set; this assumes the selected object carries a Button component.
+			// Re-selects the first button when nothing usable (an active, interactable Selectable)
+			// is selected or a new first button was set.
 			if (EventSystem.current.currentSelectedGameObject == null || EventSystem.current.currentSelectedGameObject.activeSelf == false ||
-                EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>().interactable == false ||
-                 EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>().isActiveAndEnabled == false ||
+                EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>() == null ||
+                EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>().interactable == false ||
+                 EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>().isActiveAndEnabled == false ||
                  bHighlightSelected == true)
 			{
 				if (firstSelectedButtonForNavigation != null && firstSelectedButtonForNavigation.interactable == true &&
