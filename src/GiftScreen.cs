@@ -130,6 +130,8 @@ public class GiftScreen : MonoBehaviour {
 
 		Transform spawnPoint = null;
 
+		prizePool.Clear();
+
 		VehicleInfo[] vs = VehicleInfoSet.instance.data;
 
 		for (int i = 0; i < vs.Length; i++){
