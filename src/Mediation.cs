@@ -269,14 +269,17 @@ public class Mediation : MonoBehaviour
     private void interstitialADClick(string slotID) {
         GetMethodInfo();
         InvokeDelegate(onInterstitialClicked);
+        onInterstitialClicked = null;
     }
     private void interstitialLoadFailed(string slotID, string reason) {
         GetMethodInfo();
         InvokeDelegate(onInterstitialLoadFailed);
+        onInterstitialLoadFailed = null;
     }
     private void interstitialADPresent(string slotID) {
         GetMethodInfo();
         InvokeDelegate(onInterstitialPresented);
+        onInterstitialPresented = null;
     }
     //广告任免播放回调
     private void interstitialADNonRewarded(string slotID) {
