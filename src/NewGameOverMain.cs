@@ -78,6 +78,8 @@ public class NewGameOverMain : MonoBehaviour
         // be pressed.
         if (EvreToManager.Instance.IsRewardVideoAvailable)
         {
+            btnDouble.gameObject.SetActive(true);
+            btnDouble.interactable = true;
             if (PickupManager.CoinNum > 0)
             {
                 EventPush.PushEvent("video_double_show");
