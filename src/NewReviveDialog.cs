@@ -36,6 +36,7 @@ public class NewReviveDialog : MonoBehaviour {
 
         // With a video available, decline starts hidden; without one, only decline is offered.
         if (EvreToManager.Instance.IsRewardVideoAvailable) {
+            btnRevive.gameObject.SetActive(true);
             btnContinue.gameObject.SetActive(false);
             // Invoke finds the method by name, so renaming ShowContinueBtn silently stops the
             // decline button from reappearing after 2.5 seconds.
