@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// Prize screen with three crates: the player picks one, all open in turn with the picked one last,
+/// Prize screen with three crates: the player picks one, all open in turn with the picked one first,
 /// then the camera zooms onto the revealed car or costume and follows orientation changes.
 /// </summary>
 public class PrizeScreenCameraController : MonoBehaviour 
@@ -208,6 +208,8 @@ public class PrizeScreenCameraController : MonoBehaviour
         // Resets the picker so a re-shown screen accepts a new choice; the gamepad blocker starts
         // true so a stick already held does not move the highlight at once.
         selectedPrizeIndex = -1;
+        sequenceComplete = false;
+        focusing = false;
 
         gamepadSelectedPrize = 1;
         gamepadActionNotHeldDownOnStart = true;
@@ -351,12 +353,12 @@ public class PrizeScreenCameraController : MonoBehaviour
 
         if (PRIZE_COUNT == 3)
         {
-            // Crate with a prize is triggered as a last one
+            // Crate with a prize is triggered first
             var crateOrder = new int[][] { new int[] { 0, 1, 2 }, new int[] { 1, 0, 2 }, new int[] { 2, 1, 0 } };
 
             prizeAnimator[crateOrder[selectedPrizeIndex][0]].SetTrigger("Open");
-            // Timed to the crate animation; the winner opens secondCrateDelay + thirdCrateDelay
-            // after the first.
+            // Timed to the crate animation; the other two open secondCrateDelay and
+            // secondCrateDelay + thirdCrateDelay after the winner.
             yield return new WaitForSeconds(secondCrateDelay);
             prizeAnimator[crateOrder[selectedPrizeIndex][1]].SetTrigger("Open");
             yield return new WaitForSeconds(thirdCrateDelay);
