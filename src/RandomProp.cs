@@ -59,6 +59,7 @@ public class RandomProp : MonoBehaviour
 		for (int i = childCount - 1; i >= 0; i--)
 		{
 			var propInstance = transform.GetChild(i).gameObject;
+			propInstance.transform.localScale = WorldBuilder.instance.GetPrefab(propInstance.name).transform.localScale;
 			WorldBuilder.instance.DespawnProp(propInstance);
 		}
 	}
@@ -272,9 +273,9 @@ public class RandomProp : MonoBehaviour
 		{
 			if (!noScale)
 			{
-				// The scale goes on this spawner's transform, so it affects every prop already
-				// parented here.
-				transform.localScale = Vector3.one * Mathf.Lerp(minScale, maxScale, (float)rng.NextDouble());
+				// The scale goes on this prop's own transform, so props already parented here keep
+				// theirs; TearDown puts the prefab's scale back before the prop returns to the pool.
+				go.transform.localScale *= Mathf.Lerp(minScale, maxScale, (float)rng.NextDouble());
 			}
 		}
 
