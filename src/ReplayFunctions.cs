@@ -69,9 +69,9 @@ public class ReplayFunctions
     public static void WriteVector3( Vector3 v, Vector3 min, Vector3 max, BinaryWriter bin)
     {
         for (int i = 0; i < 3; i++) {
-            // Maps each component into [0, 1] relative to the given box, e.g. 5 in [0, 10] becomes
-            // 0.5. A zero-width axis divides by zero.
-            v[i] = (v[i] - min[i]) / (max[i] - min[i]);
+            // Maps each component into [0, 1) relative to the given box, e.g. 5 in [0, 10] becomes
+            // 0.5, and the max bound lands on the top fixed-point step. A zero-width axis divides by zero.
+            v[i] = Mathf.Min( (v[i] - min[i]) / (max[i] - min[i]), 1f - UnsignedEpsilon );
         }
         WriteVector3( v, bin, true );
     }
