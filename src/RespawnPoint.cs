@@ -36,7 +36,7 @@ public class RespawnPoint : MonoBehaviour
 			if (!wasPast && ourSideP) {
 				// Only moves forward: a point replaces the last one only if it lies further along
 				// Z.
-				if (lastTransform == null || ourZ > lastTransform.position.z) {
+				if (lastTransform == null || theirZ > lastTransform.position.z) {
 					lastTransform = transform;
 					wasPast = true;
 				}
