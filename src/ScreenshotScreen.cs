@@ -77,6 +77,8 @@ public class ScreenshotScreen : MonoBehaviour
 
 	private RenderTexture renderTarget;
 
+	private Texture2D capturedSnapshot;
+
 	private string externalCacheDir;
 
 	public Rect GetPreviewRect()
@@ -122,7 +124,7 @@ public class ScreenshotScreen : MonoBehaviour
 	private void OnEnable()
 	{
 		// A fresh 1024x1024 target with a 24-bit depth buffer is created on each enable; OnDisable
-		// drops the reference.
+		// releases it.
 		renderTarget = new RenderTexture(1024, 1024, 24);
 		renderTarget.antiAliasing = 4;
 		// Unsubscribed in OnDisable, so the handler only runs while this screen is enabled.
@@ -160,12 +162,22 @@ public class ScreenshotScreen : MonoBehaviour
 		{
 			capturedImagePreview.texture = null;
 		}
+		if (capturedSnapshot != null)
+		{
+			Destroy(capturedSnapshot);
+			capturedSnapshot = null;
+		}
 		// The saved shot is deleted when the screen closes, so one only exists while photo mode is
 		// open.
 		string filePath = GetFilePath();
 		if (File.Exists(filePath))
 		{
 			File.Delete(filePath);
+		}
+		if (renderTarget != null)
+		{
+			renderTarget.Release();
+			Destroy(renderTarget);
 		}
 		renderTarget = null;
 		GC.Collect();
@@ -262,6 +274,11 @@ public class ScreenshotScreen : MonoBehaviour
 		// again just above.
 		snapshot.ReadPixels(new Rect(0f, 0f, 1024f, 1024f), 0, 0, false);
 		snapshot.Apply();
+		if (capturedSnapshot != null)
+		{
+			Destroy(capturedSnapshot);
+		}
+		capturedSnapshot = snapshot;
 		capturedImagePreview.texture = snapshot;
 		byte[] bytes = snapshot.EncodeToJPG(90);
 		string filePath = GetFilePath();

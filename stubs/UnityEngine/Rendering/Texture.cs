@@ -171,6 +171,11 @@ namespace UnityEngine
 			this.width = width;
 			this.height = height;
 		}
+
+		/// <summary>Frees the GPU copy; this stand-in keeps none.</summary>
+		public void Release()
+		{
+		}
 	}
 
 	public sealed class Cubemap : Texture
