@@ -44,6 +44,7 @@ public class ShieldFXController : MonoBehaviour {
 			on = true;
 			abilityManager = GameManager.instance.playerVehicle.abilityManager;
 			shieldDuration = abilityManager.GetAbilityDuration(Vehicle.Ability.Shield);
+			StopAllCoroutines();
 			StartCoroutine(ScaleShieldUp());
 			// Prop collisions stay off until ScaleShieldDown finishes, not merely until the shield
 			// ends.
