@@ -42,6 +42,7 @@ public class ThrowingHazardProp : MonoBehaviour
         }
         vehicle = GameManager.instance.playerVehicle;
         targetXForm = vehicle.comXForm;
+        vehicleCrashed = false;
         xForm.rotation = startRotation;
         fxRoot.gameObject.SetActive(true);
     }
