@@ -137,6 +137,7 @@ public class TimeScaleController : MonoBehaviour {
     {
         speedUp = true;
         timescaling = false;
+        slowTimeMode = false;
         on = false;
         ending = false;
         starting = false;
