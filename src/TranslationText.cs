@@ -95,7 +95,7 @@ public class Translation
         lookupTable = TextAssetToTable("Common/Translation/" + language);
 
         // With no common table the game table becomes the base; if that is also missing,
-        // lookupTable stays null and the merges below would fail.
+        // lookupTable stays null until a merge below creates it.
         if (lookupTable == null) {
             lookupTable = TextAssetToTable(Global.ResourceRoot + "/Translation/" + language);
         } else {
@@ -139,6 +139,9 @@ public class Translation
     //This replaces existing pairs
     void UpdateTranslationTable(Dictionary<string, string> newValues)
     {
+        if (lookupTable == null) {
+            lookupTable = new Dictionary<string, string>();
+        }
         foreach (var current in newValues) {
             var newValue = current.Value;
             var key = current.Key;
@@ -173,8 +176,8 @@ public class Translation
         //Load a cached version
 
         var version = new System.Version(Application.version);
-        string path = GetParentCacheDir() + "/translations/" + Language + "/";
         try {
+            string path = GetParentCacheDir() + "/translations/" + Language + "/";
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);
             // Only the first file in the cache folder is considered; its name without extension is
