@@ -164,6 +164,9 @@ public class TweenSet : MonoBehaviour
                 tween.ResetAndPlay();
             }
         }
+
+        if (!tweenSet.Exists(t => t.mode == TweenMode.Once))
+            FinishTween();
     }
 
     public void Hide(System.Action complete = null)
@@ -193,6 +196,9 @@ public class TweenSet : MonoBehaviour
                 tween.ResetAndPlay(false);
             }
         }
+
+        if (!tweenSet.Exists(t => t.mode == TweenMode.Once))
+            FinishTween();
     }
 
     public void Toggle()
