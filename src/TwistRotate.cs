@@ -13,9 +13,9 @@ public class TwistRotate : MonoBehaviour {
 			return;
 		}
 		Vector2 twistRotate = Input.GetTouch (0).position - Input.GetTouch (1).position;
-		// Sets z absolutely each frame from the angle of the two-touch line, in radians times
+		// Sets z absolutely each frame from the angle of the two-touch line, in degrees times
 		// rotationScale, not from the change since the twist began.
-		float angle = Mathf.Atan2 (twistRotate.y, twistRotate.x);
+		float angle = Mathf.Atan2 (twistRotate.y, twistRotate.x) * Mathf.Rad2Deg;
 		xForm.localEulerAngles = new Vector3 (0, 0, angle * rotationScale);
 }
 }
