@@ -106,6 +106,7 @@ public class VehicleInfoSet : ScriptableObject
     /// </summary>
     void SortSet(int[] set, TextAsset order)
     {
+        if (order == null) return;
         var list = order.text.Trim().Split(',');
 
         for (int i = 0, n = list.Length; i < n; ++i)
