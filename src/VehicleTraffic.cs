@@ -163,7 +163,7 @@ public class VehicleTraffic : MonoBehaviour
         // they cross endPoint.x heading away from their spawn side.
         if (!GameManager.gameStarted)
         {
-            Vector3 tranformedPoint = endPointXForm.parent.TransformPoint(xForm.position);
+            Vector3 tranformedPoint = endPointXForm.parent.InverseTransformPoint(xForm.position);
             if (tranformedPoint.z >= endPointXForm.localPosition.z)
             {
                 EndLife();
