@@ -232,8 +232,8 @@ public class VertexBakeConfig : ScriptableObject {
     }
 
     public void Save() {
-        if(currentTheme == null) return;
-        // This throws if no cache exists because cacheVersion is empty, and Load leaves
+        if(currentTheme == null || cache == null) return;
+        // Nothing is stored if no cache exists because cacheVersion is empty, though Load leaves
         // currentTheme set even then.
         cache.Store(currentTheme + ".vfm", this.SaveMeshes);
         meshesSaved = true;
