@@ -131,6 +131,7 @@ public class VertexFilter {
         mesh.vertices = originalMesh.vertices;
         mesh.normals = normals;
         mesh.colors = colors;
+        mesh.subMeshCount = originalMesh.subMeshCount;
         for(int i=0; i<originalMesh.subMeshCount; ++i)
             mesh.SetIndices(originalMesh.GetIndices(i), originalMesh.GetTopology(i), i);
         // Passing false keeps the CPU data readable, which later rebakes and combines rely on.
