@@ -70,12 +70,12 @@ public class VerticalPivot : MonoBehaviour {
 			if(Input.GetMouseButton(0)) {
 				Rect r = dragRect.GetScreenRect(canvas);
 				if(!r.Contains(Input.mousePosition)) {
-					return;
+					holdTimer = 0;
+				} else {
+					// Counts frames held inside DragRect; the drag only drives speed after the fourth
+					// such frame.
+					holdTimer += 1.0f;
 				}
-
-				// Counts frames held inside DragRect; the drag only drives speed after the fourth
-				// such frame.
-				holdTimer += 1.0f;
 			}
 			
 			if ((Input.GetMouseButton(0))&&(holdTimer>3)) {
