@@ -72,6 +72,10 @@ public class WheelTraffic : MonoBehaviour
                 parentRigidbody.AddForceAtPosition(transform.forward * myVehicle.motorTorque, wHit.point, ForceMode.Force);
                 wheel.motorTorque = myVehicle.motorTorque;
             }
+            else
+            {
+                wheel.motorTorque = 0.0f;
+            }
         }
     }
 }
