@@ -105,7 +105,10 @@ public class XPromo
         if (!File.Exists(filePathNonImage))
             return;
 
-        Set(MiniJSON.Json.Deserialize(File.ReadAllText(filePathNonImage)) as Dictionary<string, object>);
+        Dictionary<string, object> dict = MiniJSON.Json.Deserialize(File.ReadAllText(filePathNonImage)) as Dictionary<string, object>;
+        if (dict == null)
+            return;
+        Set(dict);
     }
 
     public void SaveToCache(Dictionary<string, object> dict)
