@@ -168,9 +168,11 @@ namespace Game.Tests
 			byte[] data = replay.SaveDataToMemory();
 			byte[] otherMajor = (byte[])data.Clone();
 			otherMajor[4]++;
+			replay.themeID = -1;
+			byte[] randomTheme = replay.SaveDataToMemory();
 			// The replay server: the whole file, or the byte range asked for.
 			using TestServer server = new TestServer((request, response) => {
-				byte[] body = request.Url.AbsolutePath == "/old" ? otherMajor : data;
+				byte[] body = request.Url.AbsolutePath == "/old" ? otherMajor : request.Url.AbsolutePath == "/random" ? randomTheme : data;
 				string range = request.Headers["Range"];
 				if (range == null)
 				{
@@ -205,6 +207,11 @@ namespace Game.Tests
 			StepUntil(() => dialogText.text == Translation.Get("onlinereplays.versionmajorwrong"));
 			Assert.Equal(Translation.Get("onlinereplays.versionmajorwrong"), dialogText.text);
 			Assert.True(screen.GetComponent<CanvasGroup>().interactable);
+
+			// A replay of a random theme shows the theme as random.
+			ChallengeLinkMessage("random", server.root + "random");
+			StepUntil(() => screen.transform.Find("Root").gameObject.activeSelf);
+			Assert.Equal("Random", screen.transform.Find("Root/Dialog/Info/Theme/Text").GetComponent<Text>().text);
 			Assert.Empty(log.exceptions);
 		}
 

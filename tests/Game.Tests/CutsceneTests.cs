@@ -107,7 +107,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void OnlyACutsceneSeenBeforeCanBeSkipped()
+		public void OnlyACutsceneSeenBeforeCanBeSkippedAndASkipEndsItOnce()
 		{
 			MakeScene();
 			StartCutScene();
@@ -125,6 +125,14 @@ namespace Game.Tests
 			EngineLoop.Step();
 			Assert.Equal(2, ended);
 			Assert.False(cutscene.shots[0].set.activeSelf);
+
+			// The skipped sequence shows no later shot and does not end again, not even on a second tap.
+			Input.SetMouseButton(0, false);
+			EngineLoop.Run(35, null);
+			Assert.False(cutscene.shots[1].set.activeSelf);
+			EngineLoop.Run(35, null);
+			InputTests.Press(KeyCode.Mouse0);
+			Assert.Equal(2, ended);
 			Assert.Empty(log.exceptions);
 		}
 	}

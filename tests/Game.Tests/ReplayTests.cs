@@ -64,10 +64,15 @@ namespace Game.Tests
 		[Fact]
 		public void RecordedRunSavesLoadsAndPlaysBackTheSamePositions()
 		{
-			byte[] data = Record(30).SaveDataToMemory();
+			BrakesReplay recorded = Record(30);
+			// A run of a random theme, which has no theme index.
+			recorded.themeID = -1;
+			byte[] data = recorded.SaveDataToMemory();
 
 			BrakesReplay replay = new BrakesReplay();
 			Assert.True(replay.LoadDataFromMemory(data, false));
+			Assert.Equal(-1, replay.themeID);
+			Assert.Equal("Random", replay.GetThemeName());
 			Vehicle vehicle = MakeVehicle();
 			replay.SetupPlayerVehicle(false);
 			replay.Start(0f);
