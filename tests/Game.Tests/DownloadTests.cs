@@ -1,5 +1,7 @@
 // Server messages and downloads: DownloadCache fetching from a small HTTP server on 127.0.0.1, kept by its cache headers, and the messages' actions (notification, cross-promotion, popup).
 using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -59,6 +61,7 @@ namespace Game.Tests
 
 		public DownloadTests()
 		{
+			typeof(XPromo).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			new GameObject("Global").AddComponent<Global>();
 			DraranorMessages.imageCache = new DownloadCache("images", false, 100, false);
 		}
@@ -118,6 +121,48 @@ namespace Game.Tests
 				Assert.Equal(new byte[] { 7, 8 }, FetchBytes(cache, server.root + "file"));
 				Assert.Equal(2, server.requests);
 			}
+		}
+
+		[Fact]
+		public void FullCacheFromAnEarlierRunDropsItsLeastRecentlyReadFiles()
+		{
+			// Three files on disk: one read two hours ago, two read together an hour ago.
+			string folder = DownloadCache.GetTemporaryCacheDirectory() + "/files/";
+			Directory.CreateDirectory(folder);
+			DateTime now = DateTime.UtcNow;
+			foreach (string name in new string[] { "old", "recent", "recent2" })
+			{
+				File.WriteAllBytes(folder + name + DownloadCache.DATA_FILE_EXT, new byte[] { 1 });
+				File.SetLastAccessTimeUtc(folder + name + DownloadCache.DATA_FILE_EXT, name == "old" ? now.AddHours(-2) : now.AddHours(-1));
+			}
+
+			DownloadCache cache = new DownloadCache("files", true, 2);
+			Assert.Equal(new string[] { "recent", "recent2" }, cache.FileNames.OrderBy(name => name));
+			Assert.False(File.Exists(folder + "old" + DownloadCache.DATA_FILE_EXT));
+		}
+
+		[Fact]
+		public void RangedFetchAnsweredWithTheWholeFileGetsTheRange()
+		{
+			// The server ignores the range and sends the whole file, with no cache headers.
+			using (TestServer server = new TestServer((request, response) =>
+				Reply(response, "application/octet-stream", new byte[] { 1, 2, 3, 4, 5 })))
+			{
+				byte[] bytes = null;
+				bool done = false;
+				new DownloadCache("files", true).FetchBytes(null, server.root + "file", 1, 3, b => { bytes = b; done = true; });
+				RunUntil(() => done);
+				Assert.Equal(new byte[] { 2, 3, 4 }, bytes);
+			}
+		}
+
+		[Fact]
+		public void EmptyCachedPromotionLeavesTheDefaults()
+		{
+			// The details file was left empty (the game stopped while saving it).
+			Directory.CreateDirectory(Application.temporaryCachePath + "/xpromo");
+			File.WriteAllText(Application.temporaryCachePath + "/xpromo/file", "");
+			Assert.Equal(XPromo.xPromotionURLDefault, XPromo.instance.xPromotionURL);
 		}
 
 		[Fact]

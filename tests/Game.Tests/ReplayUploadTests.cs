@@ -119,7 +119,8 @@ namespace Game.Tests
 		[Fact]
 		public void ReplayIsUploadedToTheServerAndConfirmed()
 		{
-			Answer("info", 200, "{\"upload\": \"" + server + "upload\", \"onUploaded\": \"" + server + "confirm\"}");
+			// The upload address comes as a request with its own timeout.
+			Answer("info", 200, "{\"upload\": {\"uri\": \"" + server + "upload\", \"timeout\": 30}, \"onUploaded\": \"" + server + "confirm\"}");
 			Answer("upload", 200, "stored 17");
 			Answer("confirm", 200, "{\"url\": \"" + server + "r/17\"}");
 			GameOverScreen screen = MakeScreen();
