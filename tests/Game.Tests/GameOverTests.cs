@@ -20,6 +20,12 @@ namespace Game.Tests
 			StartScreen.quickRestart = false;
 			GameOverScreen.cachedDistance = 0;
 			RespawnPoint.ResetRespawn();
+			// The banner groups are static and carry over between banner systems.
+			foreach (string group in new[] { "earnBannerGroup", "spendBannerGroup", "promoBannerGroup" })
+			{
+				FieldInfo field = typeof(BannerSystem).GetField(group, BindingFlags.NonPublic | BindingFlags.Static);
+				field.SetValue(null, System.Activator.CreateInstance(field.FieldType, true));
+			}
 			base.Dispose();
 		}
 
@@ -248,6 +254,59 @@ namespace Game.Tests
 			car.position = new Vector3(0f, 0f, 150f);
 			EngineLoop.Step();
 			Assert.Equal(200f, RespawnPoint.GetLastPosition().z);
+		}
+
+		[Fact]
+		public void TwoRespawnPointsPassedInOneFrameKeepTheFurther()
+		{
+			GameManager game = MakeGame();
+			// The further point updates first.
+			new GameObject("Respawn200").AddComponent<RespawnPoint>().transform.position = new Vector3(0f, 0f, 200f);
+			new GameObject("Respawn100").AddComponent<RespawnPoint>().transform.position = new Vector3(0f, 0f, 100f);
+
+			game.playerVehicle.rBody.transform.position = new Vector3(0f, 0f, 250f);
+			EngineLoop.Step();
+			Assert.Equal(200f, RespawnPoint.GetLastPosition().z);
+		}
+
+		// A banner system of the game over screen: its three slots, then "Banners" with a spend, a
+		// promo and the given number of earn banners, all eligible, added and filled as SetupBanners does.
+		static BannerSystem FillBanners(string name, int earn)
+		{
+			GameObject root = Parts.Inactive(name);
+			for (int i = 0; i < 3; i++)
+				Parts.Node(root.transform, "Slot" + i);
+			List<string> ids = new List<string> { "Spend", "Promo" };
+			for (int i = 0; i < earn; i++)
+				ids.Add("Earn" + i);
+			foreach (string id in ids)
+			{
+				Parts.Add<Button>(root.transform, "Banners/" + id);
+				Parts.Add<Text>(root.transform, "Banners/" + id + "/OnAppear/Text");
+			}
+			BannerSystem banners = root.AddComponent<BannerSystem>();
+			root.SetActive(true);
+			banners.AddBanner(BannerSystem.BannerType.Spend, "Spend", null, null);
+			banners.AddBanner(BannerSystem.BannerType.Promo, "Promo", null, null);
+			for (int i = 0; i < earn; i++)
+				banners.AddBanner(BannerSystem.BannerType.Earn, "Earn" + i, null, null);
+			banners.FillComplete();
+			return banners;
+		}
+
+		[Fact]
+		public void ASecondBannerSystemWithFewerEarnBannersFillsItsSlots()
+		{
+			Parts.Managers();
+			// The first fill leaves the static earn group at its second banner.
+			FillBanners("FirstBanners", 2);
+			BannerSystem second = FillBanners("SecondBanners", 1);
+
+			EngineLoop.Run(30, null);
+			Assert.Equal("Earn0", second.transform.Find("Slot0").GetChild(0).name);
+			Assert.Equal("Spend", second.transform.Find("Slot1").GetChild(0).name);
+			Assert.Equal("Promo", second.transform.Find("Slot2").GetChild(0).name);
+			Assert.Empty(log.exceptions);
 		}
 	}
 }

@@ -8,6 +8,14 @@ namespace Game.Tests
 {
 	public class InputTests : EngineTest
 	{
+		readonly ExceptionLog log = new ExceptionLog();
+
+		public override void Dispose()
+		{
+			log.Dispose();
+			base.Dispose();
+		}
+
 		static Button MakeButton(string name, float x)
 		{
 			Button button = new GameObject(name).AddComponent<Button>();
@@ -61,6 +69,33 @@ namespace Game.Tests
 			Assert.False(Gamepad.UsingGamepad());
 			Input.SetKey(KeyCode.Escape, true);
 			Assert.True(Gamepad.GetButtonDown(Gamepad.Button.BACK));
+		}
+
+		[Fact]
+		public void RemoteKeepsAToggleSelectedAndLeavesAScrollListForTheFirstButton()
+		{
+			GameObject eventSystem = new GameObject("EventSystem", typeof(EventSystem));
+			eventSystem.AddComponent<DraranorStandaloneInputModule>();
+			BrakesGlobal.Create();
+			Button restart = MakeButton("Restart", 0f);
+			// Right of it a toggle, as a plain Selectable (no Button); and a scroll list, which is no Selectable.
+			Selectable toggle = new GameObject("SoundToggle").AddComponent<Selectable>();
+			toggle.transform.position = new Vector3(100f, 0f, 0f);
+			DraranorScrollRect list = new GameObject("List").AddComponent<DraranorScrollRect>();
+			Gamepad.SetFirstButtonForNavigation(restart);
+			EngineLoop.Step();
+
+			// The remote's right key moves the selection onto the toggle, which stays selected.
+			Input.SetJoystickNames("Android TV Remote");
+			Press(KeyCode.RightArrow);
+			Assert.Same(toggle.gameObject, Gamepad.GetCurrentlySelected());
+			Assert.Empty(log.exceptions);
+
+			// A click selects the list; it takes no remote navigation, so the first button is selected again.
+			list.OnPointerClick(new PointerEventData(EventSystem.current));
+			EngineLoop.Step();
+			Assert.Same(restart.gameObject, Gamepad.GetCurrentlySelected());
+			Assert.Empty(log.exceptions);
 		}
 
 		[Fact]

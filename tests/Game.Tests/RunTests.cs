@@ -319,6 +319,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TrafficBeforeTheStartDrivesUntilItPassesItsEndPoint()
+		{
+			ThemeInfo.SetTheme(0);
+			// The traffic of a road stretch 100 along; each side's end marker lies 40 past its start.
+			TrafficSpawner spawner = Parts.Inactive("Traffic").AddComponent<TrafficSpawner>();
+			Transform t = spawner.transform;
+			t.position = new Vector3(0f, 0f, 100f);
+			Parts.Node(t, "LeftSideStartPosition/EndPoint").transform.localPosition = new Vector3(0f, 0f, 40f);
+			Parts.Node(t, "RightSideStartPosition/EndPoint").transform.localPosition = new Vector3(0f, 0f, 40f);
+			Parts.Node(t, "Vehicles");
+			spawner.themeVehiclePrefabPools = new ThemeSelectObject.ThemeSelectGameObjectArray();
+			spawner.themeVehiclePrefabPools.failyFields = new[] { MakeTrafficCar(Parts.Inactive("Prefabs").transform, "Car") };
+			spawner.gameObject.SetActive(true);
+			EngineLoop.Run(5, null);
+			// Spawned at its side's start, the car is on its way.
+			VehicleTraffic car = spawner.GetComponentInChildren<VehicleTraffic>(true);
+			Assert.True(car.gameObject.activeSelf);
+
+			car.rBody.transform.position = new Vector3(0f, 0f, 130f);
+			EngineLoop.Step();
+			Assert.True(car.gameObject.activeSelf);
+			car.rBody.transform.position = new Vector3(0f, 0f, 145f);
+			EngineLoop.Step();
+			Assert.False(car.gameObject.activeSelf);
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
 		public void DoubledPickupKeepsItsLengthAfterItsFirstUse()
 		{
 			VehicleAbilityManager.VehicleAbility missiles = new VehicleAbilityManager.VehicleAbility(Vehicle.Ability.Missiles, 15f);

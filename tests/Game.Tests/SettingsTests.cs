@@ -122,5 +122,27 @@ namespace Game.Tests
 			Assert.False(PlayerPrefs.HasKey("sound_off"));
 			Assert.Empty(log.exceptions);
 		}
+
+		[Fact]
+		public void ASoundAttachedToADestroyedObjectGetsANewPooledSource()
+		{
+			MakeScene();
+			// A pool of one source, so every sound takes the same slot.
+			AudioSourcePool pool = Parts.Inactive("AudioSourcePool").AddComponent<AudioSourcePool>();
+			pool.numSources = 1;
+			pool.gameObject.SetActive(true);
+			// A 3D sound attached to the driver's head, as the driver's screams are; then the head is
+			// destroyed, and the pooled source under it.
+			GameObject head = new GameObject("Head");
+			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.Crash, true, true, head.transform);
+			Object.Destroy(head);
+			EngineLoop.Step();
+			Assert.True(pool.sources[0].source != null);
+			Assert.Same(pool.transform, pool.sources[0].source.transform.parent);
+
+			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.Crash);
+			EngineLoop.Step();
+			Assert.Empty(log.exceptions);
+		}
 	}
 }
