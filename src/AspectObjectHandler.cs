@@ -76,7 +76,7 @@ public class AspectObjectHandler : MonoBehaviour
         {
             return;
         }
-		ScreenOrientation newOrientation = orientation;
+		ScreenOrientation previousOrientation = orientation;
         Vector2 oldResolution = new Vector2(screenResolution.x, screenResolution.y);
         screenResolution = new Vector2(Screen.width, Screen.height);
         if (oldResolution != screenResolution)
@@ -88,7 +88,7 @@ public class AspectObjectHandler : MonoBehaviour
 		orientation = screenResolution.x > screenResolution.y ? ScreenOrientation.Landscape : ScreenOrientation.Portrait;
         
         //don't update to unnecessarily change the object state
-        if (!forceUpdate && orientation == newOrientation)
+        if (!forceUpdate && orientation == previousOrientation)
         {
             return;
         }

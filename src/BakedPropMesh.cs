@@ -56,9 +56,7 @@ public class BakedPropMesh : MonoBehaviour
 
         // Check bake config for this prop's bake
         Mesh[] bakedMeshes;
-        // This local shadows the meshBaked field; from here on it means the cache already held
-        // meshes.
-        bool meshBaked = bakeConfig.TryGetMeshes(ThemeInfo.current.name, propName, out bakedMeshes);
+        bool meshesCached = bakeConfig.TryGetMeshes(ThemeInfo.current.name, propName, out bakedMeshes);
 
         // Hide our rule props since we're either about to bake them
         // or we're just here to disable meshes and assign pre-baked ones.
@@ -82,7 +80,7 @@ public class BakedPropMesh : MonoBehaviour
 
         // Vertex filtering by theme state is only needed when baking fresh; cached meshes already
         // hold the result.
-        int selectorFlags = meshBaked ? 0 : VertexFilter.GetFlags(ThemeInfo.current.stateFlags);
+        int selectorFlags = meshesCached ? 0 : VertexFilter.GetFlags(ThemeInfo.current.stateFlags);
 
         for (int l = 0; l < renderers.Length; l++)
         {
@@ -90,7 +88,7 @@ public class BakedPropMesh : MonoBehaviour
 
             Matrix4x4 worldToParentSpace = Matrix4x4.identity;
             List<CombineInstance>[] combineSource = null;
-            if (!meshBaked)
+            if (!meshesCached)
             {
                 // Sources are moved into this object's local space because the new renderers are
                 // children at local zero.
@@ -122,7 +120,7 @@ public class BakedPropMesh : MonoBehaviour
                 // renderers to replace with the newly baked ones.
                 lodRenderer.enabled = false;
 
-                if (meshBaked)
+                if (meshesCached)
                 {
                     continue;
                 }
@@ -136,7 +134,7 @@ public class BakedPropMesh : MonoBehaviour
             }
 
             // If meshes weren't baked, combine against the source data from our rule prop
-            if (!meshBaked)
+            if (!meshesCached)
             {
                 for (int t = 0; t < bakeConfig.bakeGroups.Length; t++)
                 {
@@ -169,7 +167,7 @@ public class BakedPropMesh : MonoBehaviour
 
         // Append all baked meshes for this prop to our config so
         // any future instances can use the already baked meshes.
-        if (!meshBaked && bakedMeshes != null)
+        if (!meshesCached && bakedMeshes != null)
         {
             bakeConfig.AddMeshes(ThemeInfo.current.name, propName, bakedMeshes);
         }

@@ -20,17 +20,16 @@ public class BoundedParticleSystem : MonoBehaviour
     {
         Vector3 size = pSystem.shape.scale;
         Vector3 halfSize = size * 0.5f;
-        // Despite its name, this is the box's minimum corner, not its middle.
-        Vector3 center = xForm.position - halfSize;
+        Vector3 minCorner = xForm.position - halfSize;
 
         int count = pSystem.GetParticles(particles);
         for (int i = 0; i < count; i++)
         {
-            Vector3 relativePos = particles[i].position - center;
+            Vector3 relativePos = particles[i].position - minCorner;
             relativePos.x = Mathf.Repeat(relativePos.x, size.x);
             relativePos.y = Mathf.Repeat(relativePos.y, size.y);
             relativePos.z = Mathf.Repeat(relativePos.z, size.z);
-            particles[i].position = relativePos + center;
+            particles[i].position = relativePos + minCorner;
         }
         pSystem.SetParticles(particles, count);
     }

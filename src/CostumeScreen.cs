@@ -245,13 +245,13 @@ public class CostumeScreen : MonoBehaviour
 
 		PopulateCostumeCategories();
 
-		int[] currentCostume;
+		int[] initialCostumes;
 
 		try
 		{
 			// If a driver has no unowned costumes, indexing [0] throws, and the catch falls back
 			// to 0 for both drivers.
-			currentCostume = new int[]{
+			initialCostumes = new int[]{
 				categorySet[0][0],
 				categorySet[1][0],
 				GameData.GetCostume(GameData.GetDriver())
@@ -259,7 +259,7 @@ public class CostumeScreen : MonoBehaviour
 		}
 		catch (Exception)
 		{
-			currentCostume = new int[]{
+			initialCostumes = new int[]{
 				0,
 				0,
 				GameData.GetCostume(GameData.GetDriver())
@@ -270,7 +270,7 @@ public class CostumeScreen : MonoBehaviour
 		// for that category.
 		for (int i = 0; i < CATEGORY_COUNT; i++)
 		{
-			categorySelection[i] = Array.FindIndex(categorySet[i], costume => costume == currentCostume[i]);
+			categorySelection[i] = Array.FindIndex(categorySet[i], costume => costume == initialCostumes[i]);
 		}
 
 		// The explicit request wins over an active trial, and both win over the default owned tab.

@@ -483,9 +483,9 @@ public class DownloadCache
             {
                 cached = true;
                 expires = true;
-                UInt64 ms;
-                if (UInt64.TryParse(maxage, out ms))
-                    expiryDate = responseTime.AddSeconds(ms);
+                UInt64 maxAgeSeconds;
+                if (UInt64.TryParse(maxage, out maxAgeSeconds))
+                    expiryDate = responseTime.AddSeconds(maxAgeSeconds);
 
             }
             // The most reliable way to know whether we can keep it forever is immutable

@@ -531,17 +531,18 @@ public class GameManager : MonoBehaviour {
 			ConfigureNextScene(changeTheme);
 			
 			// Cleanup from previous scene
-			int prevIndex = ThemeInfo.currentIndex;
+			int nextIndex = ThemeInfo.currentIndex;
 			WorldBuilder.instance.CleanUpScene();
 
-			// On devices with 512 MB or less, the previous theme's skybox and section meshes are
-			// unloaded. Otherwise the skybox stays loaded.
+			// On devices with 512 MB or less, the skybox and section meshes are unloaded unless
+			// they are the next theme's, and the section and prop prefabs are let go. Otherwise
+			// the next theme's skybox starts loading now, in the background.
 			if (SystemInfo.systemMemorySize <= 512) {
-				SkyboxRenderer.Unload(prevIndex);
+				SkyboxRenderer.Unload(nextIndex);
 				WorldBuilder.ThemeTearDown();
 				WorldBuilder.UnloadSectionMeshes(ThemeInfo.currentIndex);
 			} else {
-				SkyboxRenderer.LoadFromResources(prevIndex, true);
+				SkyboxRenderer.LoadFromResources(nextIndex, true);
 			}
 
 			SceneManager.LoadScene(scene);

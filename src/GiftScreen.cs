@@ -72,8 +72,8 @@ public class GiftScreen : MonoBehaviour {
 
 		Transform giftTransform = transform.Find("OpenGift");
 
-		Button gift = giftTransform.GetComponent<Button>();
-		gift.onClick.AddListener(()=>CollectGift());
+		Button openGiftButton = giftTransform.GetComponent<Button>();
+		openGiftButton.onClick.AddListener(()=>CollectGift());
 
 		greetingsBanner = transform.Find("GreetingsBanner").gameObject;
 

@@ -173,12 +173,12 @@ public class ScreenShotCameraController : MonoBehaviour {
 			lastDragVector = curTouchLoc;
 
 			float angle = roll*Mathf.Deg2Rad;
-			// c holds the sine and s the cosine. The product rotates the drag by roll, so after a
-			// twist the view follows the on-screen direction.
-			float c = Mathf.Sin(angle);
-			float s = Mathf.Cos(angle);
+			// The product rotates the drag by roll, so after a twist the view follows the
+			// on-screen direction.
+			float sin = Mathf.Sin(angle);
+			float cos = Mathf.Cos(angle);
 
-			Vector2 delta2 = new Vector2(delta.x*s - delta.y * c, delta.x*c+delta.y*s);
+			Vector2 delta2 = new Vector2(delta.x*cos - delta.y * sin, delta.x*sin+delta.y*cos);
 
 			// A drag across the full preview width turns yaw by 180°×rotationSpeed. Yaw wraps to
 			// 0..360 and pitch stops at straight up or down.
@@ -221,10 +221,10 @@ public class ScreenShotCameraController : MonoBehaviour {
 		delta.y /= previewRect.height;
 
 		float angle = roll*Mathf.Deg2Rad;
-		float c = Mathf.Sin(angle);
-		float s = Mathf.Cos(angle);
+		float sin = Mathf.Sin(angle);
+		float cos = Mathf.Cos(angle);
 
-		Vector2 rotVec = new Vector2(delta.x*s - delta.y * c, delta.x*c+delta.y*s);
+		Vector2 rotVec = new Vector2(delta.x*cos - delta.y * sin, delta.x*sin+delta.y*cos);
 
 		yaw += rotVec.x*rotationSpeed*180f;
 		pitch -= rotVec.y*rotationSpeed*180f;
@@ -254,10 +254,10 @@ public class ScreenShotCameraController : MonoBehaviour {
 		delta.y /= previewRect.height;
 		
 		float angle = roll*Mathf.Deg2Rad;
-		float c = Mathf.Sin(angle);
-		float s = Mathf.Cos(angle);
+		float sin = Mathf.Sin(angle);
+		float cos = Mathf.Cos(angle);
 		
-		Vector2 rotVec = new Vector2(delta.x*s - delta.y * c, delta.x*c+delta.y*s);
+		Vector2 rotVec = new Vector2(delta.x*cos - delta.y * sin, delta.x*sin+delta.y*cos);
 		
 		yaw += rotVec.x*rotationSpeed*180f;
 		pitch -= rotVec.y*rotationSpeed*180f;

@@ -17,16 +17,14 @@ public class SetCanvasBounds : MonoBehaviour {
 	}
  
 	void ApplySafeArea (Rect area) {
-		var anchorMax = area.position;
-		// This is the far corner (position + size). Once divided by the screen size it lies in
-		// 0..1 and becomes the panel's anchorMax.
-		var anchorMin = area.position + area.size;
-		anchorMax.x /= Screen.width;
-		anchorMax.y /= Screen.height;
+		var anchorMin = area.position;
+		var anchorMax = area.position + area.size;
 		anchorMin.x /= Screen.width;
 		anchorMin.y /= Screen.height;
+		anchorMax.x /= Screen.width;
+		anchorMax.y /= Screen.height;
 
-		panel.anchorMax = anchorMin;
+		panel.anchorMax = anchorMax;
 		
 		lastSafeArea = area;
 	}

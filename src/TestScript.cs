@@ -10,11 +10,11 @@ public class TestScript : MonoBehaviour
 	{
 		for (int i = 0; i < VehicleInfoSet.instance.data.Length; i++)
 		{
-			string count = VehicleInfoSet.instance.data[i].id;
+			string id = VehicleInfoSet.instance.data[i].id;
 		}
 		for (int i = 0; i < CostumeInfoSet.instance.data.Length; i++)
 		{
-			string count = CostumeInfoSet.instance.data[i].id;
+			string id = CostumeInfoSet.instance.data[i].id;
 		}
 	}
 

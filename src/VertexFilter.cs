@@ -47,7 +47,7 @@ public class VertexFilter {
         var filterName = rules.TryGetRule(name, out rule) ? name : "Default";
 
         var sequence = new SequenceProducer(rules, filterName, null, rulesState);
-        var cols = new List<VertexFilterSettings>();
+        var matchingFilters = new List<VertexFilterSettings>();
 
         bool filterSnow = false;
         int preserveVal = 0x0;
@@ -61,24 +61,24 @@ public class VertexFilter {
                 continue;
             }
             // A leading '+' lets later filters also apply after this one matches. Bit i of
-            // preserveVal belongs to cols[i], so at most 32 filters can be tracked. An empty
-            // symbol would throw here.
+            // preserveVal belongs to matchingFilters[i], so at most 32 filters can be tracked.
+            // An empty symbol would throw here.
             if(l[0] == '+') {
-                preserveVal |= (1 << cols.Count);
+                preserveVal |= (1 << matchingFilters.Count);
                 l = l.Substring(1);
             }
             VertexFilterSettings filter;
             if(filters.TryGetValue(l, out filter))
-                cols.Add(filter);
+                matchingFilters.Add(filter);
         }
 
-        if(cols.Count == 0) return;
+        if(matchingFilters.Count == 0) return;
 
         for(int i=0; i<colors.Length; ++i) {
             float h, s, v;
             Color.RGBToHSV(colors[i], out h, out s, out v);
-            for(int j=0; j<cols.Count; ++j) {
-                var match = cols[j];
+            for(int j=0; j<matchingFilters.Count; ++j) {
+                var match = matchingFilters[j];
                 if(match.Matches(h, s, v)) {
                     match.ApplyHSV(ref h, ref s, ref v);
                     // Without the '+' flag the first matching filter ends the chain for this
@@ -147,11 +147,11 @@ public class VertexFilter {
 
         // Get total vertex count
         int totalVerts = 0;
-        uint totalTris = 0;
+        uint totalIndices = 0;
         foreach(var i in instances) {
             totalVerts += i.mesh.vertexCount;
             for(int j=0; j<i.mesh.subMeshCount; ++j)
-                totalTris += i.mesh.GetIndexCount(j);
+                totalIndices += i.mesh.GetIndexCount(j);
         }
         // The 65000 limit keeps merged indices within 16 bits, matching the default index format
         // and the ushort index storage in VertexFilteredMeshInfo. Returns null over the limit.
@@ -163,7 +163,7 @@ public class VertexFilter {
         var uvs         = (channels & VertexChannels.UVs) != 0 ? new Vector2[totalVerts] : null;
 
         // Sized from all submeshes; they are flattened into a single triangle submesh.
-        var indicies    = new int[totalTris];
+        var indicies    = new int[totalIndices];
 
         int       offsetV = 0;
         int       offsetI = 0;

@@ -90,13 +90,13 @@ public class XPromo
     public void ClearCache()
     {
         // Deletes both the details file and the cached artwork.
-        string filePathImage = GetPath() + "file";
-        if (File.Exists(filePathImage))
-            File.Delete(filePathImage);
-
-        string filePathNonImage = GetPath() + "image";
+        string filePathNonImage = GetPath() + "file";
         if (File.Exists(filePathNonImage))
             File.Delete(filePathNonImage);
+
+        string filePathImage = GetPath() + "image";
+        if (File.Exists(filePathImage))
+            File.Delete(filePathImage);
     }
 
     void LoadFromCache()
