@@ -284,9 +284,9 @@ public class BrakesReplay : BaseReplay
 		// ghost.
 		Reset ();
 
-		var zonker = GameManager.instance.playerVehicle;
+		var playerVehicle = GameManager.instance.playerVehicle;
 		// During playback the player's body is kinematic so recorded frames, not physics, move it.
-		zonker.rBody.isKinematic = !isRecording;
+		playerVehicle.rBody.isKinematic = !isRecording;
 
 		if (isRecording) {
 			
@@ -305,7 +305,7 @@ public class BrakesReplay : BaseReplay
 				worldBuilderInfo.propRulesHash = WorldBuilder.GetPropRules().hash;
 			}
 			themeID = ThemeInfo.currentIndex;
-			bBigHead = zonker.myDriver.bBigHead;
+			bBigHead = playerVehicle.myDriver.bBigHead;
 			crashEffectReplayPickups.Clear ();
 			crashEffectReplayPickupsCurrent = 0;
 
@@ -320,16 +320,16 @@ public class BrakesReplay : BaseReplay
 
 		} else {
 			if (bBigHead) {
-				zonker.myDriver.BigHeadMode (false);
+				playerVehicle.myDriver.BigHeadMode (false);
 			}
 			state = BaseReplay.State.PLAYBACK;
 		}
 
-		zonker.bGhost = !isRecording;
-		zonker.myDriver.bGhost = !isRecording;
+		playerVehicle.bGhost = !isRecording;
+		playerVehicle.myDriver.bGhost = !isRecording;
 
 		// Set source of data for sreams
-		SetRecorderTargets(zonker);
+		SetRecorderTargets(playerVehicle);
 	}
 	public void SetupGhostVehicle() 
 	{
@@ -353,12 +353,12 @@ public class BrakesReplay : BaseReplay
 		var collisionMesh = ghostVehicle.transform.Find ("Body/Collision").gameObject;
 		collisionMesh.SetActive (false);
 		var wheelCols = ghostVehicle.GetComponentsInChildren<WheelCollider>();
-		var zonkerCols = GameManager.instance.playerVehicle.GetComponentsInChildren<Collider>();
+		var playerColliders = GameManager.instance.playerVehicle.GetComponentsInChildren<Collider>();
 		// Wheels stay on for ground contact but ignore every collider of the player's vehicle.
 		for (int i = 0; i < wheelCols.Length; ++i) {
 			wheelCols [i].enabled = true;
-			for (int j = 0; j < zonkerCols.Length; ++j) {
-				Physics.IgnoreCollision (wheelCols [i], zonkerCols [j]);
+			for (int j = 0; j < playerColliders.Length; ++j) {
+				Physics.IgnoreCollision (wheelCols [i], playerColliders [j]);
 			}
 		}
 
@@ -487,11 +487,11 @@ public class BrakesReplay : BaseReplay
 				var collisionMesh = ghostVehicle.transform.Find ("Body/Collision").gameObject;
 				collisionMesh.SetActive (true);
 				var colliders = collisionMesh.GetComponentsInChildren<Collider> ();
-				var zonkerCols = GameManager.instance.playerVehicle.GetComponentsInChildren<Collider>();
+				var playerColliders = GameManager.instance.playerVehicle.GetComponentsInChildren<Collider>();
 				for (int i = 0; i < colliders.Length; ++i) {
 					colliders [i].enabled = true;
-					for (int j = 0; j < zonkerCols.Length; ++j) {
-						Physics.IgnoreCollision (colliders [i], zonkerCols [j]);
+					for (int j = 0; j < playerColliders.Length; ++j) {
+						Physics.IgnoreCollision (colliders [i], playerColliders [j]);
 					}
 				}
 			} else {

@@ -8,22 +8,22 @@ public class CoinPickup : Pickup
 	protected override void OnCollected(Collider other)
 	{
 		int layer = other.gameObject.layer;
-		bool flag = false;
+		bool ghost = false;
 		// Ghost collectors still trigger the collect effect and the pool return but add no coins
 		// and raise no event.
 		if (layer == vehicleLayer)
 		{
-			flag |= other.GetComponentInParent<Vehicle>().bGhost;
+			ghost |= other.GetComponentInParent<Vehicle>().bGhost;
 		}
 		else if (layer == driverLayer)
 		{
-			flag |= GameManager.instance.playerVehicle.myDriver.bGhost;
+			ghost |= GameManager.instance.playerVehicle.myDriver.bGhost;
 		}
 		else if (layer == hamsterLayer)
 		{
-			flag |= other.GetComponent<HamsterBall>().wasDriverGhost;
+			ghost |= other.GetComponent<HamsterBall>().wasDriverGhost;
 		}
-		if (!flag)
+		if (!ghost)
 		{
 			GameData.AddCollectedCoin();
 			Vector3 pos = RectTransformExtension.WorldToCanvasPosition(CoinBlinger.instance.canvasRect, CameraManager.instance.activeCamera, base.transform.position);
@@ -37,11 +37,11 @@ public class CoinPickup : Pickup
 		Rigidbody rBody = ((other.gameObject.layer == vehicleLayer) ? other.transform.root.GetComponent<Vehicle>().rBody : other.GetComponent<Rigidbody>());
 		if (rBody != null)
 		{
-			Vector3 a = rBody.velocity;
+			Vector3 force = rBody.velocity;
 			// The burst follows the collector's sideways speed scaled by 5 and always moves upward
 			// at least 5.
-			a = new Vector3(a.x * 5f, Mathf.Max(a.y, 5f), a.z);
-			FXManager.instance.CreateFX(FXManager.FXType.CoinCollect, base.transform.position, Quaternion.identity, a);
+			force = new Vector3(force.x * 5f, Mathf.Max(force.y, 5f), force.z);
+			FXManager.instance.CreateFX(FXManager.FXType.CoinCollect, base.transform.position, Quaternion.identity, force);
 		}
 		base.OnCollected(other);
 	}

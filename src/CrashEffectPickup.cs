@@ -72,9 +72,9 @@ public class CrashEffectPickup : Pickup
 	{
 		// The value runs from 0 to 1 over selectionDuration; at 1 the next effect is shown and the
 		// timer restarts.
-		float num = (Time.time - selectionTimestamp) / selectionDuration;
-		effectRoot.localScale = Vector3.one * effectPulse.Evaluate(num);
-		if (num >= 1f)
+		float progress = (Time.time - selectionTimestamp) / selectionDuration;
+		effectRoot.localScale = Vector3.one * effectPulse.Evaluate(progress);
+		if (progress >= 1f)
 		{
 			CycleSelection();
 		}
@@ -91,21 +91,21 @@ public class CrashEffectPickup : Pickup
 
 	protected override void OnCollected(Collider other)
 	{
-		int num = -1;
+		int effectIndex = -1;
 		if (onHandleGetReplayCrashEffect != null)
 		{
-			num = onHandleGetReplayCrashEffect();
+			effectIndex = onHandleGetReplayCrashEffect();
 		}
 		// -1 means no replay override, so the effect currently shown is applied.
-		if (num == -1)
+		if (effectIndex == -1)
 		{
-			num = selectionIndex;
+			effectIndex = selectionIndex;
 			if (onHandleSetReplayCrashEffect != null)
 			{
 				onHandleSetReplayCrashEffect(selectionIndex);
 			}
 		}
-		GameManager.instance.playerVehicle.myDriver.AddCrashEffect(effects[num].name, GameManager.instance.playerVehicle.crashed && other.gameObject.layer == driverLayer);
+		GameManager.instance.playerVehicle.myDriver.AddCrashEffect(effects[effectIndex].name, GameManager.instance.playerVehicle.crashed && other.gameObject.layer == driverLayer);
 		base.OnCollected(other);
 	}
 }

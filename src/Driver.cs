@@ -705,9 +705,9 @@ public class Driver : MonoBehaviour
     /// <summary>
     /// a must match a CrashEffect.Effect name exactly, or Enum.Parse throws.
     /// </summary>
-    public void AddCrashEffect(string a, bool activateNow)
+    public void AddCrashEffect(string effectName, bool activateNow)
 	{
-		crashEffect = (CrashEffect.Effect)System.Enum.Parse(typeof(CrashEffect.Effect), a);
+		crashEffect = (CrashEffect.Effect)System.Enum.Parse(typeof(CrashEffect.Effect), effectName);
 		CommonScreen.instance.EnableCrashEffectIcon(crashEffect);
 		if (activateNow)
 			if (!starsCreated)

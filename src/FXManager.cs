@@ -128,10 +128,10 @@ public class FXManager : MonoBehaviour
         // An override's type must not be None, or the index becomes -1.
         if (theme.fxOverrides != null)
         {
-            foreach (FXOverride override0 in theme.fxOverrides)
+            foreach (FXOverride fxOverride in theme.fxOverrides)
             {
                 // Overrides only replace prefabs; pool sizes still come from the counts above.
-                prefabs[(int)override0.type - 1] = override0.effect;
+                prefabs[(int)fxOverride.type - 1] = fxOverride.effect;
             }
         }
 

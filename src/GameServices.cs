@@ -832,14 +832,14 @@ public static class GameServices
             long day = now.Ticks / TimeSpan.TicksPerDay;
             foreach (var stat in stats)
             {
-                UserStat us = new UserStat();
-                us.value_ = stat.Value;
+                UserStat userStat = new UserStat();
+                userStat.value_ = stat.Value;
                 // Per-round stats get round stamp 0. Rounds start at 1 after the first StartRound,
                 // so the next round's first mod replaces the imported value.
-                us.roundDay_ = stat.Key.EndsWith("_per_round") ? 0 : day;
+                userStat.roundDay_ = stat.Key.EndsWith("_per_round") ? 0 : day;
                 // Add throws if a key already exists. This runs only on a freshly created user,
                 // whose stats are empty.
-                user_.stats_.Add(stat.Key, us);
+                user_.stats_.Add(stat.Key, userStat);
             }
         }
     }
@@ -894,35 +894,35 @@ public static class GameServices
         while (statMods_.Count > 0)
         {
             var mod = statMods_.Dequeue();
-            UserStat usrs;
-            if (!user_.stats_.TryGetValue(mod.name_ + "_per_round", out usrs))
+            UserStat perRoundStat;
+            if (!user_.stats_.TryGetValue(mod.name_ + "_per_round", out perRoundStat))
             {
-                usrs = new UserStat();
-                user_.stats_[mod.name_ + "_per_round"] = usrs;
+                perRoundStat = new UserStat();
+                user_.stats_[mod.name_ + "_per_round"] = perRoundStat;
             }
-            UserStat usd;
-            if (!user_.stats_.TryGetValue(mod.name_ + "_days", out usd))
+            UserStat daysStat;
+            if (!user_.stats_.TryGetValue(mod.name_ + "_days", out daysStat))
             {
-                usd = new UserStat();
-                user_.stats_[mod.name_ + "_days"] = usd;
+                daysStat = new UserStat();
+                user_.stats_[mod.name_ + "_days"] = daysStat;
             }
-            UserStat usds;
-            if (!user_.stats_.TryGetValue(mod.name_ + "_day_streak", out usds))
+            UserStat dayStreakStat;
+            if (!user_.stats_.TryGetValue(mod.name_ + "_day_streak", out dayStreakStat))
             {
-                usds = new UserStat();
-                user_.stats_[mod.name_ + "_day_streak"] = usds;
+                dayStreakStat = new UserStat();
+                user_.stats_[mod.name_ + "_day_streak"] = dayStreakStat;
             }
 
-            UserStat us;
-            if (user_.stats_.TryGetValue(mod.name_, out us))
+            UserStat stat;
+            if (user_.stats_.TryGetValue(mod.name_, out stat))
             {
                 switch (mod.op_)
                 {
                     case StatOp.Set:
-                        us.value_ = mod.amount_;
+                        stat.value_ = mod.amount_;
                         break;
                     case StatOp.Add:
-                        us.value_ += mod.amount_;
+                        stat.value_ += mod.amount_;
                         break;
                 }
                 // Outside an active round the per-round value is left untouched, although its
@@ -932,59 +932,59 @@ public static class GameServices
                     // The per-round value accumulates only while its stored round matches the
                     // current round. Otherwise the first mod of a new round replaces it, so Set
                     // and Add act alike there.
-                    if (usrs.roundDay_ == user_.round_)
+                    if (perRoundStat.roundDay_ == user_.round_)
                     {
                         switch (mod.op_)
                         {
                             case StatOp.Set:
-                                usrs.value_ = mod.amount_;
+                                perRoundStat.value_ = mod.amount_;
                                 break;
                             case StatOp.Add:
-                                usrs.value_ += mod.amount_;
+                                perRoundStat.value_ += mod.amount_;
                                 break;
                         }
                     }
                     else
                     {
-                        usrs.value_ = mod.amount_;
+                        perRoundStat.value_ = mod.amount_;
                     }
                 }
                 // This counts distinct days on which the stat changed, adding at most 1 per day.
-                if (usd.roundDay_ != day)
+                if (daysStat.roundDay_ != day)
                 {
-                    usd.value_ += 1;
+                    daysStat.value_ += 1;
                 }
                 // The streak grows only when the last update was exactly one day key earlier.
                 // Same-day updates keep it; after a missed day it starts again at 1.
-                if (usds.roundDay_ == day - 1)
+                if (dayStreakStat.roundDay_ == day - 1)
                 {
-                    usds.value_++;
+                    dayStreakStat.value_++;
                 }
-                else if (usds.roundDay_ < day - 1)
+                else if (dayStreakStat.roundDay_ < day - 1)
                 {
-                    usds.value_ = 1;
+                    dayStreakStat.value_ = 1;
                 }
                 // The stamps are written after all comparisons above. Moving them earlier would
                 // make every check see today's day or round.
-                us.roundDay_ = day;
-                usrs.roundDay_ = user_.round_;
-                usd.roundDay_ = day;
-                usds.roundDay_ = day;
+                stat.roundDay_ = day;
+                perRoundStat.roundDay_ = user_.round_;
+                daysStat.roundDay_ = day;
+                dayStreakStat.roundDay_ = day;
             }
             else
             {
-                us = new UserStat();
-                us.value_ = mod.amount_;
+                stat = new UserStat();
+                stat.value_ = mod.amount_;
                 // A stat first seen outside a round starts its per-round value at 0, not at the
                 // amount.
-                usrs.value_ = user_.roundActive_ ? mod.amount_ : 0;
-                usd.value_ = 1;
-                usds.value_ = 1;
-                us.roundDay_ = day;
-                usrs.roundDay_ = user_.round_;
-                usd.roundDay_ = day;
-                usds.roundDay_ = day;
-                user_.stats_.Add(mod.name_, us);
+                perRoundStat.value_ = user_.roundActive_ ? mod.amount_ : 0;
+                daysStat.value_ = 1;
+                dayStreakStat.value_ = 1;
+                stat.roundDay_ = day;
+                perRoundStat.roundDay_ = user_.round_;
+                daysStat.roundDay_ = day;
+                dayStreakStat.roundDay_ = day;
+                user_.stats_.Add(mod.name_, stat);
             }
         }
         // Achievements and rank are re-evaluated once, after the whole queue has been drained.
@@ -1105,8 +1105,8 @@ public static class GameServices
         for (int j = 0; j < setCount; ++j)
         {
             var set = config_.achSets_[j];
-            UserAchSet uac;
-            user_.achs_.TryGetValue(set.id_, out uac);
+            UserAchSet setRecord;
+            user_.achs_.TryGetValue(set.id_, out setRecord);
             List<float> ratio = new List<float>(1);
             if (now >= set.starts_ && now <= set.ends_)
             {
@@ -1122,7 +1122,7 @@ public static class GameServices
                     rewardQtys = Array.ConvertAll(ach.rewards_.FindAll(a => a.rankId_ == user_.rankId_).ToArray(), a => (int) a.qty_);
 
                     // accumulate ratios
-                    if (uac != null && uac.achs_.ContainsKey(ach.id_))
+                    if (setRecord != null && setRecord.achs_.ContainsKey(ach.id_))
                     {
                         onCreateStub(L(ach.title_), L(ach.desc_), 1, rewardIds, rewardQtys, ach.image_);
                     }
@@ -1165,18 +1165,18 @@ public static class GameServices
                                 }
                             }
                         }
-                        float rat = 0;
+                        float averageRatio = 0;
                         if (ratio.Count > 0)
                         {
                             for (int k = 0; k < ratio.Count; ++k)
                             {
-                                rat += ratio[k];
+                                averageRatio += ratio[k];
                             }
                             // The shown ratio is the plain average over conditions, e.g. 1 and 0.5
                             // give 0.75. No conditions give 0.
-                            rat /= ratio.Count;
+                            averageRatio /= ratio.Count;
                         }
-                        onCreateStub(L(ach.title_), L(ach.desc_), rat, rewardIds, rewardQtys, ach.image_);
+                        onCreateStub(L(ach.title_), L(ach.desc_), averageRatio, rewardIds, rewardQtys, ach.image_);
                     }
                 }
             }
@@ -1200,11 +1200,11 @@ public static class GameServices
         for (int i = 0; i < setCount; ++i)
         {
             var set = config_.achSets_[i];
-            UserAchSet uac;
+            UserAchSet setRecord;
             // A stored completion record for a recurring set is dropped once its stamped period
             // differs from the current one. That makes every achievement in the set available
             // again.
-            if (user_.achs_.TryGetValue(set.id_, out uac))
+            if (user_.achs_.TryGetValue(set.id_, out setRecord))
             {
                 switch (set.recurs_)
                 {
@@ -1212,32 +1212,32 @@ public static class GameServices
                         // nothing
                         break;
                     case Recurs.Daily:
-                        if (uac.dayWeekMonth_ != day)
+                        if (setRecord.dayWeekMonth_ != day)
                         {
                             user_.achs_.Remove(set.id_);
-                            uac = null;
+                            setRecord = null;
                         }
                         break;
                     case Recurs.Weekly:
-                        if (uac.dayWeekMonth_ != week)
+                        if (setRecord.dayWeekMonth_ != week)
                         {
                             user_.achs_.Remove(set.id_);
-                            uac = null;
+                            setRecord = null;
                         }
                         break;
                     case Recurs.Monthly:
-                        if (uac.dayWeekMonth_ != month)
+                        if (setRecord.dayWeekMonth_ != month)
                         {
                             user_.achs_.Remove(set.id_);
-                            uac = null;
+                            setRecord = null;
                         }
                         break;
                 }
                 // Records for a set past its end date are also dropped, even for Once sets.
-                if (uac != null && now > set.ends_)
+                if (setRecord != null && now > set.ends_)
                 {
                     user_.achs_.Remove(set.id_);
-                    uac = null;
+                    setRecord = null;
                 }
             }
             // Only sets inside their start and end window are evaluated. Sets with no parsed dates
@@ -1248,7 +1248,7 @@ public static class GameServices
                 for (int j = 0; j < achievementCount; ++j)
                 {
                     var ach = set.achievements_[j];
-                    if (uac == null || !uac.achs_.ContainsKey(ach.id_))
+                    if (setRecord == null || !setRecord.achs_.ContainsKey(ach.id_))
                     {
                         bool pass = true;
                         int conditionCount = (ach.conditions_ != null)? ach.conditions_.Count : 0;
@@ -1294,20 +1294,20 @@ public static class GameServices
                             // The set record is created on the first completion in the current
                             // period and stamped with that period's key. Once sets keep
                             // dayWeekMonth_ at 0.
-                            if (uac == null)
+                            if (setRecord == null)
                             {
-                                uac = new UserAchSet();
-                                user_.achs_[set.id_] = uac;
+                                setRecord = new UserAchSet();
+                                user_.achs_[set.id_] = setRecord;
                                 switch (set.recurs_)
                                 {
-                                    case Recurs.Daily: uac.dayWeekMonth_ = day; break;
-                                    case Recurs.Weekly: uac.dayWeekMonth_ = week; break;
-                                    case Recurs.Monthly: uac.dayWeekMonth_ = month; break;
+                                    case Recurs.Daily: setRecord.dayWeekMonth_ = day; break;
+                                    case Recurs.Weekly: setRecord.dayWeekMonth_ = week; break;
+                                    case Recurs.Monthly: setRecord.dayWeekMonth_ = month; break;
                                 }
                             }
-                            var ua = new UserAch();
-                            uac.achs_[ach.id_] = ua;
-                            ua.date_ = now;
+                            var achRecord = new UserAch();
+                            setRecord.achs_[ach.id_] = achRecord;
+                            achRecord.date_ = now;
                             // This is only queued here. It is counted the next time ApplyStatMods
                             // runs, so it cannot trigger further achievements or a rank-up in this
                             // pass.

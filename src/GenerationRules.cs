@@ -203,14 +203,14 @@ public class GenerationRules
         bool final = false;
         while (!final)
         {
-            int ujcount = symbols[index].Length;
+            int symbolEnd = symbols[index].Length;
 
             bool exclusion = false;
 
-            if (symbols[index][ujcount - 1] == ')')
+            if (symbols[index][symbolEnd - 1] == ')')
             {
                 final = true;
-                ujcount--;
+                symbolEnd--;
             }
 
             if (symbols[index][offset] == '!')
@@ -219,13 +219,13 @@ public class GenerationRules
                 offset++;
             }
 
-            if (offset > 0 || ujcount < symbols[index].Length)
+            if (offset > 0 || symbolEnd < symbols[index].Length)
             {
                 // Strips the brackets and the '!' so the label alone is used as the state key.
-                symbols[index] = symbols[index].Substring(offset, ujcount - offset);
+                symbols[index] = symbols[index].Substring(offset, symbolEnd - offset);
             }
 
-            if ((ujcount - offset) > 0)
+            if ((symbolEnd - offset) > 0)
             {
                 int state = CreateLogicState(symbols[index]);
 

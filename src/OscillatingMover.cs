@@ -15,20 +15,20 @@ public class OscillatingMover : MonoBehaviour
 	private void Start()
 	{
 		xForm = base.transform;
-		float num = 0f;
+		float angle = 0f;
 		// The angle is (time * speed + phase) * PI, so one full bob cycle takes 2 / speed seconds;
 		// at speed 1 the object returns to its start every 2 seconds.
-		num = ((!useUnscaledTime) ? ((Time.time * speed + phase) * (float)Math.PI) : ((Time.unscaledTime * speed + phase) * (float)Math.PI));
+		angle = ((!useUnscaledTime) ? ((Time.time * speed + phase) * (float)Math.PI) : ((Time.unscaledTime * speed + phase) * (float)Math.PI));
 		if (applyToScale)
 		{
 			// Sine times height / 2 swings the value between -height/2 and +height/2, e.g. height
 			// 1 gives -0.5 to 0.5 before posOffset is added.
-			float num2 = Mathf.Sin(num) * height / 2f;
-			xForm.localScale = new Vector3(num2, num2, num2) + posOffset;
+			float scale = Mathf.Sin(angle) * height / 2f;
+			xForm.localScale = new Vector3(scale, scale, scale) + posOffset;
 		}
 		else
 		{
-			float y = Mathf.Sin(num) * height / 2f;
+			float y = Mathf.Sin(angle) * height / 2f;
 			if (useLocalSpace)
 			{
 				xForm.localPosition = new Vector3(xForm.localPosition.x, y, xForm.localPosition.z) + posOffset;
@@ -47,17 +47,17 @@ public class OscillatingMover : MonoBehaviour
 	}
 	private void LateUpdate()
 	{
-		float num = 0f;
-		num = ((!useUnscaledTime) ? ((Time.time * speed + phase) * (float)Math.PI) : ((Time.unscaledTime * speed + phase) * (float)Math.PI));
+		float angle = 0f;
+		angle = ((!useUnscaledTime) ? ((Time.time * speed + phase) * (float)Math.PI) : ((Time.unscaledTime * speed + phase) * (float)Math.PI));
 		if (applyToScale)
 		{
-			float num2 = Mathf.Sin(num) * height / 2f;
-			xForm.localScale = new Vector3(num2, num2, num2) + posOffset;
+			float scale = Mathf.Sin(angle) * height / 2f;
+			xForm.localScale = new Vector3(scale, scale, scale) + posOffset;
 			return;
 		}
 		// Only Y is driven; X and Z keep their current values, so other movers can still change
 		// them.
-		float y = Mathf.Sin(num) * height / 2f;
+		float y = Mathf.Sin(angle) * height / 2f;
 		if (useLocalSpace)
 		{
 			xForm.localPosition = new Vector3(xForm.localPosition.x, y, xForm.localPosition.z) + posOffset;

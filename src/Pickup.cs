@@ -32,10 +32,10 @@ public class Pickup : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		Vehicle componentInParent = other.GetComponentInParent<Vehicle>();
+		Vehicle vehicle = other.GetComponentInParent<Vehicle>();
 		// Ghost vehicles are ignored only while a replay is being challenged; otherwise the layer
 		// mask decides.
-		if (!(componentInParent != null) || !componentInParent.bGhost || !BrakesReplayManager.ChallengingReplay())
+		if (!(vehicle != null) || !vehicle.bGhost || !BrakesReplayManager.ChallengingReplay())
 		{
 			if ((1 << other.gameObject.layer & (int)collectLayers) != 0)
 			{

@@ -14,11 +14,11 @@ public class PickupManager : MonoBehaviour
 
 		private float nextDistanceAllowed;
 
-		public PickupInfo(PickupType n, float c, float r)
+		public PickupInfo(PickupType type, float chance, float rangeLimit)
 		{
-			type = n;
-			chance = c;
-			rangeLimit = r;
+			this.type = type;
+			this.chance = chance;
+			this.rangeLimit = rangeLimit;
 			// The first spawn of each type is held back until a random distance between half and
 			// the full range limit.
 			nextDistanceAllowed = UnityEngine.Random.Range(rangeLimit * 0.5f, rangeLimit);
@@ -215,43 +215,43 @@ public class PickupManager : MonoBehaviour
 			{
 				// A hook result above -1 forces that type, for example during replay, and skips
 				// eligibility, weights and distance bookkeeping.
-				int num = onHandlePercentilesBefore();
-				if (num > -1)
+				int forcedIndex = onHandlePercentilesBefore();
+				if (forcedIndex > -1)
 				{
-					pickups[num].Spawn(location, parentTo);
+					pickups[forcedIndex].Spawn(location, parentTo);
 					return;
 				}
 			}
-			bool[] array = new bool[pickups.Length];
+			bool[] eligible = new bool[pickups.Length];
 			for (int i = 0; i < pickups.Length; i++)
 			{
-				array[i] = pickups[i].isEligible();
+				eligible[i] = pickups[i].isEligible();
 			}
-			float num2 = 0f;
+			float totalChance = 0f;
 			for (int j = 0; j < pickups.Length; j++)
 			{
-				if (array[j])
+				if (eligible[j])
 				{
-					num2 += pickups[j].chance;
+					totalChance += pickups[j].chance;
 				}
 			}
-			int num3 = -1;
+			int picked = -1;
 			// This is a weighted pick: with only coin (1) and shield (0.15) eligible, a roll in
 			// [0, 1.15] lands on coin up to 1 and on shield above that.
-			float num4 = UnityEngine.Random.Range(0f, num2);
-			for (num3 = 0; num3 < pickups.Length; num3++)
+			float roll = UnityEngine.Random.Range(0f, totalChance);
+			for (picked = 0; picked < pickups.Length; picked++)
 			{
-				if (array[num3] && (num4 -= spawnChances[num3]) <= 0f)
+				if (eligible[picked] && (roll -= spawnChances[picked]) <= 0f)
 				{
 					break;
 				}
 			}
-			lastSpawnType = pickups[num3].type;
-			pickups[num3].SetNextSpawnDistance();
-			pickups[num3].Spawn(location, parentTo);
+			lastSpawnType = pickups[picked].type;
+			pickups[picked].SetNextSpawnDistance();
+			pickups[picked].Spawn(location, parentTo);
 			if (onHandlePercentilesAfter != null)
 			{
-				onHandlePercentilesAfter(num3);
+				onHandlePercentilesAfter(picked);
 			}
 		}
 	}

@@ -46,15 +46,15 @@ public class PickupPool : MonoBehaviour
 
 	public void SpawnPickup(Transform xForm, int index, bool parent = false)
 	{
-		GameObject @object = pickupPool.GetObject(index);
-		@object.transform.position = xForm.position;
+		GameObject pickup = pickupPool.GetObject(index);
+		pickup.transform.position = xForm.position;
 		if (parent)
 		{
 			// Parented pickups also take the anchor's rotation and then move with it.
-			@object.transform.parent = xForm;
-			@object.transform.rotation = xForm.rotation;
+			pickup.transform.parent = xForm;
+			pickup.transform.rotation = xForm.rotation;
 		}
-		@object.GetComponent<Pickup>().index = index;
-		@object.SetActive(true);
+		pickup.GetComponent<Pickup>().index = index;
+		pickup.SetActive(true);
 	}
 }

@@ -38,16 +38,16 @@ public class PlayerCostume : MonoBehaviour
 		SetCostume(UnityEngine.Object.Instantiate(data.LoadPrefab()));
 	}
 
-	public void SetCostume(GameObject costumePrefab)
+	public void SetCostume(GameObject costumeInstance)
 	{
 		// Meshes are matched by child order, so the costume prefab must list its meshes in the
 		// same order as the doll and have no more of them.
-		MeshFilter[] componentsInChildren = costumePrefab.GetComponentsInChildren<MeshFilter>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		MeshFilter[] costumeMeshes = costumeInstance.GetComponentsInChildren<MeshFilter>();
+		for (int i = 0; i < costumeMeshes.Length; i++)
 		{
-			dollMeshes[i].sharedMesh = componentsInChildren[i].sharedMesh;
+			dollMeshes[i].sharedMesh = costumeMeshes[i].sharedMesh;
 		}
 		// The instance only supplies shared meshes and is destroyed once they are copied.
-		UnityEngine.Object.Destroy(costumePrefab);
+		UnityEngine.Object.Destroy(costumeInstance);
 	}
 }

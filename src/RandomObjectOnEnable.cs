@@ -16,10 +16,10 @@ public class RandomObjectOnEnable : MonoBehaviour
 
 	private void OnEnable()
 	{
-		int num = rng.Next(objects.Length);
+		int chosen = rng.Next(objects.Length);
 		for (int i = 0; i < objects.Length; i++)
 		{
-			objects[i].SetActive(i == num);
+			objects[i].SetActive(i == chosen);
 		}
 	}
 }

@@ -370,10 +370,10 @@ public class StartScreen : MonoBehaviour
         }
     }
 
-    void ReplaceThemeButtonIndex(int NEW_INDEX, int OLD_INDEX)
+    void ReplaceThemeButtonIndex(int themeIndex, int buttonIndex)
     {
-        themeMenuButtons[OLD_INDEX].GetComponentInChildren<Image>().sprite = ThemeInfoSet.instance.data[NEW_INDEX].themeIcon;
-        themeMenuButtons[OLD_INDEX].transform.parent.GetComponent<Image>().color = ThemeInfoSet.instance.data[NEW_INDEX].themeIconBGColor;
+        themeMenuButtons[buttonIndex].GetComponentInChildren<Image>().sprite = ThemeInfoSet.instance.data[themeIndex].themeIcon;
+        themeMenuButtons[buttonIndex].transform.parent.GetComponent<Image>().color = ThemeInfoSet.instance.data[themeIndex].themeIconBGColor;
     }
 
     void CheckBannerAvailable()

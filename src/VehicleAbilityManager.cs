@@ -42,10 +42,10 @@ public class VehicleAbilityManager : MonoBehaviour
         private float currentDuration;
         private bool doubled;
 
-        public VehicleAbility(Vehicle.Ability t, float d)
+        public VehicleAbility(Vehicle.Ability type, float duration)
         {
-            type = t;
-            defaultDuration = duration = d;
+            this.type = type;
+            defaultDuration = this.duration = duration;
         }
 
         public virtual void Update()

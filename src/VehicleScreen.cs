@@ -204,9 +204,9 @@ public class VehicleScreen : MonoBehaviour
 
 		purchaseDialog = xForm.parent.Find("PurchaseDialog").GetComponent<PurchaseDialog>();
 
-		Transform phrasetrans = xForm.Find("TransactionStatus");
-		transactionStatus = phrasetrans.gameObject;
-		transactionStatusText = phrasetrans.GetChild(0).GetComponent<Text>();
+		Transform transactionStatusTransform = xForm.Find("TransactionStatus");
+		transactionStatus = transactionStatusTransform.gameObject;
+		transactionStatusText = transactionStatusTransform.GetChild(0).GetComponent<Text>();
 
 		availabilityNote = xForm.Find("AvailabilityNote").gameObject;
 		availabilityNote.SetActive(false);
