@@ -37,8 +37,8 @@ public class CostumeScreen : MonoBehaviour
 	/// Remembered selection per category, so switching tabs returns to the same costume. A value of
 	/// -1 means the costume was not found in that list.
 	/// </summary>
-	int[] categorySelection = new int[3];
-	int[][] categorySet = new int[3][];
+	int[] categorySelection = new int[CATEGORY_COUNT];
+	int[][] categorySet = new int[CATEGORY_COUNT][];
 	const int CATEGORY_COUNT = 3;
 	Button[] categoryButtons;
 
@@ -173,7 +173,7 @@ public class CostumeScreen : MonoBehaviour
 
 		costumes = CostumeInfoSet.instance;
 
-		selectionCategoryContainers = new SelectionCategoryContainer[3];
+		selectionCategoryContainers = new SelectionCategoryContainer[CATEGORY_COUNT];
 		selectionCategoryContainers[0] = categoryButtons[0].GetComponent<SelectionCategoryContainer>();
 		selectionCategoryContainers[1] = categoryButtons[1].GetComponent<SelectionCategoryContainer>();
 		selectionCategoryContainers[2] = categoryButtons[2].GetComponent<SelectionCategoryContainer>();

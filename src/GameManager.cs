@@ -434,15 +434,15 @@ public class GameManager : MonoBehaviour {
 			return 6; // jesterslays
 		}
 
-		if (vehicleID == 110) {
+		if (vehicleID == GameData.PACECAR_VEHICLE) {
 			return 0; // ufo
 		}
 
-        if (vehicleID == 116) {
+        if (vehicleID == GameData.JAPAN_VEHICLE) {
             return 8; // DOUBLEBOY
         }
 
-        if (vehicleID == 95) {
+        if (vehicleID == GameData.CHRISTMAS_VEHICLE) {
             return 7; // Hobbler
         }
 
@@ -556,7 +556,7 @@ public class GameManager : MonoBehaviour {
     }
 
     public void Restart(bool noAd = false, bool changeTheme = true, bool noFade = false) {
-		GoToScene(3 /* BRIDGE scene */, noAd, changeTheme, noFade);
+		GoToScene(BRIDGE_SCENE, noAd, changeTheme, noFade);
         AppsflyerManager.AddOneGameForFirstDay();
 	}
 
@@ -564,13 +564,13 @@ public class GameManager : MonoBehaviour {
     //Move to Vehicle Select
     public void LoadVehicleSelectionScene(bool changeTheme = true, bool noFade = false)
     {
-		GoToScene(4 /* VEHICLE SELECT scene */, true /* no ad */, changeTheme, noFade);
+		GoToScene(VEHICLE_SCENE, true /* no ad */, changeTheme, noFade);
     }
 
     //Move to Costume Select
     public void LoadCostumeSelectionScene(bool changeTheme = true)
     {
-        GoToScene(5 /* COSTUME SELECT scene */, true /* no ad */, changeTheme);
+        GoToScene(COSTUME_SCENE, true /* no ad */, changeTheme);
     }
 
 	/// <summary>

@@ -13,7 +13,7 @@ public class LoadingObject : MonoBehaviour
     {
         // Stays alive across scene loads and removes itself only once scene build index 2 has
         // loaded.
-        if (scene.buildIndex == 2)
+        if (scene.buildIndex == (int)SceneEnum.Main)
         {
             // Unsubscribe before Destroy so the static event holds no handler on a destroyed
             // object.

@@ -38,7 +38,7 @@ public class Splash : MonoBehaviour
 	{
 		// It survives the load of build index 1 and destroys itself on the first load of any other
 		// scene.
-		if (scene.buildIndex != 1)
+		if (scene.buildIndex != (int)SceneEnum.Splash)
 		{
 			SceneManager.sceneLoaded -= OnSceneLoaded;
 			Object.Destroy(base.gameObject);

@@ -37,8 +37,8 @@ public class VehicleScreen : MonoBehaviour
 	/// Each entry lists vehicle indices shown in that category; categorySelection keeps the
 	/// position last viewed in each.
 	/// </summary>
-	private int [][] categorySet = new int[4][];
-	private int [] categorySelection = new int[4]; 
+	private int [][] categorySet = new int[CATEGORY_COUNT][];
+	private int [] categorySelection = new int[CATEGORY_COUNT]; 
 
 	private VehicleInfoSet vehicles;
 

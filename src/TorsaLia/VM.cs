@@ -347,47 +347,47 @@ namespace TorsaLia {
 					}
 
 				case Op.B_LOAD:
-					st.b[++spb] = st.b[bp[1] + code[pc++]];
+					st.b[++spb] = st.b[bp[(int)ValueType.Bool] + code[pc++]];
 					break;
 				case Op.I_LOAD:
-					st.i[++spi] = st.i[bp[2] + code[pc++]];
+					st.i[++spi] = st.i[bp[(int)ValueType.Int] + code[pc++]];
 					break;
 				case Op.F_LOAD:
-					st.f[++spf] = st.f[bp[3] + code[pc++]];
+					st.f[++spf] = st.f[bp[(int)ValueType.Float] + code[pc++]];
 					break;
 				case Op.S_LOAD:
-					st.s[++sps] = st.s[bp[4] + code[pc++]];
+					st.s[++sps] = st.s[bp[(int)ValueType.String] + code[pc++]];
 					break;
 				case Op.O_LOAD:
-					st.o[++spo] = st.o[bp[5] + code[pc++]];
+					st.o[++spo] = st.o[bp[(int)ValueType.Object] + code[pc++]];
 					break;
 				case Op.A_LOAD:
-					st.a[++spa] = st.a[bp[6] + code[pc++]];
+					st.a[++spa] = st.a[bp[(int)ValueType.Array] + code[pc++]];
 					break;
 				case Op.V_LOAD:
-					st.v[++spv] = st.v[bp[7] + code[pc++]];
+					st.v[++spv] = st.v[bp[(int)ValueType.Var] + code[pc++]];
 					break;
 
 				case Op.B_STORE:
-					st.b[bp[1] + code[pc++]] = st.b[spb--];
+					st.b[bp[(int)ValueType.Bool] + code[pc++]] = st.b[spb--];
 					break;
 				case Op.I_STORE:
-					st.i[bp[2] + code[pc++]] = st.i[spi--];
+					st.i[bp[(int)ValueType.Int] + code[pc++]] = st.i[spi--];
 					break;
 				case Op.F_STORE:
-					st.f[bp[3] + code[pc++]] = st.f[spf--];
+					st.f[bp[(int)ValueType.Float] + code[pc++]] = st.f[spf--];
 					break;
 				case Op.S_STORE:
-					st.s[bp[4] + code[pc++]] = st.s[sps--];
+					st.s[bp[(int)ValueType.String] + code[pc++]] = st.s[sps--];
 					break;
 				case Op.O_STORE:
-					st.o[bp[5] + code[pc++]] = st.o[spo--];
+					st.o[bp[(int)ValueType.Object] + code[pc++]] = st.o[spo--];
 					break;
 				case Op.A_STORE:
-					st.a[bp[6] + code[pc++]] = st.a[spa--];
+					st.a[bp[(int)ValueType.Array] + code[pc++]] = st.a[spa--];
 					break;
 				case Op.V_STORE:
-					st.v[bp[7] + code[pc++]] = st.v[spv--];
+					st.v[bp[(int)ValueType.Var] + code[pc++]] = st.v[spv--];
 					break;
 
 				case Op.B_POP: --spb; break;

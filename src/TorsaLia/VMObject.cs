@@ -211,7 +211,7 @@ namespace TorsaLia {
 				// NOTE: At this point we've evaluated this.lhs.
 				// 			 So now we have to either convert it or pop it.
 
-				byte[] test = new byte[] { 38, 38 };
+				byte[] test = new byte[] { (byte)Op.RETURN, (byte)Op.RETURN };
 				// Counts conversion opcodes written into test, at most two: source to Var, then
 				// Var to the target type.
 				int code = 0;
@@ -220,7 +220,7 @@ namespace TorsaLia {
 				}
 				if (this.resultType != ValueType.Var) {
 					// The conversion pair runs against the value Eval just pushed for lhs; each
-					// slot left at opcode 38 is executed after any conversion written into the
+					// slot left at Op.RETURN is executed after any conversion written into the
 					// earlier slot.
 					test[code++] = (byte)Op.V_TO_B.Op4Type(this.resultType);
 				}
@@ -229,9 +229,9 @@ namespace TorsaLia {
 				return true;
 			}
 
-			// Ops numbered above 101 are AST-only forms the folding VM cannot execute, so they are
-			// never folded.
-			if ((int)this.op > 101)
+			// Ops numbered above AST_SYMBOL are AST-only forms the folding VM cannot execute, so
+			// they are never folded.
+			if ((int)this.op > (int)Op.AST_SYMBOL)
 				return false;
 
 			// Stores are never folded; the target must stay a symbol or element reference.
@@ -568,7 +568,7 @@ namespace TorsaLia {
 				}
 			}
 
-			if ((int)node.op >= 101) {
+			if ((int)node.op >= (int)Op.AST_SYMBOL) {
 				throw new Exception("Not yet implemented: " + node.op.ToString());
 			} else if (node.op == Op.V_STORE) {
 				if (node.lhs.op == Op.AST_ELEMENT) {
