@@ -551,7 +551,7 @@ public class CostumeScreen : MonoBehaviour
 		for (int i = 0; i < modelMeshes.Length; i++)
 		{
 			driverMeshes[driver][i].sharedMesh = modelMeshes[i].mesh;
-			((MeshRenderer)(driverMeshes[driver][i].GetComponent<MeshRenderer>())).material.mainTexture = ((MeshRenderer)(modelMeshes[i].GetComponent<MeshRenderer>())).material.mainTexture;
+			driverMeshes[driver][i].GetComponent<MeshRenderer>().material.mainTexture = modelMeshes[i].GetComponent<MeshRenderer>().material.mainTexture;
 		}
 
 		// The instance only supplies meshes and textures, so it is destroyed once they are copied.

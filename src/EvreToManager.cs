@@ -58,8 +58,6 @@ public class EvreToManager : MonoBehaviour {
 
 	void Awake()
 	{
-		DateTime theDate = DateTime.Now.Date;
-
 		_instance = this;
 		DontDestroyOnLoad(gameObject);
 
@@ -295,7 +293,6 @@ public class EvreToManager : MonoBehaviour {
 			return;
 		APSDK.BANNER_SIZE bannerSize = default(APSDK.BANNER_SIZE);
 
-		int width = Screen.width / 2;
 		int[] s = APSDK.getDeviceScreenSize();
 		APSDK.loadAndPresentBanner(bannerId, bannerSize, s[0] / 2, s[1] - 25);
 	}

@@ -509,7 +509,7 @@ public class PrizeScreenCameraController : MonoBehaviour
                 CostumeItemInfo customInfo = CostumeInfoSet.instance.data[prizeInfo[i].index];
 
                 GameObject resPrefab = Resources.Load<GameObject>(customInfo.GetDollPath());
-                currentUIPrize = (GameObject)Instantiate(resPrefab, crateRoot[i].position, crateRoot[i].rotation);
+                currentUIPrize = Instantiate(resPrefab, crateRoot[i].position, crateRoot[i].rotation);
 
                 List<MeshFilter> instCharMeshFilter = new List<MeshFilter>();
                 MeshFilter[] allMeshFilters = currentUIPrize.GetComponentsInChildren<MeshFilter>();
@@ -534,7 +534,7 @@ public class PrizeScreenCameraController : MonoBehaviour
                 string prefabPath = VehicleInfoSet.instance.data[prizeInfo[i].index].GetPrefabPath();
                 GameObject resPrefab = Resources.Load<GameObject>(prefabPath);
 
-                currentUIPrize = (GameObject)Instantiate(resPrefab, crateRoot[i].position, crateRoot[i].rotation);
+                currentUIPrize = Instantiate(resPrefab, crateRoot[i].position, crateRoot[i].rotation);
                 // Kinematic so the display car does not fall or get pushed by physics inside the
                 // crate.
                 currentUIPrize.GetComponent<Vehicle>().rBody.isKinematic = true;

@@ -8,6 +8,6 @@ public class ReenableSign : MonoBehaviour {
 
     void OnEnable()
     {
-        sign.gameObject.SetActive(true);
+        sign.SetActive(true);
     }
 }

@@ -64,7 +64,7 @@ public class ScoreMarkerManager : MonoBehaviour {
 			// A marker past this section's end waits for a later section. Because scores are
 			// sorted, every remaining marker is farther still.
 			if(endZ < markerZ) break;
-			GameObject go = (GameObject)Instantiate(markerPrefab);
+			GameObject go = Instantiate(markerPrefab);
 			go.GetComponent<ScoreMarker>().Setup(section, markerZ, scores[nextScore].player.displayName);
 		} while(--nextScore >= 0);
 	}

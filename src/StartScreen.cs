@@ -720,8 +720,6 @@ public class StartScreen : MonoBehaviour
         {
             if (Input.GetMouseButtonDown(0) && !screenTransitioning)
             {
-                Vector2 pos = Input.mousePosition;
-                pos.y = Screen.height - pos.y;
                 EnterMain();
             }
         }
@@ -732,7 +730,7 @@ public class StartScreen : MonoBehaviour
             if (fading)
             {
                 startGameInfo.color = Color.Lerp(startColor, endColor, t);
-                t = t += Time.deltaTime * 2;
+                t += Time.deltaTime * 2;
                 if (t >= 1)
                 {
                     fading = false;
@@ -742,7 +740,7 @@ public class StartScreen : MonoBehaviour
             else
             {
                 startGameInfo.color = Color.Lerp(endColor, startColor, t);
-                t = t += Time.deltaTime * 2;
+                t += Time.deltaTime * 2;
                 if (t >= 1)
                 {
                     fading = true;

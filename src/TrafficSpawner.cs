@@ -80,7 +80,7 @@ public class TrafficSpawner : MonoBehaviour
         vehicles = new GameObject[prefabs.Length];
         for(int i=0;i<prefabs.Length;i++)
         {
-            vehicles[i] = (GameObject)Instantiate(prefabs[i], Vector3.zero, Quaternion.identity);
+            vehicles[i] = Instantiate(prefabs[i], Vector3.zero, Quaternion.identity);
             vehicles[i].transform.parent = vehiclesParent;
             vehicles[i].SetActive(false);
             vehicles[i].GetComponent<VehicleTraffic>().mySpawner = this;
@@ -111,7 +111,7 @@ public class TrafficSpawner : MonoBehaviour
             rng = new System.Random();
         }
 
-        leftSide = rng.NextDouble() >= 0.5 ? true:false;
+        leftSide = rng.NextDouble() >= 0.5;
 
         if (ThemeInfo.currentIndex != lastTheme)
         {

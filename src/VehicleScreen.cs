@@ -587,7 +587,7 @@ public class VehicleScreen : MonoBehaviour
 			// not instantiate it again.
 			if(info.HasLockedDriver())
 			{
-				forcedCostumeManager.SetCostume (0, (GameObject)Instantiate(info.LoadLockedDriverPrefab()));
+				forcedCostumeManager.SetCostume (0, Instantiate(info.LoadLockedDriverPrefab()));
 			}
 			else
 			{
