@@ -1,4 +1,4 @@
-// Job 14, achievements and leaderboards: a finished run's lifetime stats become achievement progress (config.json's ids), reported to the sign-in service, which, never signed in, refuses the reports and gives none back.
+// Achievements and leaderboards: a finished run's lifetime stats become achievement progress (config.json's ids), reported to the sign-in service, which, never signed in, refuses the reports and gives none back.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

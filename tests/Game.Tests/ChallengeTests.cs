@@ -1,4 +1,4 @@
-// Job 6, challenge a shared replay: a server message's challenge link brings up ChallengeScreen, which fetches the replay's header and then the whole replay through the "replays" DownloadCache, and hands it on as the ghost to race, or reports why it cannot.
+// Challenge a shared replay: a server message's challenge link brings up ChallengeScreen, which fetches the replay's header and then the whole replay through the "replays" DownloadCache, and hands it on as the ghost to race, or reports why it cannot.
 using System;
 using System.IO;
 using System.Reflection;

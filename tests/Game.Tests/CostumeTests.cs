@@ -1,4 +1,4 @@
-// Job 10, buy and try costumes: CostumeScreen sells a costume for coins through the PurchaseDialog, by the price CostumeItemInfo sets.
+// Buy and try costumes: CostumeScreen sells a costume for coins through the PurchaseDialog, by the price CostumeItemInfo sets.
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Job 23, intro and cutscene: GameManager.onStartCutScene starts the Cutscene, which shows its shots one after another, moves and launches the player's car at a shot's time, and ends (or, once seen, is skipped) with onCutSceneEnded.
+// Intro and cutscene: GameManager.onStartCutScene starts the Cutscene, which shows its shots one after another, moves and launches the player's car at a shot's time, and ends (or, once seen, is skipped) with onCutSceneEnded.
 using System;
 using System.Reflection;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 7, game over and revive: with no rewarded video the game over screen shows the first round's mission, offers no revive and folds the run into the saved best distance; a revive goes on from the run's distance, counts down 3, 2, 1 and resumes from the furthest respawn point.
+// Game over and revive: with no rewarded video the game over screen shows the first round's mission, offers no revive and folds the run into the saved best distance; a revive goes on from the run's distance, counts down 3, 2, 1 and resumes from the furthest respawn point.
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Job 24, gamepad and touch input: a TV remote moves and submits the menu selection through Gamepad and the input module, a stick's drift inside the dead zone moves nothing; touch steers the car through InputManager.
+// Gamepad and touch input: a TV remote moves and submits the menu selection through Gamepad and the input module, a stick's drift inside the dead zone moves nothing; touch steers the car through InputManager.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Job 13's rules beneath the missions: day streak on the stored day keys, shown progress, rank multipliers and the shown reward, on a missions config each test writes.
+// The rules beneath the missions: day streak on the stored day keys, shown progress, rank multipliers and the shown reward, on a missions config each test writes.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Job 13, missions and stats: BrakesGlobal.Create runs DraranorCompassWrapper.Setup, a round's stats complete missions of missions.json, and their coins reach GameData's saved total.
+// Missions and stats: BrakesGlobal.Create runs DraranorCompassWrapper.Setup, a round's stats complete missions of missions.json, and their coins reach GameData's saved total.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 17, server messages (the notification area): DraranorMessages' notifications fill the stubs of the start screen's NotificationArea, one "PLAY_" notification among them, and a freed stub takes the next one waiting.
+// Server messages (the notification area): DraranorMessages' notifications fill the stubs of the start screen's NotificationArea, one "PLAY_" notification among them, and a freed stub takes the next one waiting.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

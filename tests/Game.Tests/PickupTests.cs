@@ -1,4 +1,4 @@
-// Job 8, coins, keys and pickups: PickupManager spawns pickups through PickupPool, CoinPickup and KeyPickup count what the driver collects, and three keys open chests of the ChestDialog.
+// Coins, keys and pickups: PickupManager spawns pickups through PickupPool, CoinPickup and KeyPickup count what the driver collects, and three keys open chests of the ChestDialog.
 using System;
 using System.Reflection;
 using UnityEngine;

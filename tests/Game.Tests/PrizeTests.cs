@@ -1,4 +1,4 @@
-// Job 11, prizes and gifts: CoinPresentScreen opens the present for its coins and starts the present timer, GameData names the eligible prizes the prize screen draws from, and with nothing left to win GiftScreen counts the season's present as given.
+// Prizes and gifts: CoinPresentScreen opens the present for its coins and starts the present timer, GameData names the eligible prizes the prize screen draws from, and with nothing left to win GiftScreen counts the season's present as given.
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-// Job 2, keep the player's progress: GameData.Save writes the encrypted savegame.dat by way of .tmp (keeping .old), and GameData.Load reads it back, falling back to .tmp and .old.
+// Keep the player's progress: GameData.Save writes the encrypted savegame.dat by way of .tmp (keeping .old), and GameData.Load reads it back, falling back to .tmp and .old.
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 18, remote settings: RemoteSettingManager takes the values the remote config service delivers (remote-settings.json in the data root) with its update, its defaults for the rest, and RemoteSettingHandler passes the update on a frame later.
+// Remote settings: RemoteSettingManager takes the values the remote config service delivers (remote-settings.json in the data root) with its update, its defaults for the rest, and RemoteSettingHandler passes the update on a frame later.
 using System;
 using System.IO;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Job 5, record and play back a replay: BrakesReplayManager records a run of moving rigidbodies into a BrakesReplay, which is saved to memory, loaded into a new replay and played back; a run started by GameManager.StartGameIntro plays back in the world it was recorded in.
+// Record and play back a replay: BrakesReplayManager records a run of moving rigidbodies into a BrakesReplay, which is saved to memory, loaded into a new replay and played back; a run started by GameManager.StartGameIntro plays back in the world it was recorded in.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Job 7, the replay upload: GameOverScreen asks the replay server (GameOverScreen.replayServerInfoURL, here a server on 127.0.0.1) where to upload, uploads the run's replay and confirms it, for a link to share.
+// The replay upload: GameOverScreen asks the replay server (GameOverScreen.replayServerInfoURL, here a server on 127.0.0.1) where to upload, uploads the run's replay and confirms it, for a link to share.
 using System;
 using System.Collections;
 using System.Collections.Generic;

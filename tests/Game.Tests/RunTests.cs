@@ -1,4 +1,4 @@
-// Job 3, play a run: the start screen's Start button starts the run's intro, the HUD shows the run's distance, a cliff fall brings the crash screen and the game over follows once the driver rests; with the run's camera, props, head look and pick-up rules.
+// Play a run: the start screen's Start button starts the run's intro, the HUD shows the run's distance, a cliff fall brings the crash screen and the game over follows once the driver rests; with the run's camera, props, head look and pick-up rules.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;

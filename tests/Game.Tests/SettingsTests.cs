@@ -1,4 +1,4 @@
-// Job 15, settings and pause: the settings screen switches sound, music and the cockpit view through AudioManager and PlayerPrefs, and the next start (settings and pause screens) shows them as kept.
+// Settings and pause: the settings screen switches sound, music and the cockpit view through AudioManager and PlayerPrefs, and the next start (settings and pause screens) shows them as kept.
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;

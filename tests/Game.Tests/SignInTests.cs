@@ -1,4 +1,4 @@
-// Job 12, daily sign-in rewards: the HUD opens the sign board a day after the last sign-in, and SignBoardManager pays the reward of the streak day and carries the streak on.
+// Daily sign-in rewards: the HUD opens the sign board a day after the last sign-in, and SignBoardManager pays the reward of the streak day and carries the streak on.
 using System;
 using System.Reflection;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 1, start the game: the start scene as the host builds it runs Splash to the Main scene, and the next start loads the save of the one before.
+// Start the game: the start scene as the host builds it runs Splash to the Main scene, and the next start loads the save of the one before.
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,4 @@
-// Job 22, themes and sky: the chosen theme is kept in PlayerPrefs ThemeIndex and set up for the next scene with its sky; a theme's state flags filter the colours of the props baked for it, which VertexBakeConfig keeps in a FileCache, saved as the world builder lets them go.
+// Themes and sky: the chosen theme is kept in PlayerPrefs ThemeIndex and set up for the next scene with its sky; a theme's state flags filter the colours of the props baked for it, which VertexBakeConfig keeps in a FileCache, saved as the world builder lets them go.
 using System.Collections;
 using System.IO;
 using System.Reflection;

@@ -93,13 +93,13 @@ namespace Game.Tests {
 			Assert.Equal("SyntaxError: expected ')' but found ';' at line 1, column 15.", e.Message);
 		}
 
-		// Slip S1: a var container with a string key got A_GET/A_SET.
+		// A var container with a string key got A_GET/A_SET.
 		[Fact]
 		public void VarContainerWithStringKeyIsAnObject() {
 			Assert.Equal(5, Int("object o = { a: 1 }; var v = o; v[\"a\"] = 5; v[\"a\"] as int"));
 		}
 
-		// Slip S2: a folded var-typed value became null.
+		// A folded var-typed value became null.
 		[Fact]
 		public void FoldedVarValueKeepsItsValue() {
 			Assert.Equal(5, Int("var x = 5 as var; x as int"));

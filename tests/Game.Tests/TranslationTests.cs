@@ -1,4 +1,4 @@
-// Job 16, translate the game: Translation builds the table of the device language from the Common and Game resource tables and a newer downloaded table; TranslationText and WelraRia.TranslationText show it; other languages fall back to English.
+// Translate the game: Translation builds the table of the device language from the Common and Game resource tables and a newer downloaded table; TranslationText and WelraRia.TranslationText show it; other languages fall back to English.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

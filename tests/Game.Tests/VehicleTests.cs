@@ -1,4 +1,4 @@
-// Job 9, buy and try vehicles: VehicleScreen sells a vehicle for coins through the PurchaseDialog, and VehicleTrialScreen picks a vehicle to try.
+// Buy and try vehicles: VehicleScreen sells a vehicle for coins through the PurchaseDialog, and VehicleTrialScreen picks a vehicle to try.
 using System;
 using UnityEngine;
 using UnityEngine.UI;

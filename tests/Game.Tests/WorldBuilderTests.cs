@@ -1,4 +1,4 @@
-// Job 4, generate the world from rules: WorldBuilder places the section sequence it produces from the seed and the Rules text assets.
+// Generate the world from rules: WorldBuilder places the section sequence it produces from the seed and the Rules text assets.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
