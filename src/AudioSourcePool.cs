@@ -33,12 +33,7 @@ public class AudioSourcePool : MonoBehaviour
         for (int i=0; i<numSources; i++)
         {
             sources[i] = new AudioSourcePoolObject();
-
-            GameObject sObj = new GameObject();
-            sObj.name = "Source_" + i.ToString();
-            sObj.transform.parent = transform;
-            sources[i].source = sObj.AddComponent<AudioSource>();
-            sources[i].source.outputAudioMixerGroup = mixerGroup;
+            EnsureSource(i);
         }
 
         instance = this;
