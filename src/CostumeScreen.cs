@@ -250,7 +250,7 @@ public class CostumeScreen : MonoBehaviour
 		try
 		{
 			// If a driver has no unowned costumes, indexing [0] throws, and the catch falls back
-			// to 0 for both drivers.
+			// to 0 for that driver only.
 			initialCostumes = new int[]{
 				categorySet[0][0],
 				categorySet[1][0],
@@ -260,8 +260,8 @@ public class CostumeScreen : MonoBehaviour
 		catch (Exception)
 		{
 			initialCostumes = new int[]{
-				0,
-				0,
+				categorySet[0].Length > 0 ? categorySet[0][0] : 0,
+				categorySet[1].Length > 0 ? categorySet[1][0] : 0,
 				GameData.GetCostume(GameData.GetDriver())
 			};
 		}

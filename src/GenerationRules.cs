@@ -294,7 +294,7 @@ public class GenerationRules
                     // calculate probability for this production
                     if (segments[index][0] == '%')
                     {
-                        prob = float.Parse(segments[index++].Substring(1));
+                        prob = float.Parse(segments[index++].Substring(1), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (segments[index][0] == '(')
                     {

@@ -215,7 +215,7 @@ public class ReplayFunctions
     public static void WriteInt8List(List<int> items, BinaryWriter bin) {
 		bin.Write((ushort)items.Count);
 		for(int i = 0; i < items.Count; i++) {
-			bin.Write(System.Convert.ToByte((short)items[i]));
+			bin.Write(System.Convert.ToSByte(items[i]));
 		}
 	}
 
@@ -223,7 +223,7 @@ public class ReplayFunctions
 		int c = (int)bin.ReadUInt16();
 		items.Capacity = c;
 		for(int i = 0; i < c; i++) {
-			items.Add(System.Convert.ToInt16(bin.ReadByte()));
+			items.Add(bin.ReadSByte());
 		}
 	}
 

@@ -93,6 +93,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADriverWithEveryCostumeOwnedLeavesTheOtherDriversTabOnItsFirstCostume()
+		{
+			GameData.Load();
+			foreach (int costume in CostumeInfoSet.instance.driverSet[0])
+				GameData.SetCostumeUnlocked(costume);
+			Button coinButton;
+			CostumeScreen screen = OpenWardrobe(0, out coinButton);
+			// Anita's racer is her only costume for sale; the doll already wears it.
+			Parts.Set(screen, "currentCostume", 3);
+
+			Find(screen, "ToFemale").onClick.Invoke();
+			Assert.Equal(CostumeInfoSet.instance.data[3].label, screen.transform.Find("CostumeName").GetComponent<Text>().text);
+			Assert.Equal("1/1", screen.transform.Find("CostumeName/Order").GetComponent<Text>().text);
+			Find(screen, "Buy").onClick.Invoke();
+			Assert.Empty(log.exceptions);
+		}
+
+		[Fact]
 		public void CostumeIsNotSoldForTooFewCoinsNorWithoutACoinPrice()
 		{
 			GameData.Load();

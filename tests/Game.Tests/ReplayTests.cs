@@ -156,5 +156,17 @@ namespace Game.Tests
 			Assert.True(replay.LoadDataFromMemory(data, false), replay.GetError().ToString());
 			Assert.Equal(32800, replay.frameCount);
 		}
+
+		[Fact]
+		public void SignedByteListKeepsItsNegativeValues()
+		{
+			var items = new List<int> { -128, -3, 0, 127 };
+			var stream = new MemoryStream();
+			ReplayFunctions.WriteInt8List(items, new BinaryWriter(stream));
+			stream.Position = 0;
+			var read = new List<int>();
+			ReplayFunctions.ReadInt8List(read, new BinaryReader(stream));
+			Assert.Equal(items, read);
+		}
 	}
 }

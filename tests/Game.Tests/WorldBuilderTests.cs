@@ -84,5 +84,25 @@ namespace Game.Tests
 			Assert.Equal(new HashSet<float> { -9f, -5f, -1f, 3f, 7f }, rows);
 			Assert.True(maxX > 0f, "props only in the near half across: " + maxX);
 		}
+
+		[Fact]
+		public void FractionalWeightsReadTheSameUnderADecimalCommaLocale()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				var rules = new GenerationRules();
+				rules.Parse("Ground\n\t%12.5 Grass\n\t%50 Sand\n", "Rules");
+				ProductionRule rule;
+				Assert.True(rules.TryGetRule("Ground", out rule));
+				// Halfway through a total of 62.5 falls past Grass's 12.5.
+				Assert.Equal("Sand", rule.GetProduction(0.5f, 0)[0].symbol);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
 	}
 }
